@@ -1,0 +1,66 @@
+using System;
+using System.Collections;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Renberen.Entidades;
+using Newtonsoft.Json;
+
+namespace Renberen.Api
+{
+    public class Sessions
+    {
+        public async static Task<bool> InsertSession(string user)
+        {
+            bool result = false;
+            string objectToSend = string.Empty;
+            ArrayList InsertSession = new ArrayList();
+            HttpResponseMessage response = null;
+            try
+            {
+                // The server reads this array by position: session id, business, current local
+                // time formatted with the device culture, then user.
+                InsertSession.Add(AppSettings.SessionId);
+                InsertSession.Add(AppSettings.BusinessId);
+                InsertSession.Add(DateTime.Now.ToString());
+                InsertSession.Add(user);
+                objectToSend = JsonConvert.SerializeObject(InsertSession);
+                using (response = await GetJsonApi.PostAsJsonAsync("User/InsertSession", objectToSend))
+                {
+                    // Only a 200 returns true. Any exception returns false.
+                    if (response != null && (int)response.StatusCode == 200)
+                        result = true;
+                }
+            }
+            catch (Exception)
+            { }
+            return result;
+        }
+        public async static Task<bool> UpdateSession(string user)
+        {
+            bool result = false;
+            string objectToSend = string.Empty;
+            ArrayList InsertSession = new ArrayList();
+            HttpResponseMessage response = null;
+            try
+            {
+                // The order differs from InsertSession: user first, then session id.
+                InsertSession.Add(user);
+                InsertSession.Add(AppSettings.SessionId);
+                objectToSend = JsonConvert.SerializeObject(InsertSession);
+                using (response = await GetJsonApi.PostAsJsonAsync("User/UpdateSession", objectToSend))
+                {
+                    // A non-200 reply throws and is swallowed below, skipping the later
+                    // assignment, so the method returns false.
+                    if (response != null && (int)response.StatusCode == 200)
+                        result = true;
+                    else
+                        throw new InvalidOperationException("No se pudo completar la operación.");
+                }
+                result = true;
+            }
+            catch (Exception)
+            { }
+            return result;
+        }
+    }
+}
