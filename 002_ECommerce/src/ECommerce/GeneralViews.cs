@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Metodo = Renberen.Api;
 using Renberen.Entidades;
 using Xamarin.Forms.Xaml;
-using FFImageLoading;
 using System.Net;
 using Xamarin.Forms.Internals;
 using System.Threading.Tasks;
@@ -14,8 +13,6 @@ using FFImageLoading.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using ECommerce.Extensions;
-using ECommerce.Services;
-using PayPal.Forms;
 
 
 namespace ECommerce

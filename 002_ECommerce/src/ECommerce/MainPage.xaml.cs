@@ -121,7 +121,7 @@ namespace ECommerce
 			try
 			{
 				db.DestroyFailedTransactionLog();
-				AppSettings.WebApi = "https://api30.store.example/api/";
+				AppSettings.WebApi = Environment.GetEnvironmentVariable("STORE_WEBAPI") ?? "https://api30.store.example/api/";
 				AppSettings.BusinessId = "TortaDor";
 				AppSettings.Business = await Renberen.Api.Business.getBusiness();
 
@@ -150,7 +150,7 @@ namespace ECommerce
 				AppSettings.PageSizeInCatalogs = 10;
 				AppSettings.ShareProductUrl = string.Concat(AppSettings.Business.SiteURL, "/Product/Detail?Product");
 				AppSettings.SessionId = Renberen.Function.getSessionId();
-				AppSettings.UrlS3 = "https://s3.amazonaws.com/";
+				AppSettings.UrlS3 = Environment.GetEnvironmentVariable("STORE_S3") ?? "https://s3.amazonaws.com/";
 				AppSettings.EnablePaypalPayment = false;
 				AppSettings.MailListVM = await Renberen.Api.MailList.getMailList();
 

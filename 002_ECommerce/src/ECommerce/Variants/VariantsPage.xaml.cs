@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ECommerce.Extensions;
 using Renberen.Entidades;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

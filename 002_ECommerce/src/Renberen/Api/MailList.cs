@@ -31,7 +31,7 @@ namespace Renberen.Api
         }
 
         /// <summary>
-        /// The result is one of the literal strings "Success" or "Error" that callers compare
+        /// The result is one of the literal strings "Success", "Exists" or "Error" that callers compare
         /// against.
         /// </summary>
         public async static Task<string> insertSubscriber(string userName, string email, string mailId)
@@ -47,7 +47,7 @@ namespace Renberen.Api
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         result = "Success";
-                    } else if(response.StatusCode == System.Net.HttpStatusCode.OK)
+                    } else if(response.StatusCode == System.Net.HttpStatusCode.Conflict)
                     {
                         result = "Exists";
                     }

@@ -76,7 +76,7 @@ namespace Renberen.Api
             { }
             return new List<ProductVM>();
         }
-        public async static Task<List<ProductVM>> searchProducts(string keywords, int pageIndex)
+        public async static Task<List<ProductVM>> searchProducts(string keywords, int pageIndex = 1)
         {
             var result = new List<ProductVM>();
             try
@@ -94,7 +94,7 @@ namespace Renberen.Api
             { }
             return result ?? new List<ProductVM>();
         }
-        public async static Task<List<string>> AutoComplete(string keywords, int pageIndex)
+        public async static Task<List<string>> AutoComplete(string keywords, int pageIndex = 1)
         {
             List<ProductVM> result = new List<ProductVM>();
             List<string> words = new List<string>();

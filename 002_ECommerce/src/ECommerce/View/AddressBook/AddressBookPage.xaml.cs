@@ -8,7 +8,6 @@ using AppResources;
 using ECommerce.CustomControl;
 using System.Threading.Tasks;
 using FFImageLoading.Forms;
-using FFImageLoading.Work;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,6 @@ using ECommerce.Extensions;
 using FFImageLoading.Forms;
 using Renberen;
 using Renberen.Entidades;
-using PayPal.Forms.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

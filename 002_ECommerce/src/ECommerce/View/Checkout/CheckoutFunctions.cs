@@ -11,8 +11,8 @@ using ECommerce.Model;
 using ECommerce.View.ProductsComboTabbed;
 using ECommerce.View.ProductDetail;
 using Newtonsoft.Json;
-using ECommerce.Utils;
 using ECommerce.CustomControl;
+using ECommerce.Extensions;
 
 namespace ECommerce.View.Checkout
 {

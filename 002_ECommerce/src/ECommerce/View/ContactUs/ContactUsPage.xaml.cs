@@ -1,4 +1,5 @@
 using ECommerce.Model;
+using ECommerce.Extensions;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;

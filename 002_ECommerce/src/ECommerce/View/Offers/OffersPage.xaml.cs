@@ -1,6 +1,4 @@
 using ECommerce.CustomControl.XTabbedPage;
-using ECommerce.Util.Extensions;
-using ECommerce.View.DetailProduct;
 using ECommerce.View.Pagination;
 using ECommerce.View.Products;
 using Renberen;

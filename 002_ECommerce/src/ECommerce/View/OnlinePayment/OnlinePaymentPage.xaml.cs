@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ECommerce.Encryptor;
 using ECommerce.IServices;
-using ECommerce.Services;
 using ECommerce.View.Checkout;
 using ECommerce.View.TermsAndConditions;
 using Renberen;

@@ -1,9 +1,8 @@
 using ECommerce.CustomControl;
+using ECommerce.Extensions;
 using ECommerce.Model;
-using ECommerce.Repositories;
 using ECommerce.View.MethodPayment;
 using ECommerce.View.ProductDetail;
-using ECommerce.View.ProductsCombo;
 using ECommerce.View.ProductsComboTabbed;
 using FFImageLoading.Forms;
 using Renberen;

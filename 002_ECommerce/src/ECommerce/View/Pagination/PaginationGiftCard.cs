@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using ECommerce.CustomControl;
+using ECommerce.Extensions;
 using ECommerce.Model;
 using ECommerce.View.Pagination;
 using ECommerce.View.Sort;
@@ -252,7 +253,7 @@ namespace ECommerce.View.Pagination
             }
         }
 
-        public async Task<StackLayout> Bind(List<GiftCardVM> listGiftCard, StackLayout masterContent, StackLayout topContentNumberPage, StackLayout bottomContentNumberPage, PaginationType.Type listTyle)
+        public async Task<StackLayout> Bind(List<GiftCardVM> listGiftCard, StackLayout masterContent, StackLayout topContentNumberPage, StackLayout bottomContentNumberPage = null, PaginationType.Type listTyle = PaginationType.Type.LIST)
         {
             listGifCard = listGiftCard;
             ListType = listTyle;

@@ -6,8 +6,6 @@ using ECommerce.Renberen;
 using ECommerce.Renberen.Api;
 using ECommerce.Renberen.Entidades;
 using ECommerce.Model;
-using ECommerce.View.Account.Login;
-using ECommerce.View.CategoriesView;
 using ECommerce.View.Gallery;
 using ECommerce.View.Products;
 using ECommerce.View.ShoppingCart;

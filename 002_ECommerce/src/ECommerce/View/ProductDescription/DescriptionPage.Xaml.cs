@@ -6,7 +6,6 @@ using Renberen.Api;
 using Renberen.Entidades;
 using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;
-using RestSharp;
 using SQLite;
 using System;
 using System.Collections.Generic;

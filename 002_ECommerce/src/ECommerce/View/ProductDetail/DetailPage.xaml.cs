@@ -4,8 +4,6 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using Renberen;
 using Renberen.Entidades;
-using Plugin.CurrentActivity;
-using static Plugin.GoogleAnalytics.CrossGoogleAnalytics;
 using Plugin.GoogleAnalytics.Abstractions;
 
 namespace ECommerce.View.ProductDetail
@@ -83,6 +81,11 @@ namespace ECommerce.View.ProductDetail
         private void Icon_refresh_Clicked(object sender, EventArgs e)
         {
             base.OnAppearing();
+        }
+
+        private void IconCart_Clicked(object sender, EventArgs e)
+        {
+            (Parent.Parent.Parent as NavigationPage).PushAsync(new ShoppingCart.ShoppingCartPage(AppResources.Extensions.Resources.GetString("cart"), "", "shoppingcart.png", Parent.Parent.Parent as NavigationPage));
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ECommerce.View.ShoppingCart;
-using DLToolkit.Forms.Controls;
 using System.Threading.Tasks;
 using Renberen;
 using Renberen.Api;

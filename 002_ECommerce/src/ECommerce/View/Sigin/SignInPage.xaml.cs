@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using ECommerce.Classes;
 using ECommerce.CustomControl.XTabbedPage;
 using ECommerce.Extensions;
 using Renberen;

@@ -858,7 +858,7 @@ namespace ECommerce.View.Checkout.PaypalPayment
             var page = contentGroup.Children[PreviousPage] as StackLayout;
             page.FadeTo(0, 150, Easing.BounceOut);
             // The previous step is moved one screen width to the left. loadPage brings the current
-            // step back to x 0. Step 1 starts one width to the right through its XConstraint.
+            // step back to x 0. Step 1 starts hidden at x 0.
             page.TranslateTo(-1 * Application.Current.MainPage.Width, 0, 250, Easing.BounceOut);
         }
     }
