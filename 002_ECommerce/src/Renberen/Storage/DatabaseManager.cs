@@ -114,7 +114,7 @@ namespace Renberen.Storage
 
 		public void MergeFailedTransaction(OrdersTransactionsLog transactLog)
 		{
-					OrdersTransactionsLog _transact = db.Table<OrdersTransactionsLog>().Where(_transact => _transact.Id.Equals(transactLog.Id) && _transact.BusinessId == transactLog.BusinessId).FirstOrDefault();
+					OrdersTransactionsLog _transact = db.Table<OrdersTransactionsLog>().Where(t => t.Id.Equals(transactLog.Id) && t.BusinessId == transactLog.BusinessId).FirstOrDefault();
 					if (_transact == null)
 					{
 								db.Insert(transactLog);

@@ -424,7 +424,7 @@ namespace ECommerce.View.Home
                 {
                     await badgeTask;
                 }
-                using (var combosTask = ProductCombos.getProductCombosUnmodifiable())
+                using (var combosTask = Renberen.Api.ProductCombos.getProductCombosUnmodifiable())
                 {
                     var productCombos = await combosTask;
                     generic.ProductCombosViewer(productCombos, AppResources.Extensions.Resources.GetString("availableCombos"), main_layout);

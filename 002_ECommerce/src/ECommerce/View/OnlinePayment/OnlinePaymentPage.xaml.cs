@@ -93,7 +93,7 @@ namespace ECommerce.View.OnlinePayment
 
                 if (Amount > 0)
                 {
-                    if (await Checkout.InsertOrderPayment(JsonConvert.SerializeObject(dataOrder), Function.getIp(), Amount.ToString()))
+                    if (await Renberen.Api.Checkout.InsertOrderPayment(JsonConvert.SerializeObject(dataOrder), Function.getIp(), Amount.ToString()))
                     {
                         addLogs(AppResources.Extensions.Resources.GetString("processingPayment"), 40, Color.DarkGray);
                         order = await Cart.getOrderHeaderPayment();
@@ -107,7 +107,7 @@ namespace ECommerce.View.OnlinePayment
                             {
                                 addLogs(AppResources.Extensions.Resources.GetString("sendingMailChangingOrderStatus"), 70, Color.DarkGray);
 
-                                if (await Checkout.convertToOrderPayment(order.OrderId, dataOrder, Amount.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query))
+                                if (await Renberen.Api.Checkout.convertToOrderPayment(order.OrderId, dataOrder, Amount.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query))
                                 {
                                     addLogs(AppResources.Extensions.Resources.GetString("PaymentWasSuccessful"), 100, Color.DarkGray);
                                     await DisplayAlert("", AppResources.Extensions.Resources.GetString("PaymentWasSuccessful"), "Ok");
@@ -129,7 +129,7 @@ namespace ECommerce.View.OnlinePayment
                                     NumFailedTransaction = 1
                                 });
 
-                                await Checkout.SendEmailFailTransactionOnlinePayment(order.OrderId, dataOrder, Amount.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
+                                await Renberen.Api.Checkout.SendEmailFailTransactionOnlinePayment(order.OrderId, dataOrder, Amount.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
                                 addLogs(query["responsetext"].ToString(), 0, Color.Red);
                                 await DisplayAlert(AppResources.Extensions.Resources.GetString("error"), query["responsetext"].ToString(), "Ok");
 

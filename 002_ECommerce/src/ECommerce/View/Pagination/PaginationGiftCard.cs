@@ -127,7 +127,7 @@ namespace ECommerce.View.Pagination
             GeneralViews.Animation(btn_addToCart);
             Renberen.Function.showLoading(true, "addingToCart");
             // Adds the card at whichever amount is currently selected on its chips.
-            if (await GiftCard.insertGiftCard(_context.GiftCard.GiftCardId, _context.Amount))
+            if (await Renberen.Api.GiftCard.insertGiftCard(_context.GiftCard.GiftCardId, _context.Amount))
             {
                 Renberen.Function.showSuccess("addedToCart");
             }

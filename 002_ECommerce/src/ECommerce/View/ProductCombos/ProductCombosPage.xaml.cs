@@ -2,9 +2,9 @@ using ECommerce.Behaviors;
 using ECommerce.CustomControl;
 using ECommerce.CustomControl.XTabbedPage;
 using ECommerce.Extensions;
-using ECommerce.Renberen;
-using ECommerce.Renberen.Api;
-using ECommerce.Renberen.Entidades;
+using Renberen;
+using Renberen.Api;
+using Renberen.Entidades;
 using ECommerce.Model;
 using ECommerce.View.Gallery;
 using ECommerce.View.Products;
@@ -298,7 +298,7 @@ namespace ECommerce.View.ProductCombos
         private async void btn_addToWishlist_Clicked(object sender, EventArgs e)
         {
             GeneralViews.Animation(sender as Button, 100);
-            var result = await WishList.InsertWish(ComboCode);
+            var result = await Renberen.Api.WishList.InsertWish(ComboCode);
             Function.showLoading(true, "plaseWait", true);
             if (result.Item1)
             {

@@ -840,7 +840,7 @@ namespace ECommerce.View.ProductDescription
         /// <returns></returns>
         private async Task AddToWishList()
         {
-            var response = await WishList.InsertWish(productCode);
+            var response = await Renberen.Api.WishList.InsertWish(productCode);
             if (response.Item1)
             {
                 Function.showSuccess(response.Item2, false);

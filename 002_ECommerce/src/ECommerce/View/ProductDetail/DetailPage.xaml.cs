@@ -42,7 +42,7 @@ namespace ECommerce.View.ProductDetail
                 Function.showLoading(true, "pleaseWait", true);
                 try
                 {
-                    product = await Api.ProductsApi.getProduct(productCode);
+                    product = await Renberen.Api.ProductsApi.getProduct(productCode);
                     // When the service returns null, every label keeps its previous text.
                     if(product != null)
                     {

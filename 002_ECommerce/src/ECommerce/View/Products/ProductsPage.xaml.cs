@@ -258,7 +258,7 @@ namespace ECommerce.View.Products
             // A null product leaves the container untouched.
             if (product != null)
             {
-                var response = await WishList.InsertWish(product.ProductCode);
+                var response = await Renberen.Api.WishList.InsertWish(product.ProductCode);
 
                 // The message is shown only on success, but the container is reset either way.
                 if (response.Item1)

@@ -41,7 +41,7 @@ namespace ECommerce.View.Settings
             // Setting ItemsSource and SelectedItem below raises SelectedIndexChanged; this flag
             // stops that from asking for a restart.
             IsLoading = true;
-            languages = await Business.getBusinessLanguages();
+            languages = await Renberen.Api.Business.getBusinessLanguages();
             // Rebuilt on each appearance; Dictionary.Add throws on a key already present, so old
             // entries must go first.
             dic_languajes.Clear();

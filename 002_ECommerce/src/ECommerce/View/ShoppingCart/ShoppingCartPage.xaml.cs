@@ -80,6 +80,7 @@ namespace ECommerce.View.ShoppingCart
             }
             else
             {
+                product_Content.Children.Clear();
                 sl_ContentCart.IsVisible = false;
                 sl_Empty.IsVisible = true;
                 GeneralViews.EmptyCart(sl_Empty);

@@ -38,7 +38,7 @@ namespace ECommerce.View.Sigin
                     {"businessId", AppSettings.BusinessId }
                 };
                 //funcino para retornar el Usuario Creado en la plataforma
-                using (var createTask = Api.Account.CreateAccount(dataUser))
+                using (var createTask = Renberen.Api.Account.CreateAccount(dataUser))
                 {
                     user = await createTask;
                 }
@@ -79,7 +79,7 @@ namespace ECommerce.View.Sigin
 
         public void InitApplication()
         {
-            Api.UserNotification.SaveNotificationToken();
+            Renberen.Api.UserNotification.SaveNotificationToken();
             // Clear the flag before popping so that a later sign-in replaces MainPage instead of
             // popping again.
             if (AppSettings.IsPopModal)
