@@ -21,7 +21,7 @@ namespace ECommerce.Droid.Implementation
         /// </summary>
         void ICloseApplication.CloseApplication()
         {
-            ((Activity)Android.App.Application.Context).FinishAffinity();
+            ((Activity)Xamarin.Forms.Forms.Context).FinishAffinity();
         }
     }
 }

@@ -80,7 +80,7 @@ namespace ECommerce.Droid.Services
         /// </summary>
         void InitCardService()
         {
-            var context = Android.App.Application.Context;
+            var context = Xamarin.Forms.Forms.Context;
             activity = context as Activity;
         }
     }

@@ -1,0 +1,88 @@
+// The phone's own dialogs and share sheet, plugged into Acr.UserDialogs and Plugin.Share, and its count of
+// the app's HTTP requests in flight (so "idle" waits for answers).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.Headless;
+using Plugin.Share.Abstractions;
+
+namespace Device
+{
+    public sealed partial class Phone
+    {
+        readonly PhoneDialogs dialogs = new PhoneDialogs();
+    }
+
+    /// <summary>Dialogs print to the phone's log; a loading dialog stays on the screen until hidden.</summary>
+    sealed class PhoneDialogs : IUserDialogs
+    {
+        public string Loading { get; private set; }
+
+        public void ShowLoading(string title = null)
+        {
+            Loading = title ?? "";
+            AndroidSystem.Print($"[loading] {title}");
+        }
+
+        public void HideLoading()
+        {
+            if (Loading != null)
+                AndroidSystem.Print("[loading done]");
+            Loading = null;
+        }
+
+        public void ShowSuccess(string message) => AndroidSystem.Print($"[success] {message}");
+
+        public void ShowError(string message) => AndroidSystem.Print($"[error] {message}");
+
+        public void Alert(string message, string title = null) => AndroidSystem.Print($"[dialog] {title}: {message}");
+    }
+
+    sealed class PhoneShare : IShare
+    {
+        public Task<bool> Share(ShareMessage message, ShareOptions options = null)
+        {
+            AndroidSystem.Print($"[share] {options?.ChooserTitle}: {message.Title} | {message.Text} | {message.Url}");
+            return Task.FromResult(true);
+        }
+    }
+
+    /// <summary>Counts each HTTP request as outside work of the main thread that was current when it started.</summary>
+    sealed class HttpWatcher : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static readonly ConditionalWeakTable<object, MainThread> requests = new ConditionalWeakTable<object, MainThread>();
+        static IDisposable subscription;
+
+        public static void Start() => subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatcher());
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            var request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value);
+            if (request == null)
+                return;
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start" && MainThread.Current != null)
+            {
+                requests.AddOrUpdate(request, MainThread.Current);
+                MainThread.Current.BeginOutsideWork();
+            }
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop" && requests.TryGetValue(request, out var main))
+            {
+                requests.Remove(request);
+                main.EndOutsideWork();
+            }
+        }
+
+        public void OnCompleted() { }
+
+        public void OnError(Exception error) { }
+    }
+}
