@@ -47,6 +47,8 @@ namespace Device
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", store + "sns/");
             var dataFolder = keepData && lastDataFolder != null ? lastDataFolder : Directory.CreateTempSubdirectory("phone-").FullName;
             lastDataFolder = dataFolder;
+            // The app's storage, MyDocuments (HOME/Documents here; .NET answers "" while it is missing).
+            Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", dataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);

@@ -34,7 +34,9 @@ namespace Android.Headless
         {
             Current?.Stop();
             Current = new MainThread();
-            Current.thread.Start();
+            // A new process: the thread starts with nothing flowed from its starter (culture among it).
+            using (ExecutionContext.SuppressFlow())
+                Current.thread.Start();
             return Current;
         }
 
