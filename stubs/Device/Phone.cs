@@ -11,9 +11,11 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Android.Gms.Auth.Api.SignIn;
 using Android.Headless;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xamarin.PayPal.Android.CardIO.Payment;
 
 namespace Device
@@ -38,7 +40,7 @@ namespace Device
         /// URL), gives it a fresh data folder unless the last one is kept, starts it as a new process, launches
         /// MainActivity and waits until the main queue is idle.
         /// </summary>
-        public static Phone Boot(string storeBaseUrl, bool keepData = false)
+        public static Phone Boot(string storeBaseUrl, bool keepData = false, Action<string> firstScreen = null)
         {
             var store = storeBaseUrl.TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("STORE_WEBAPI", store + "api/");
@@ -67,6 +69,13 @@ namespace Device
             });
             Console.WriteLine($"[phone] booting {AndroidSystem.PackageName} (data in {dataFolder})");
             AndroidSystem.Launch();
+            // The first screen (the splash) is gone by the time the app is idle: hand it on as it shows.
+            for (var watch = Stopwatch.StartNew(); firstScreen != null && watch.Elapsed < TimeSpan.FromSeconds(30); Thread.Sleep(5))
+                if (main.Invoke(() => HeadlessPlatform.Root(HeadlessPlatform.App) != null))
+                {
+                    firstScreen(phone.Screen());
+                    break;
+                }
             phone.WaitIdle(TimeSpan.FromSeconds(60));
             return phone;
         }

@@ -5,7 +5,7 @@ using System.Linq;
 using Device;
 
 var store = args.SkipWhile(a => a != "--store").Skip(1).FirstOrDefault() ?? "http://127.0.0.1:5057/";
-var phone = Phone.Boot(store, keepData: args.Contains("--keep-data"));
+var phone = Phone.Boot(store, keepData: args.Contains("--keep-data"), firstScreen: Console.WriteLine);
 Console.WriteLine(phone.Screen());
 Console.WriteLine("commands: tap NAME-or-TEXT | type NAME TEXT | toggle NAME | pick NAME ITEM | back | menu | screen | wait |");
 Console.WriteLine("          push JSON | notifications | tap-notification N | scan NUMBER TYPE | quit");
