@@ -36,7 +36,7 @@ namespace Device
         public string DataFolder { get; }
 
         /// <summary>
-        /// Points the app at the store (STORE_WEBAPI, STORE_S3, STORE_GEOIP, AWS_ENDPOINT_URL_SNS under its base
+        /// Points the app at the store (STORE_WEBAPI, STORE_S3, STORE_GEOIP, AWS_ENDPOINT_URL_SNS, FACEBOOK_GRAPH, STORE_PAYPAL under its base
         /// URL), gives it a fresh data folder unless the last one is kept, starts it as a new process, launches
         /// MainActivity and waits until the main queue is idle.
         /// </summary>
@@ -47,6 +47,8 @@ namespace Device
             Environment.SetEnvironmentVariable("STORE_S3", store + "s3/");
             Environment.SetEnvironmentVariable("STORE_GEOIP", store + "geoip/json/");
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", store + "sns/");
+            Environment.SetEnvironmentVariable("STORE_PAYPAL", store + "paypal/v1/");
+            Environment.SetEnvironmentVariable("FACEBOOK_GRAPH", store + "graph/");
             var dataFolder = keepData && lastDataFolder != null ? lastDataFolder : Directory.CreateTempSubdirectory("phone-").FullName;
             lastDataFolder = dataFolder;
             // The app's storage, MyDocuments (HOME/Documents here; .NET answers "" while it is missing).

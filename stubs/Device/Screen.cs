@@ -79,6 +79,12 @@ namespace Device
                 text.Append(' ', 2 * depth).AppendLine(line + (Tappable(element) && !line.StartsWith("[tap]") ? " (tap)" : ""));
                 depth++;
             }
+            if (element is CarouselView carousel)
+            {
+                if (InView(carousel) is View item)
+                    Print(item, depth, text);
+                return;
+            }
             if (element is ListView list)
             {
                 var rows = HeadlessPlatform.Rows(list);
@@ -90,11 +96,26 @@ namespace Device
                 }
                 return;
             }
+            if (element is TableView table)
+            {
+                foreach (var toggle in table.Root.SelectMany(section => section).OfType<SwitchCell>())
+                    text.Append(' ', 2 * depth).AppendLine($"SwitchCell{Name(toggle)} \"{toggle.Text}\": {(toggle.On ? "on" : "off")}" + (toggle.IsEnabled ? "" : " (disabled)"));
+                return;
+            }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Print(child, depth, text);
         }
 
         static string Name(Element element) => string.IsNullOrEmpty(element.StyleId) ? "" : " " + element.StyleId;
+
+        /// <summary>A button, a list row, or a view with a tap gesture or inside one.</summary>
+        static bool AnswersTap(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is IButtonController || element is ListView || element is Cell || Tappable(element))
+                    return true;
+            return false;
+        }
 
         static bool Tappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
@@ -129,6 +150,13 @@ namespace Device
                     return $"WebView{name} \"{(web.Source is HtmlWebViewSource html ? Regex.Replace(html.Html ?? "", "<[^>]*>", " ").Trim() : (web.Source as UrlWebViewSource)?.Url)}\"";
                 case ListView list:
                     return $"ListView{name}";
+                case Xamarin.Forms.Maps.Map map:
+                    return $"Map{name} " + FormattableString.Invariant($"centre {map.VisibleRegion?.Center.Latitude}, {map.VisibleRegion?.Center.Longitude} radius {map.VisibleRegion?.Radius.Meters} m; pins: ")
+                        + string.Join("; ", map.Pins.Select(pin => FormattableString.Invariant($"{pin.Label} ({pin.Position.Latitude}, {pin.Position.Longitude})")));
+                case CarouselView carousel:
+                    return $"CarouselView{name} {carousel.Position + 1}/{carousel.ItemsSource?.Cast<object>().Count() ?? 0}";
+                case Stepper stepper:
+                    return $"Stepper{name}: {stepper.Value}";
                 default:
                     return null;
             }
@@ -138,7 +166,23 @@ namespace Device
             string.IsNullOrEmpty(text) ? $"({placeholder})" : password ? new string('*', text.Length) : $"\"{text}\"";
 
         static string Source(ImageSource source) =>
-            source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source == null ? "(none)" : "(" + source.GetType().Name + ")";
+            source is FileImageSource file ? file.File : source is UriImageSource uri ? uri.Uri?.ToString() : source == null ? "(none)" :
+            (source is StreamImageSource stream ? Resource(stream.Stream) : null) ?? "(" + source.GetType().Name + ")";
+
+        /// <summary>The resource name an embedded image (ImageSource.FromResource) reads, found in the closures of its stream.</summary>
+        static string Resource(Delegate call) =>
+            call?.Target?.GetType().GetFields().Select(f => f.GetValue(call.Target)).Select(v => v as string ?? Resource(v as Delegate)).FirstOrDefault(s => s != null);
+
+        /// <summary>The carousel's item in view, drawn from its template as the platform draws it.</summary>
+        static View InView(CarouselView carousel)
+        {
+            var item = carousel.ItemsSource?.Cast<object>().ElementAtOrDefault(carousel.Position);
+            if (item == null || carousel.ItemTemplate == null)
+                return null;
+            var view = (View)Xamarin.Forms.Internals.DataTemplateExtensions.SelectDataTemplate(carousel.ItemTemplate, item, carousel).CreateContent();
+            view.BindingContext = item;
+            return view;
+        }
 
         /// <summary>Everything shown on the page in front, in screen order, with list rows.</summary>
         static List<Shown> Everything(Page page)
@@ -149,6 +193,12 @@ namespace Device
                 if (element is VisualElement visual && !visual.IsVisible)
                     return;
                 all.Add(new Shown { Element = element, List = row?.List, Row = row?.Row ?? -1, Cell = row?.Cell });
+                if (element is CarouselView carousel)
+                {
+                    if (InView(carousel) is View item)
+                        Walk(item, row);
+                    return;
+                }
                 if (element is ListView list)
                 {
                     var rows = HeadlessPlatform.Rows(list);
@@ -159,6 +209,11 @@ namespace Device
                         if (rows[i] is ViewCell viewCell && viewCell.View != null)
                             Walk(viewCell.View, at);
                     }
+                    return;
+                }
+                if (element is TableView table)
+                {
+                    all.AddRange(table.Root.SelectMany(section => section).Select(cell => new Shown { Element = cell }));
                     return;
                 }
                 foreach (var child in ((IElementController)element).LogicalChildren)
@@ -173,6 +228,7 @@ namespace Device
         {
             Label label => label.Text ?? label.FormattedText?.ToString(),
             Button button => button.Text,
+            Image image => Source(image.Source),
             TextCell cell => cell.Text,
             _ => null,
         };
@@ -180,6 +236,9 @@ namespace Device
         static Shown Find(Page page, string nameOrText, Func<Element, bool> kind = null, Func<Element, string> alsoBy = null)
         {
             var all = Everything(page).Where(s => kind == null || kind(s.Element)).ToList();
+            // "NAME#N" is the Nth (from 1) of several shown alike.
+            if (Regex.Match(nameOrText, @"^(.+)#(\d+)$") is { Success: true } nth)
+                return all.Where(s => s.Element.StyleId == nth.Groups[1].Value || (TextOf(s.Element) ?? alsoBy?.Invoke(s.Element)) == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
             return all.FirstOrDefault(s => s.Element.StyleId == nameOrText)
                 ?? all.FirstOrDefault(s => (TextOf(s.Element) ?? alsoBy?.Invoke(s.Element)) == nameOrText)
                 ?? all.FirstOrDefault(s => string.Equals(TextOf(s.Element) ?? alsoBy?.Invoke(s.Element), nameOrText, StringComparison.OrdinalIgnoreCase));
@@ -199,7 +258,10 @@ namespace Device
 
         static InvalidOperationException NotShown(string what) => new InvalidOperationException($"nothing shown as \"{what}\"");
 
-        /// <summary>Taps a toolbar item, a tab, a button, a view with a tap gesture or a list row, by x:Name or text.</summary>
+        /// <summary>
+        /// Taps a toolbar item, a tab, a button, a view with a tap gesture or a list row, by x:Name or text (an image by
+        /// its source; "NAME#N" for the Nth of several alike).
+        /// </summary>
         public void Tap(string nameOrText) => OnScreen((app, page, chain) =>
         {
             var item = chain.SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == nameOrText || t.StyleId == nameOrText);
@@ -217,7 +279,8 @@ namespace Device
                     return 0;
                 }
             }
-            var shown = Find(page, nameOrText) ?? throw NotShown(nameOrText);
+            // Of several shown alike, the first that answers a tap.
+            var shown = Find(page, nameOrText, AnswersTap) ?? Find(page, nameOrText) ?? throw NotShown(nameOrText);
             if (shown.Element is IButtonController button && shown.Element is VisualElement control)
             {
                 if (!control.IsEnabled)
@@ -238,23 +301,30 @@ namespace Device
             return 0;
         });
 
-        /// <summary>Types the text into an Entry, Editor or SearchBar named by x:Name or placeholder.</summary>
+        /// <summary>
+        /// Types the text into an Entry, Editor or SearchBar named by x:Name or placeholder (one with neither by its
+        /// kind), or sets a Stepper to the number.
+        /// </summary>
         public void Type(string name, string text) => OnScreen((app, page, chain) =>
         {
-            var shown = Find(page, name, e => e is InputView || e is SearchBar, e => (e as Entry)?.Placeholder ?? (e as Editor)?.Placeholder ?? (e as SearchBar)?.Placeholder) ?? throw NotShown(name);
+            var shown = Find(page, name, e => e is InputView || e is SearchBar || e is Stepper, e => (e as Entry)?.Placeholder ?? (e as Editor)?.Placeholder ?? (e as SearchBar)?.Placeholder ?? e.GetType().Name) ?? throw NotShown(name);
             if (shown.Element is SearchBar search)
                 search.Text = text;
+            else if (shown.Element is Stepper stepper)
+                stepper.Value = double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
             else
                 ((InputView)shown.Element).Text = text;
             return 0;
         });
 
-        /// <summary>Flips a Switch or CheckBox named by x:Name.</summary>
+        /// <summary>Flips a Switch, SwitchCell or CheckBox named by x:Name, or by the label beside it.</summary>
         public void Toggle(string name) => OnScreen((app, page, chain) =>
         {
-            var shown = Find(page, name, e => e is Switch || e is CheckBox) ?? throw NotShown(name);
+            var shown = Find(page, name, e => e is Switch || e is SwitchCell || e is CheckBox, e => (e.Parent as Layout<View>)?.Children.OfType<Label>().FirstOrDefault()?.Text) ?? throw NotShown(name);
             if (shown.Element is Switch toggle)
                 toggle.IsToggled = !toggle.IsToggled;
+            else if (shown.Element is SwitchCell cell)
+                cell.On = cell.IsEnabled ? !cell.On : throw new InvalidOperationException($"\"{name}\" is disabled");
             else
                 ((CheckBox)shown.Element).IsChecked = !((CheckBox)shown.Element).IsChecked;
             return 0;

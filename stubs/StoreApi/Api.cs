@@ -81,7 +81,7 @@ static class Api
             var email = s.Decrypt(r.Q("email"));
             var password = s.Decrypt(r.Q("password"));
             if (s.Decrypt(r.Q("businessId")) != s.BusinessId || !Store.IsEmail(email) || string.IsNullOrEmpty(password)) return Req.Json(NotSignedIn);
-            if (s.UserByEmail(email) != null) return Req.Json(new { Email = email, IsAuthenticated = false, Exists = true });
+            if (s.UserByEmail(email) != null) return Req.Json(new { Email = email, IsAuthenticated = true, Exists = true });
             var u = NewAccount(s, email);
             u.UserName = s.Decrypt(r.Q("userName"));
             u.LastName = s.Decrypt(r.Q("lastName"));
@@ -561,7 +561,8 @@ static class Api
         });
 
         // ---- checkout (E52-E61)
-        // Cash orders are placed as PENDING; card and PayPal ones are PENDING too, awaiting their payment.
+        // Cash orders are placed as PENDING; card ones are PENDING too, awaiting their payment; PayPal ones await theirs
+        // as the cart still (the app has no call for a PayPal payment the user cancelled, and tries again).
         IResult Place(Req r, bool awaitingPayment, string method)
         {
             var o = s.Order(r.A(1));
@@ -574,7 +575,7 @@ static class Api
             if (!Store.IsAnonymous(r.A(3))) o.Email = r.A(3);
             o.Ip = r.A(4);
             o.ClientTotal = Store.Dec(r.A(5));
-            o.Status = "PENDING";
+            o.Status = method == "PAYPAL" ? "Cart" : "PENDING";
             o.AwaitingPayment = awaitingPayment;
             o.PaymentMethod = method;
             s.Touch(o);
@@ -636,11 +637,13 @@ static class Api
         {
             var o = Pending(r.A(0));
             if (o == null) return Req.Fail(404, "No pending payment");
-            if (string.IsNullOrEmpty(r.A(2))) return Req.Fail(402, "No PayPal payment");
+            // The payment PayPal approved (a test's own call makes one), paid by the payer the app read from PayPal.
+            if (!s.PayPalPayments.TryGetValue(r.A(2) ?? "", out var payer) || payer != r.A(3)) return Req.Fail(402, "No approved PayPal payment by that payer");
             if (!ReadData(o, r.A(5))) return Req.Fail(400, "Bad order data");
             var u = s.UserById(o.UserId);
             decimal rest = Math.Max(0, s.Totals(o).Total - Store.Dec(r.A(1))), wallet = 0;
             int points = 0;
+            if (u != null && r.A(6) != "WALLETISNOTCHECKED" && r.A(6) != u.WalletId) return Req.Fail(409, "Unknown wallet");
             if (u != null && r.A(6) != "WALLETISNOTCHECKED") wallet = Math.Min(u.WalletBalance, rest);
             if (u != null && r.A(7) == "True") points = Math.Min(u.Points, (int)Math.Ceiling((rest - wallet) / s.Seed.Points.Convertion));
             s.Spend(o, u, wallet, points);
@@ -648,6 +651,7 @@ static class Api
             o.Status = "PAID";
             o.AwaitingPayment = false;
             o.AuthCode = r.A(2);
+            s.PayPalPayments.Remove(r.A(2));
             o.Lng = r.A(4) ?? o.Lng;
             s.Touch(o);
             Confirm(o);

@@ -1,5 +1,5 @@
 // Stand-in of the store's web API: the outside services it hosts beside /api/ - the card gateway
-// (Business.POSUrl), geo-IP, AWS SNS (CreatePlatformEndpoint, query protocol) and the S3 files the seed names.
+// (Business.POSUrl), geo-IP, AWS SNS (CreatePlatformEndpoint, query protocol), Facebook's Graph API, PayPal's REST API and the S3 files the seed names.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -51,6 +51,38 @@ static class Outside
             return Results.Text("The next sale will be approved.", "text/plain");
         });
 
+        // PayPal's REST API (a billing stand-in, /paypal/v1/ for STORE_PAYPAL): client-credentials tokens, and the payments
+        // that a test's own call approved (POST paypal/test-payments answers the payment id the PayPal SDK is to report).
+        app.MapPost("/paypal/v1/oauth2/token", async (HttpContext ctx) =>
+        {
+            var basic = ctx.Request.Headers.Authorization.ToString();
+            string[] client;
+            try { client = Encoding.UTF8.GetString(Convert.FromBase64String(basic.StartsWith("Basic ") ? basic[6..] : "")).Split(':', 2); } catch (FormatException) { client = new string[0]; }
+            var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+            if (client.Length != 2 || client[0] == "" || client[1] == "" || form?["grant_type"].ToString() != "client_credentials")
+                return Results.Json(new { error = "invalid_client", error_description = "Client Authentication failed" }, statusCode: 401);
+            var token = "A21AA" + Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
+            lock (s) s.PayPalTokens.Add(token);
+            return Results.Json(new { scope = "https://api.paypal.com/v1/payments/.*", access_token = token, token_type = "Bearer", app_id = client[0], expires_in = 32400 });
+        });
+        app.MapGet("/paypal/v1/payments/payment/{id}", (HttpContext ctx, string id) =>
+        {
+            var bearer = ctx.Request.Headers.Authorization.ToString();
+            string payer;
+            lock (s)
+            {
+                if (!bearer.StartsWith("Bearer ") || !s.PayPalTokens.Contains(bearer[7..])) return Results.Json(new { error = "invalid_token" }, statusCode: 401);
+                if (!s.PayPalPayments.TryGetValue(id, out payer)) return Results.Json(new { name = "INVALID_RESOURCE_ID", message = "The requested resource ID was not found" }, statusCode: 404);
+            }
+            return Results.Json(new { id, intent = "order", state = "approved", payer = new { payment_method = "paypal", status = "VERIFIED", payer_info = new { payer_id = payer } } });
+        });
+        app.MapPost("/paypal/test-payments", () =>
+        {
+            string id = "PAYID-" + Convert.ToHexString(RandomNumberGenerator.GetBytes(12)), payer = Convert.ToHexString(RandomNumberGenerator.GetBytes(7));
+            lock (s) s.PayPalPayments[id] = payer;
+            return Results.Json(new { id, payer_id = payer });
+        });
+
         // Geo-IP: the caller's address looked up in the seed's table of ranges.
         app.MapGet("/geoip/json/", (HttpContext ctx) =>
         {
@@ -96,6 +128,26 @@ static class Outside
             await ctx.Response.WriteAsync("<?xml version=\"1.0\"?>\n" + xml);
         };
         app.MapPost("/sns/", sns);
+
+        // Facebook's Graph API (a sign-in stand-in, /graph/ for FACEBOOK_GRAPH): only a test user that a test's own call
+        // makes (POST graph/test-users?email=&first_name=&last_name=) has an access token; me and oauth/access_token_info answer for it.
+        app.MapPost("/graph/test-users", (HttpContext ctx) =>
+        {
+            var q = ctx.Request.Query;
+            var token = "EAA" + Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
+            lock (s) s.FacebookTokens[token] = (q["email"], q["first_name"], q["last_name"]);
+            return Results.Json(new { access_token = token, email = q["email"].ToString() });
+        });
+        IResult FacebookUser(HttpContext ctx, Func<string, (string Email, string First, string Last), object> answer)
+        {
+            string token = ctx.Request.Query["access_token"];
+            (string, string, string) user;
+            lock (s) if (!s.FacebookTokens.TryGetValue(token ?? "", out user))
+                return Results.Json(new { error = new { message = "Invalid OAuth access token.", type = "OAuthException", code = 190 } }, statusCode: 400);
+            return Results.Json(answer(token, user));
+        }
+        app.MapGet("/graph/me", (HttpContext ctx) => FacebookUser(ctx, (token, u) => new { email = u.Email, first_name = u.First, last_name = u.Last }));
+        app.MapGet("/graph/oauth/access_token_info", (HttpContext ctx) => FacebookUser(ctx, (token, u) => new { access_token = token, token_type = "bearer", expires_in = 5184000 }));
 
         // S3: the files the seed names, as placeholder bytes (a 1x1 PNG for images, a tiny PDF for guides).
         app.MapGet("/s3/{**key}", (string key) =>

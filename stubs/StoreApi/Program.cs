@@ -2,6 +2,7 @@
 // --port N, STORE_PORT or 5057) or in-process (StoreServer.Start), bound to 127.0.0.1, state fresh from seed.json.
 using System.Net;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -10,14 +11,22 @@ namespace StoreApi;
 public sealed class StoreServer : IDisposable
 {
     readonly WebApplication app;
+    readonly Store store;
 
     public string BaseUrl { get; }
 
-    StoreServer(WebApplication app, string baseUrl) { this.app = app; BaseUrl = baseUrl; }
+    StoreServer(WebApplication app, string baseUrl, Store store) { this.app = app; BaseUrl = baseUrl; this.store = store; }
 
-    public static StoreServer Start(int port = 0) => Start(port, null);
+    /// <summary>Test hook: the notification tokens the app saved (Notification/SaveToken): device id, user and token.</summary>
+    public List<(string DeviceId, string UserId, string DeviceToken)> SavedTokens()
+    {
+        lock (store) return store.DeviceTokens.Select(t => (t.Key, t.Value.UserId, t.Value.DeviceToken)).ToList();
+    }
 
-    static StoreServer Start(int port, Action<string> log)
+    /// <summary>A store on the port (0: a free one); seed, where a test gives it, changes the seed first (e.g. a shorter token lifetime).</summary>
+    public static StoreServer Start(int port = 0, Action<JsonNode> seed = null) => Start(port, null, seed);
+
+    static StoreServer Start(int port, Action<string> log, Action<JsonNode> seed)
     {
         var dir = Path.GetDirectoryName(typeof(StoreServer).Assembly.Location);
         var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = dir, Args = Array.Empty<string>() });
@@ -26,7 +35,7 @@ public sealed class StoreServer : IDisposable
         builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
         builder.Services.Configure<HostOptions>(o => o.ShutdownTimeout = TimeSpan.FromSeconds(2));
         var app = builder.Build();
-        var store = new Store(Path.Combine(dir, "seed.json"));
+        var store = new Store(Path.Combine(dir, "seed.json"), seed);
         if (log != null) store.Log = log;
         string baseUrl = null;
         Func<string> baseOf = () => baseUrl;
@@ -50,7 +59,7 @@ public sealed class StoreServer : IDisposable
         app.StartAsync().GetAwaiter().GetResult();
         var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
         baseUrl = $"http://127.0.0.1:{new Uri(address).Port}/";
-        return new StoreServer(app, baseUrl);
+        return new StoreServer(app, baseUrl, store);
     }
 
     public void Dispose()
@@ -64,7 +73,7 @@ public sealed class StoreServer : IDisposable
         int i = Array.IndexOf(args, "--port");
         int port = i >= 0 && i + 1 < args.Length ? int.Parse(args[i + 1])
             : int.TryParse(Environment.GetEnvironmentVariable("STORE_PORT"), out var p) ? p : 5057;
-        using var server = Start(port, Console.WriteLine);
+        using var server = Start(port, Console.WriteLine, null);
         Console.WriteLine($"StoreApi listening on {server.BaseUrl} (web API {server.BaseUrl}api/); Ctrl+C stops it.");
         server.app.WaitForShutdown();
     }

@@ -69,7 +69,7 @@ class Seed
 {
     public JsonObject Business;
     public List<string> Languages = new();
-    public int TokenLifetimeMinutes = 120;
+    public double TokenLifetimeMinutes = 120;
     public List<Catalog> Catalogs = new();
     public List<Product> Products = new();
     public List<GiftCard> GiftCards = new();
@@ -81,13 +81,14 @@ class Seed
     public PointsSetting Points;
     public List<RedeemCode> RedeemCodes = new();
     public List<Account> Users = new();
+    public List<Order> Orders = new();
     public List<GeoRange> GeoIp = new();
 }
 class Line { public string Id, Code; public int Qty; public Dictionary<string, int> Detail; public decimal Unit, UnitDiscount, UnitTax; public DateTime Created, LastModified; }
 class GiftLine { public string Id, GiftCardId; public decimal Amount; public DateTime Created, LastModified; }
 class Order
 {
-    // Status: "Cart" while it is the open cart, then PENDING, PAID or CANCELLED (resource keys of the app).
+    // Status: "Cart" while it is the open cart, then PENDING, PAID, SHIPPED, DELIVERED or CANCELLED (resource keys of the app).
     public string OrderId, Status = "Cart", Kind = "CART", UserId, Email, CartCookie, CouponId, Ip, PaymentMethod, AuthCode, Lng = "es";
     public decimal ShippingAmount, OnlineAmount, WalletUsed, ClientTotal;
     public int PointsUsed;
@@ -120,15 +121,25 @@ class Store
     public readonly List<Sale> Sales = new();
     public readonly List<(string ProductCode, string From, string Question)> Questions = new();
     public bool ApproveNext;
+    public readonly Dictionary<string, (string Email, string First, string Last)> FacebookTokens = new();
+    public readonly HashSet<string> PayPalTokens = new();
+    public readonly Dictionary<string, string> PayPalPayments = new();
     public Action<string> Log = _ => { };
     int counter = 1000;
 
-    public Store(string seedPath)
+    public Store(string seedPath, Action<JsonNode> edit = null)
     {
         var text = File.ReadAllText(seedPath);
+        if (edit != null)
+        {
+            var seed = JsonNode.Parse(text, null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
+            edit(seed);
+            text = seed.ToJsonString();
+        }
         Seed = JsonSerializer.Deserialize<Seed>(text, Json);
         BusinessId = (string)Seed.Business["BusinessId"];
         foreach (var p in Seed.Products) Products[p.ProductCode] = p;
+        Orders.AddRange(Seed.Orders);
         foreach (var u in Seed.Users)
         {
             SetPassword(u, u.Password);

@@ -19,12 +19,35 @@ namespace ECommerce.Tests
         }
 
         [Fact]
-        public void WhenTheStoreDoesNotAnswerTheRetryPanelShows()
+        public void WhenTheStoreDoesNotAnswerTheRetryPanelShowsAndRetryRunsTheStartAgain()
         {
             string url;
-            using (var store = StoreServer.Start()) url = store.BaseUrl;
+            using (var gone = StoreServer.Start()) url = gone.BaseUrl;
             var phone = Phone.Boot(url);
             Assert.DoesNotContain("btn_Login", phone.WaitFor("btn_Retry"));
+            using var store = StoreServer.Start(new System.Uri(url).Port);
+            phone.Tap("btn_Retry");
+            Assert.DoesNotContain("btn_Retry", phone.WaitFor("btn_Login"));
+        }
+
+        [Fact]
+        public void WhenTheBusinessHasNoMobileStoreServiceNotAvailableShows()
+        {
+            using var store = StoreServer.Start(seed: s => s["Business"]["Services"]["MobileStoreApplication"] = false);
+            var phone = Phone.Boot(store.BaseUrl);
+            Assert.DoesNotContain("btn_Login", phone.WaitFor("Service not available"));
+        }
+
+        [Fact]
+        public void WithAStoredSessionTheNextStartGoesHome()
+        {
+            using var store = StoreServer.Start();
+            var guest = Phone.Boot(store.BaseUrl);
+            guest.WaitFor("btn_Login");
+            guest.Tap("btn_WithoutAuth");
+            var phone = Phone.Boot(store.BaseUrl, keepData: true);
+            Assert.DoesNotContain("btn_Login", phone.WaitFor("tabs: *Inicio*"));
+            Assert.Empty(phone.Crashes);
         }
     }
 }

@@ -183,7 +183,7 @@ namespace ECommerce
 			//ClientId Envairoment variables
 			AppSettings.PayPalEnvironment = PayPal.Forms.Abstractions.Enum.PayPalEnvironment.Sandbox;
 
-			AppSettings.PayPalApi = AppSettings.PayPalEnvironment == PayPal.Forms.Abstractions.Enum.PayPalEnvironment.Production ? "https://api.paypal.com/v1/" : "https://api.sandbox.paypal.com/v1/";
+			AppSettings.PayPalApi = Environment.GetEnvironmentVariable("STORE_PAYPAL") ?? (AppSettings.PayPalEnvironment == PayPal.Forms.Abstractions.Enum.PayPalEnvironment.Production ? "https://api.paypal.com/v1/" : "https://api.sandbox.paypal.com/v1/");
 			AppSettings.PayPalClientId = "YOUR_PAYPAL_CLIENT_ID";
 			AppSettings.PayPalSecretCode = "YOUR_PAYPAL_SECRET";
 

@@ -228,7 +228,7 @@ namespace Renberen
 
         public static ECommerce.Model.FacebookUser GetUserInfoFacebook(string accessToken)
         {
-            return JsonConvert.DeserializeObject<ECommerce.Model.FacebookUser>(getResponse("https://graph.facebook.com/me?fields=email,first_name,last_name&access_token=" + Uri.EscapeDataString(accessToken)));
+            return JsonConvert.DeserializeObject<ECommerce.Model.FacebookUser>(getResponse((Environment.GetEnvironmentVariable("FACEBOOK_GRAPH") ?? "https://graph.facebook.com/") + "me?fields=email,first_name,last_name&access_token=" + Uri.EscapeDataString(accessToken)));
         }
 
         public static ECommerce.Model.InfoGoogleUser GetUserInfoGoogle(string accessToken)

@@ -16,6 +16,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class HeadlessPlatform
     {
         static readonly ConditionalWeakTable<Application, ModalNavigation> modals = new ConditionalWeakTable<Application, ModalNavigation>();
+        static readonly ConditionalWeakTable<ContentPage, ContentPage> watched = new ConditionalWeakTable<ContentPage, ContentPage>();
         static readonly ConcurrentQueue<string> answers = new ConcurrentQueue<string>();
         static readonly object subscriber = new object();
         static MainThread started;
@@ -134,6 +135,12 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (element is Page && !(element is ContentPage))
                 return;
+            // Views added to the page later get their renderers as they are added, as on Android.
+            if (element is ContentPage page && !watched.TryGetValue(page, out _))
+            {
+                watched.Add(page, page);
+                page.DescendantAdded += (sender, e) => Attach(e.Element);
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);
             if (element is ListView list)
@@ -186,7 +193,10 @@ namespace Xamarin.Forms.Platform.Android
             public Task PushModalAsync(Page page, bool animated)
             {
                 Stack.Add(page);
-                return Task.CompletedTask;
+                // As on Android, the push completes once the modal is shown (the pages under it have disappeared).
+                var presented = new TaskCompletionSource<bool>();
+                started.Post(() => { Frame(); presented.SetResult(true); });
+                return presented.Task;
             }
 
             public Task<Page> PopModalAsync() => PopModalAsync(true);

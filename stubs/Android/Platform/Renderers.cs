@@ -49,6 +49,8 @@ namespace Xamarin.Forms.Platform.Android
             var type = Registrar.Registered.GetHandlerTypeForObject(element);
             if (type == null && element is TabbedPage)
                 type = typeof(TabbedPageRenderer);
+            if (type == null && element is ScrollView)
+                type = typeof(ScrollViewRenderer);
             if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
                 return;
             var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, (Context)Forms.Context);
@@ -169,5 +171,26 @@ namespace Xamarin.Forms.Platform.Android
         public TabbedPageRenderer(Context context) : base(context) { bar = new BottomNavigationView(context); }
 
         public override global::Android.Views.View View => bar;
+    }
+
+    /// <summary>A scroll view scrolls at once where ScrollToAsync asks, and reports the scroll finished.</summary>
+    class ScrollViewRenderer : VisualElementRenderer<ScrollView>
+    {
+        public ScrollViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ScrollView> e)
+        {
+            if (e.OldElement != null)
+                e.OldElement.ScrollToRequested -= ScrollTo;
+            if (e.NewElement != null)
+                e.NewElement.ScrollToRequested += ScrollTo;
+        }
+
+        void ScrollTo(object sender, ScrollToRequestedEventArgs e)
+        {
+            var position = e.Mode == ScrollToMode.Element ? Element.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+            ((IScrollViewController)Element).SetScrolledPosition(position.X, position.Y);
+            ((IScrollViewController)Element).SendScrollFinished();
+        }
     }
 }

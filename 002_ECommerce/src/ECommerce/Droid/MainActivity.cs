@@ -46,10 +46,11 @@ namespace ECommerce.Droid
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            if (requestCode == CardScanRequest && data?.HasExtra(CardIOActivity.ExtraScanResult) == true)
+            if (requestCode == CardScanRequest)
             {
+                // A cancelled scan leaves no card, so the page keeps what its fields hold.
                 InfoShareHelper.Instance = InfoShareHelper.Instance ?? new InfoShareHelper();
-                InfoShareHelper.Instance.CardInfo = data.GetParcelableExtra(CardIOActivity.ExtraScanResult).JavaCast<CreditCard>();
+                InfoShareHelper.Instance.CardInfo = data?.GetParcelableExtra(CardIOActivity.ExtraScanResult)?.JavaCast<CreditCard>();
             }
             else if (requestCode == GoogleSignInRequest)
             {

@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using Renberen.Entidades;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -8,7 +7,8 @@ namespace ECommerce.Droid
 {
     /// <summary>
     /// Opened by a tapped push notification with the extras CommandId (the notification type) and Value.
-    /// A running app shows the page they name inside its detail; otherwise the app starts with them.
+    /// An app whose activity is still open shows the page they name inside its detail; otherwise the app starts
+    /// with them.
     /// </summary>
     [Activity(Label = "ECommerce")]
     public class NotificationsActivity : FormsAppCompatActivity
@@ -19,7 +19,7 @@ namespace ECommerce.Droid
             var commandId = Intent.GetStringExtra("CommandId");
             var value = Intent.GetStringExtra("Value");
             var detail = (Xamarin.Forms.Application.Current?.MainPage as MasterDetailPage)?.Detail as NavigationPage;
-            if (AppSettings.InitializedApp && detail != null)
+            if (detail != null && !((Activity)Forms.Context).IsFinishing)
             {
                 Finish();
                 await Renberen.Function.LoadNavigationOfNotify(commandId, value, detail);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ECommerce.Extensions;
 using Renberen.Entidades;
 using Xamarin.Forms;
@@ -38,7 +39,8 @@ namespace ECommerce.Variants
                 }
 
                 // The copy is what gets bound, so later clears leave listVariants intact.
-                variant = new List<ProductCustomFieldsVariantVM>(listVariants);
+                // It holds the variants whose value contains the searched text, ignoring case.
+                variant = listVariants.Where(x => x.CustomValue.ToLower().Contains(value.ToLower())).ToList();
 
                 lv_Variants.ItemTemplate = new DataTemplate(itemTemplate);
 
@@ -96,7 +98,8 @@ namespace ECommerce.Variants
             var bind = img.BindingContext as ProductCustomFieldsVariantVM;
             // An empty link shows the embedded noimage.png. Otherwise the link is taken as
             // relative to UrlS3, so "a.jpg" becomes UrlS3 followed by "a.jpg".
-            if (!string.IsNullOrEmpty(bind.ResourceLink))
+            // A row the search filters out is unbound (null context) and gets noimage.png too.
+            if (!string.IsNullOrEmpty(bind?.ResourceLink))
             {
                 img.Source = AppSettings.UrlS3 + bind.ResourceLink;
             }

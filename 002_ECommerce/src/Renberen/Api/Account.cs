@@ -251,7 +251,7 @@ namespace Renberen.Api
 		{
             try
             {
-                Dictionary<string, string> facebookReturn = JsonConvert.DeserializeObject<Dictionary<string, string>>(Function.getResponse("https://graph.facebook.com/oauth/access_token_info?access_token=" + accessToken));
+                Dictionary<string, string> facebookReturn = JsonConvert.DeserializeObject<Dictionary<string, string>>(Function.getResponse((Environment.GetEnvironmentVariable("FACEBOOK_GRAPH") ?? "https://graph.facebook.com/") + "oauth/access_token_info?access_token=" + accessToken));
 
                 if (facebookReturn != null)
                 {

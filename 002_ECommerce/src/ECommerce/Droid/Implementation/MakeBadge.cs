@@ -1,6 +1,7 @@
 using System.Linq;
 using ECommerce.Droid.Implementation;
 using ECommerce.IServices;
+using ECommerce.View.HomeTabbed;
 using Google.Android.Material.BottomNavigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -9,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 namespace ECommerce.Droid.Implementation
 {
     /// <summary>
-    /// Badges on the bottom tab bar of the tabbed page the app shows (in the detail's navigation stack).
+    /// Badges on the bottom tab bar of the home tabs (the last in the detail's navigation stack; the product pages' tabs have no cart).
     /// </summary>
     public class MakeBadge : IMakeBadge
     {
@@ -31,8 +32,8 @@ namespace ECommerce.Droid.Implementation
         static BottomNavigationView TabBar()
         {
             var page = Application.Current?.MainPage;
-            while (page != null && !(page is TabbedPage))
-                page = page is FlyoutPage flyout ? flyout.Detail : (page as NavigationPage)?.Navigation.NavigationStack.OfType<TabbedPage>().LastOrDefault();
+            while (page != null && !(page is HomeTabbedPage))
+                page = page is FlyoutPage flyout ? flyout.Detail : (page as NavigationPage)?.Navigation.NavigationStack.OfType<HomeTabbedPage>().LastOrDefault();
             return Platform.GetRenderer(page)?.View as BottomNavigationView;
         }
     }

@@ -98,8 +98,15 @@ namespace ECommerce.Droid.PushNotificationsImplementation
                 serverRequest.Token = registrationId;
                 serverRequest.PlatformApplicationArn = "YOUR_SNS_PLATFORM_APPLICATION_ARN";
 
-                var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
-                AppSettings.SNSToken = serverResponse.EndpointArn;
+                // An SNS that cannot be reached leaves SNSToken unset rather than ending the app.
+                try
+                {
+                    var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
+                    AppSettings.SNSToken = serverResponse.EndpointArn;
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -319,7 +326,7 @@ namespace ECommerce.Droid.PushNotificationsImplementation
                         // When IsS3 is true, the image path is relative and is prefixed with
                         // AppSettings.UrlS3.
                         builder.SetStyle(new AndroidX.Core.App.NotificationCompat.BigPictureStyle()
-                            .BigPicture(GetImage(notification.IsS3 ? AppSettings.UrlS3 + "/" + notification.UrlImage : notification.UrlImage)));
+                            .BigPicture(GetImage(notification.IsS3 ? AppSettings.UrlS3 + notification.UrlImage : notification.UrlImage)));
                     }
 
                     // The fixed id 1001 means each new notification replaces the previous one
@@ -331,8 +338,8 @@ namespace ECommerce.Droid.PushNotificationsImplementation
 
         /// <summary>
         /// The user is resolved in this order: the in-memory user when it has an email, then the
-        /// first stored UserLogin, then "ANONIMO". Returns null when no settings row exists for
-        /// that id.
+        /// first stored UserLogin (its email when not authenticated, as Function.getUserId), then
+        /// "ANONIMO". Returns null when no settings row exists for that id.
         /// </summary>
         public UserSettings GetUserSettings()
         {
@@ -354,7 +361,7 @@ namespace ECommerce.Droid.PushNotificationsImplementation
                     }
                     else
                     {
-                        userId = user.Id;
+                        userId = user.IsAuthenticated ? user.Id : user.Email;
                     }
                 }
 

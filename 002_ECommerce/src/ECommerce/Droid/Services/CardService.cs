@@ -39,11 +39,12 @@ namespace ECommerce.Droid.Services
         }
 
         /// <summary>
-        /// Returns an empty string when no card was scanned or its brand is none of the six listed.
+        /// Returns null when no card was scanned or its brand is none of the six listed, so callers keep
+        /// their own choice.
         /// </summary>
         public string GetCardType()
         {
-            string cardTypeString = string.Empty;
+            string cardTypeString = null;
 
             // Comparing the nullable result with true makes a missing Instance, CardInfo or
             // CardType count as no match.

@@ -118,7 +118,7 @@ namespace ECommerce.View.AddressBook
             btn_Add.IsEnabled = false;
             if (validate())
             {
-                Function.showLoading(true, "pleaseAwait");
+                Function.showLoading(true, "pleaseWait");
 
                 formData.Add("AddressId", AddressId);
                 formData.Add("UserName", txt_name.Text);
@@ -299,9 +299,7 @@ namespace ECommerce.View.AddressBook
             }
             else if (!Function.validateEmail(txt_Email.Text))
             {
-                // The text passed here is the key itself and is not looked up in the resources
-                // like the other messages.
-                DisplayAlert(AppResources.Extensions.Resources.GetString("warning"), "invalidEmail", "Ok");
+                DisplayAlert(AppResources.Extensions.Resources.GetString("warning"), AppResources.Extensions.Resources.GetString("invalidEmail"), "Ok");
                 return false;
             }
             else if (string.IsNullOrEmpty(txt_name.Text?.Trim()))

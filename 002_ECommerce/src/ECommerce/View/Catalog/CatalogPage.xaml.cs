@@ -810,10 +810,11 @@ namespace ECommerce.View.Catalog
         /// <summary>
         /// Taps are ignored while main_Content is fading, which covers the 600 ms fade-out and 600
         /// ms fade-in in GetProducs. This stops repeated taps from stacking page changes.
+        /// Next on the last page and Previous on the first do nothing.
         /// </summary>
         async void Next_Tapped(object sender, EventArgs e)
         {
-            if (!main_Content.AnimationIsRunning("FadeTo"))
+            if (!main_Content.AnimationIsRunning("FadeTo") && CurrentPage < categories.TotalPages)
             {
                 GeneralViews.Animation(sender as CachedImage, 200);
                 CurrentPage++;
@@ -827,7 +828,7 @@ namespace ECommerce.View.Catalog
 
         async void Previous_Tapped(object sender, EventArgs e)
         {
-            if (!main_Content.AnimationIsRunning("FadeTo"))
+            if (!main_Content.AnimationIsRunning("FadeTo") && CurrentPage > 1)
             {
                 GeneralViews.Animation(sender as CachedImage, 200);
                 CurrentPage--;

@@ -16,7 +16,8 @@ namespace ECommerce.View.GiftCard
         PaginationGiftCard paginationGiftCard;
         /// <summary>
         /// While this is true, OnAppearing and refresh skip loading, so appearing again after a
-        /// pager action does not rebuild the list.
+        /// pager action does not rebuild the list. Reset on every appearance, so only that one
+        /// appearance is skipped.
         /// </summary>
         bool inModal;
         List<GiftCardVM> listGiftCard;
@@ -45,6 +46,7 @@ namespace ECommerce.View.GiftCard
             {
                 await loadGiftCardItems();
             }
+            inModal = false;
         }
         private void Icon_refresh_Clicked(object sender, EventArgs e)
         {

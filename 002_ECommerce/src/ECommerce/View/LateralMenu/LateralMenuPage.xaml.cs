@@ -191,7 +191,7 @@ namespace ECommerce.View.LateralMenu
                     else
                     {
                         bool IsConfirmed = await DisplayAlert(AppResources.Extensions.Resources.GetString("login"),
-                                                              $"{AppResources.Extensions.Resources.GetString("needLoginGoTo")} '{AppResources.Extensions.Resources.GetString("myOrders")}'",
+                                                              $"{AppResources.Extensions.Resources.GetString("needLoginGoTo")} '{AppResources.Extensions.Resources.GetString("myAccount")}'",
                                               AppResources.Extensions.Resources.GetString("login"), AppResources.Extensions.Resources.GetString("cancel"));
                         AppSettings.IsPopModal = true;
                         if (IsConfirmed)
@@ -313,6 +313,10 @@ namespace ECommerce.View.LateralMenu
             if (AppSettings.User.IsAuthenticated && AppSettings.User.IsAuthenticated)
             {
                 items.Add(new Tuple<string, string, ItemTypes>("Bar_Order.png", StringExtension.GetResource("myOrders"), ItemTypes.MYORDERS));
+            }
+            if (AppSettings.EnableOnlinePayment)
+            {
+                items.Add(new Tuple<string, string, ItemTypes>("Bar_OnlinePayment.png", StringExtension.GetResource("onlinePayment"), ItemTypes.ONLINEPAYMENT));
             }
 
             items.Add(new Tuple<string, string, ItemTypes>("Bar_Settings.png", StringExtension.GetResource("settings"), ItemTypes.SETTINGS));

@@ -92,6 +92,8 @@ namespace ECommerce.View.Offers
 
         private void Icon_refresh_Clicked(object sender, EventArgs e)
         {
+            // A refresh always reloads, even right after a pagination action.
+            InOtherPage = false;
             this.OnAppearing();
         }
 

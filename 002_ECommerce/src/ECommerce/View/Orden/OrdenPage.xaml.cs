@@ -71,8 +71,12 @@ namespace ECommerce.View.Orden
 
     private void lvOrders_ItemSelected(object sender, SelectedItemChangedEventArgs e)
     {
-      // A deselection gives null here, and loadDetail then does nothing.
+      // The selection is cleared so the same order can be chosen again; that deselection gives
+      // null here and is ignored.
+      if (e.SelectedItem == null)
+        return;
       OrderSelected = e.SelectedItem as OrderVM;
+      lvOrders.SelectedItem = null;
       Currentpage = 1;
       PreviousPage = 0;
       loadPage();

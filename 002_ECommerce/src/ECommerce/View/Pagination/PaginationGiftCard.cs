@@ -372,6 +372,7 @@ namespace ECommerce.View.Pagination
             StackLayout sl_btns = new StackLayout();
             Button btn_addtoCart = new Button();
             Button btn_seeMore = new Button();
+            Button btn_share = new Button();
             sl_btns.HorizontalOptions = LayoutOptions.FillAndExpand;
             sl_btns.VerticalOptions = LayoutOptions.Start;
             sl_btns.Orientation = StackOrientation.Horizontal;
@@ -390,8 +391,15 @@ namespace ECommerce.View.Pagination
             // string.
             btn_seeMore.BindingContext = context.GiftCard.GiftCardId;
             btn_seeMore.BackgroundColor = Color.Transparent;
+            btn_share.Text = AppResources.Extensions.Resources.GetString("share");
+            btn_share.TextColor = Color.FromHex("#525252");
+            btn_share.BackgroundColor = Color.Transparent;
+            btn_share.Clicked += share_Tapped;
+            // share_Tapped reads the card from the button.
+            btn_share.BindingContext = context.GiftCard;
             sl_btns.Children.Add(btn_addtoCart);
             sl_btns.Children.Add(btn_seeMore);
+            sl_btns.Children.Add(btn_share);
 
             return sl_btns;
         }

@@ -43,6 +43,15 @@ namespace ECommerce.View.Pagination
         public event ChangePageTapped ChangePageEvent;
         public delegate void Sorted();
         public event Sorted SortedEvent;
+        /// <summary>
+        /// With a subscriber, a card's add-to-cart button and heart hand their work to the page:
+        /// the button or heart, the layout holding it (showing a spinner until the page puts it
+        /// back) and the item or product. Without one, the pager does the work itself.
+        /// </summary>
+        public delegate void AddToCartTapped(object sender, object parent, ItemCart item);
+        public event AddToCartTapped AddToCartEvent;
+        public delegate void WishListTapped(object sender, object content, ProductVM product);
+        public event WishListTapped WishListTappedEvent;
         StackLayout sl_paginationUp;
         StackLayout contentIndicator;
         StackLayout sl_paginationItems;
@@ -249,7 +258,7 @@ namespace ECommerce.View.Pagination
             wishList.HorizontalOptions = LayoutOptions.End;
             wishList.VerticalOptions = LayoutOptions.Start;
 
-            return wishList;
+            return new StackLayout { HorizontalOptions = LayoutOptions.End, Children = { wishList } };
         }
 
         /// <summary>
@@ -328,7 +337,7 @@ namespace ECommerce.View.Pagination
             btn_share.TextColor = Color.FromHex("#525252");
             btn_share.BackgroundColor = Color.Transparent;
             btn_share.Clicked += share_Tapped;
-            sl_btns.Children.Add(btn_addtoCart);
+            sl_btns.Children.Add(new StackLayout { Children = { btn_addtoCart } });
             sl_btns.Children.Add(btn_share);
 
             if (product.CustomFields != null && product.CustomFields.Count > 0)
@@ -367,6 +376,14 @@ namespace ECommerce.View.Pagination
         {
             var btn_addToCart = sender as Button;
             var product = btn_addToCart.BindingContext as ProductVM;
+            if (AddToCartEvent != null)
+            {
+                var parent = btn_addToCart.Parent as StackLayout;
+                parent.Children.Clear();
+                GeneralViews.CreateIndicator(parent);
+                AddToCartEvent(btn_addToCart, parent, new ItemCart { Product = product, Quantity = 1 });
+                return;
+            }
             btn_addToCart.IsEnabled = false;
             GeneralViews.Animation(btn_addToCart);
             Renberen.Function.showLoading(true, "addingToCart");
@@ -388,6 +405,14 @@ namespace ECommerce.View.Pagination
         {
             var image = sender as CachedImage;
             var product = image.BindingContext as ProductVM;
+            if (WishListTappedEvent != null)
+            {
+                var content = image.Parent as StackLayout;
+                content.Children.Clear();
+                GeneralViews.CreateIndicator(content);
+                WishListTappedEvent(image, content, product);
+                return;
+            }
             GeneralViews.Animation(image);
             Renberen.Function.showLoading(true, "addingToWishList");
             var wish = await Renberen.Api.WishList.InsertWish(product.ProductCode);

@@ -95,6 +95,7 @@ namespace ECommerce.View.ProductCombos
                 // seller question.
                 btn_recommendProduct.IsVisible = AppSettings.User.IsAuthenticated;
                 txt_EmailUser.IsVisible = !AppSettings.User.IsAuthenticated;
+                if (AppSettings.User.IsAuthenticated) { txt_EmailUser.Text = AppSettings.User.Email; }
 
                 combo = await Renberen.Api.ProductCombos.GetProductCombo(ComboCode);
                 if (combo != null)
@@ -156,7 +157,7 @@ namespace ECommerce.View.ProductCombos
                             DownsampleToViewSize = true,
                             HeightRequest = 100,
                             Aspect = Aspect.AspectFit,
-                            Source = string.IsNullOrEmpty(variant.ComboResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + "/" + variant.ComboResourceLink,
+                            Source = string.IsNullOrEmpty(variant.ComboResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + variant.ComboResourceLink,
                             LoadingPlaceholder = "picture.png"
                         };
                         var image = resourceImage;
@@ -200,7 +201,7 @@ namespace ECommerce.View.ProductCombos
 
         private async void btn_addToCar_Clicked(object sender, EventArgs e)
         {
-            Function.showLoading(true, "showLoading", true);
+            Function.showLoading(true, "loading", true);
             var inserted = new Tuple<bool, string>(false, string.Empty);
             Dictionary<string, int> combos = new Dictionary<string, int>();
 
@@ -299,7 +300,7 @@ namespace ECommerce.View.ProductCombos
         {
             GeneralViews.Animation(sender as Button, 100);
             var result = await Renberen.Api.WishList.InsertWish(ComboCode);
-            Function.showLoading(true, "plaseWait", true);
+            Function.showLoading(true, "pleaseWait", true);
             if (result.Item1)
             {
                 Function.showSuccess(result.Item2, false);
@@ -503,7 +504,7 @@ namespace ECommerce.View.ProductCombos
         private async Task searchProduct()
         {
             list_ViewAutoComplete.IsVisible = false;
-            Function.showLoading(true, "plaseWait", true);
+            Function.showLoading(true, "pleaseWait", true);
             var products = await ProductsApi.searchProducts(txt_search.Text, 1);
             // Same three-parent NavigationPage assumption as the cart button.
             var navigation = Parent.Parent.Parent as NavigationPage;

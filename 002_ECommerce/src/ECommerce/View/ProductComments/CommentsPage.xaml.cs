@@ -75,7 +75,8 @@ namespace ECommerce.View.ProductComments
                     if (product != null)
                     {
                         list_comments = product.Comments;
-                        CreatePaginationLayout();
+                        sl_Comments_Up.Children.Clear();
+                        sl_Comments_Up.Children.Add(CreatePaginationLayout());
                         ConfigRating();
                         ShowComments(currentApge);
                     }
@@ -177,7 +178,7 @@ namespace ECommerce.View.ProductComments
                 bool resp = await Renberen.Api.Comment.createComment(txt_Nombre.Text, txt_Resume.Text, txt_commment.Text,
                                                              product.ProductCode, rating.Rating);
                 busy_comments.IsRunning = false;
-                busy_comments.IsVisible = true;
+                busy_comments.IsVisible = false;
                 Function.showLoading(false, "", true);
                 // Only the three text fields are cleared; the chosen score stays.
                 if (resp)
@@ -224,6 +225,17 @@ namespace ECommerce.View.ProductComments
                     // Groups by index divided by five, so 12 comments make pages of 5, 5 and 2,
                     // and indexes 10 and 11 land on page 2.
                     pagination = list_comments.Select((x, index) => new { x, index }).GroupBy(x => x.index / 5).Select(x => x.Select(y => y.x).ToList()).ToList();
+                    // One tappable page number per page; a tap shows that page.
+                    sl.Orientation = StackOrientation.Horizontal;
+                    for (int i = 0; i < pagination.Count; i++)
+                    {
+                        int page = i;
+                        var lbl_page = new Label { Text = (i + 1).ToString(), Padding = new Thickness(10, 5) };
+                        var tap = new TapGestureRecognizer();
+                        tap.Tapped += (sender, e) => { currentApge = page; ShowComments(page); };
+                        lbl_page.GestureRecognizers.Add(tap);
+                        sl.Children.Add(lbl_page);
+                    }
                 }
                 catch (Exception)
                 {

@@ -392,7 +392,7 @@ namespace ECommerce.View.ProductDescription
         private async Task searchProduct()
         {
             list_ViewAutoComplete.IsVisible = false;
-            Function.showLoading(true, "plaseWait");
+            Function.showLoading(true, "pleaseWait");
             var products = await ProductsApi.searchProducts(txt_search.Text, 1);
             NavigationPage nav = Parent.Parent.Parent as NavigationPage;
             if (products != null)
@@ -788,6 +788,9 @@ namespace ECommerce.View.ProductDescription
             image.VerticalOptions = LayoutOptions.Center;
             image.Aspect = Aspect.AspectFit;
             image.LoadingPlaceholder = "picture.png";
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += productImage_Tapped;
+            image.GestureRecognizers.Add(tap);
             image.BindingContextChanged += (object sender, EventArgs e) =>
             {
                 var imag = sender as FFImageLoading.Forms.CachedImage;

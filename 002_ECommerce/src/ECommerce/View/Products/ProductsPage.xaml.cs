@@ -88,9 +88,8 @@ namespace ECommerce.View.Products
         {
             base.OnAppearing();
 
-            // The list is rebuilt only while inModal is false. The shown code sets it true on
-            // sort, share or variants and never clears it, so later appearances and searches keep
-            // the current page.
+            // The list is rebuilt only while inModal is false. Sort, share or variants set it true
+            // and only a search clears it, so later appearances keep the current page.
             if (!inModal)
             {
                 pagination = new PaginationProducts(Nav, 1);
@@ -98,6 +97,8 @@ namespace ECommerce.View.Products
                 pagination.SortedEvent += SortTapped;
                 pagination.ChangePageEvent += changepage;
                 pagination.SharedTappedEvent += sharedTapped;
+                pagination.AddToCartEvent += addToCartEvent;
+                pagination.WishListTappedEvent += wishListTapped;
 
 
                 // An empty or null list shows the empty notice instead of the pager.
@@ -154,8 +155,9 @@ namespace ECommerce.View.Products
             if (products != null && products.Count > 0)
             {
                 listProducts = products;
-                // This is called directly to redraw with the search results. It is subject to the
-                // same inModal guard.
+                // This is called directly to redraw with the search results, past the inModal
+                // guard.
+                inModal = false;
                 OnAppearing();
             }
 

@@ -94,6 +94,9 @@ namespace ECommerce.View.Settings
             if (DependencyService.Get<IDevice>().AllowNotifications())
             {
                 //Revisamos si me aceptado las notificaciones..
+                // With no saved settings, the defaults (every notice on) are stored first, so the
+                // switch handlers have a record to update.
+                if (db.GetUserSettings() == null) SaveSettings();
                 userSettings = db.GetUserSettings();
 
                 // With no saved settings, every notice switch starts on.

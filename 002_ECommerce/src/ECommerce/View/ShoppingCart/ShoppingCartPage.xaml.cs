@@ -76,7 +76,7 @@ namespace ECommerce.View.ShoppingCart
                 sl_ContentCart.IsVisible = true;
                 checkoutFunctions.populateproduct(details, product_Content);
                 addLineButtons();
-                showTotals();
+                showTotals(details);
             }
             else
             {
@@ -130,15 +130,16 @@ namespace ECommerce.View.ShoppingCart
         /// Shipping is not included: it is worked out at checkout, once the destination is
         /// known.
         /// </summary>
-        private void showTotals()
+        private void showTotals(List<OrderDetailVM> details)
         {
             string symbol = AppSettings.Business.MainCurrencySymbol;
             lbl_SubTotal.Text = $"{AppResources.Extensions.Resources.GetString("subTotal")} : {symbol} {order.SubTotal:0.00}";
             lbl_Discount.Text = $"{AppResources.Extensions.Resources.GetString("discount")} : {symbol} {order.DiscountAmount + order.ShippingDiscount:0.00}";
             lbl_Tax.Text = $"{AppResources.Extensions.Resources.GetString("tax")} : {symbol} {order.TaxAmount:0.00}";
             lbl_Total.Text = $"{AppResources.Extensions.Resources.GetString("total")} : {symbol} {order.SubTotal - (order.DiscountAmount + order.ShippingDiscount) + order.TaxAmount:0.00}";
-            // The order's discount comes from its coupon, so only then is there one to remove.
-            btn_RemoveCoupon.IsVisible = order.DiscountAmount > 0;
+            // The order's discount also holds the lines' own offers: only a discount beyond them
+            // comes from a coupon, and only then is there one to remove.
+            btn_RemoveCoupon.IsVisible = order.DiscountAmount + order.ShippingDiscount > details.Sum(x => x.UnitDiscountAmount * (x.Quantity ?? 0));
         }
 
         private async void btn_Less_Clicked(object sender, EventArgs e)

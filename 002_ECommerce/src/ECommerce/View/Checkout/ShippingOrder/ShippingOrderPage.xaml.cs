@@ -151,6 +151,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
 
         void stBack_Tapped(object sender, EventArgs e)
         {
+            IsBack = true;
             if (Currentpage >= 0)
             {
                 // On the first page Back leaves the checkout step instead of moving between pages.
@@ -158,7 +159,6 @@ namespace ECommerce.View.Checkout.ShippingOrder
                 {
                     if (validate(Currentpage))
                     {
-                        IsBack = true;
                         PreviousPage = Currentpage;
                         Currentpage--;
                         loadPage();
@@ -171,12 +171,12 @@ namespace ECommerce.View.Checkout.ShippingOrder
 
         void stNext_Tapped(object sender, EventArgs e)
         {
+            IsBack = false;
             // Next does nothing on the last page; the order is sent from its own button there.
             if (Currentpage < contentGroup.Children.Count - 1)
             {
                 if (validate(Currentpage))
                 {
-                    IsBack = false;
                     PreviousPage = Currentpage;
                     Currentpage++;
                     loadPage();

@@ -308,9 +308,9 @@ namespace ECommerce.View.Checkout.ShippingPayment
                             dataOrder.Remove("TypeCard");
                             dataOrder.Remove("ExpMont");
                             dataOrder.Remove("Expyear");
-                            dataOrder.Remove("RemoveressBankUser");
+                            dataOrder.Remove("AddressBankUser");
                             addLogs(StringExtension.GetResource("sendingMailChangingOrderStatus"), 70, Color.DarkGray);
-                            bool hw2 = await Renberen.Api.Checkout.convertOrderWallet(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, order.ShippingAmount);
+                            bool hw2 = await Renberen.Api.Checkout.convertOrderWallet(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, Shipping);
                             if (hw2)
                             {
                                 addLogs(StringExtension.GetResource("orderShipped"), 100, Color.DarkGray);
