@@ -165,7 +165,7 @@ namespace ECommerce.Tests
             phone.Tap("Productos más vistos");
             phone.WaitFor("Pastel tres leches");
             phone.Tap("Pastel tres leches");
-            phone.WaitFor("Agregar al carrito");
+            phone.WaitFor("lbl_InStock \"Disponible\"");
             var web = (WebViewCustomRenderer)Rendered<CustomWebView>(phone).Single();
             Assert.Equal(20, web.Control.ContentHeight);
             Assert.Equal(20, web.Element.HeightRequest);
