@@ -23,6 +23,7 @@ namespace Device
     public sealed partial class Phone
     {
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+        static readonly TimeSpan LoadingPatience = TimeSpan.FromSeconds(5);
         static string lastDataFolder;
         readonly MainThread main;
 
@@ -121,16 +122,30 @@ namespace Device
         }
 
         /// <summary>Waits until the main queue has been quiet for a moment with no request or service in flight.</summary>
-        public bool WaitIdle(TimeSpan? timeout = null) => main.WaitIdle(Quiet, timeout ?? TimeSpan.FromSeconds(30));
+        public bool WaitIdle(TimeSpan? timeout = null)
+        {
+            // As a user waits for the screen to settle: the app quiet and no loading dialog up (one the app leaves
+            // up is given a few seconds).
+            var limit = timeout ?? TimeSpan.FromSeconds(30);
+            var watch = Stopwatch.StartNew();
+            var idle = main.WaitIdle(Quiet, limit);
+            while (idle && dialogs.Loading != null && watch.Elapsed < limit && watch.Elapsed < LoadingPatience)
+            {
+                Thread.Sleep(20);
+                idle = main.WaitIdle(Quiet, limit - watch.Elapsed);
+            }
+            return idle;
+        }
 
-        /// <summary>Waits until the screen shows the text; the screen then, else a TimeoutException holding it.</summary>
+        /// <summary>Waits until the screen shows the text and settles; the screen then, else a TimeoutException holding it.</summary>
         public string WaitFor(string text, TimeSpan? timeout = null)
         {
             var watch = Stopwatch.StartNew();
             while (true)
             {
                 var screen = Screen();
-                if (screen.Contains(text))
+                // Seen: the screen is answered once it has settled, if it still shows the text.
+                if (screen.Contains(text) && WaitIdle() && (screen = Screen()).Contains(text))
                     return screen;
                 if (watch.Elapsed > (timeout ?? TimeSpan.FromSeconds(30)))
                     throw new TimeoutException($"\"{text}\" not on the screen:\n{screen}");

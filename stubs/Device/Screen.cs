@@ -24,7 +24,7 @@ namespace Device
         }
 
         /// <summary>The screen as text: the page in front with its title, toolbar, tabs and views.</summary>
-        public string Screen() => main.Invoke(() =>
+        public string Screen() => main.Look(() =>
         {
             var text = new StringBuilder();
             var app = HeadlessPlatform.App;
@@ -246,6 +246,7 @@ namespace Device
 
         T OnScreen<T>(Func<Application, Page, List<Page>, T> touch)
         {
+            WaitIdle();
             var result = main.Invoke(() =>
             {
                 var app = HeadlessPlatform.App ?? throw new InvalidOperationException("no app in front");

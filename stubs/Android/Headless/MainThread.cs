@@ -11,7 +11,7 @@ namespace Android.Headless
 {
     public sealed class MainThread : SynchronizationContext
     {
-        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly BlockingCollection<(Action action, bool look)> queue = new BlockingCollection<(Action, bool)>();
         readonly HashSet<Timer> timers = new HashSet<Timer>();
         readonly Thread thread;
         int outside;
@@ -47,7 +47,7 @@ namespace Android.Headless
             Touch();
             try
             {
-                queue.Add(action);
+                queue.Add((action, false));
             }
             catch (InvalidOperationException)
             {
@@ -60,6 +60,27 @@ namespace Android.Headless
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return 0; });
 
         public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>Runs the function on the main thread and waits for its result, without counting as the app's activity (a look at the screen).</summary>
+        public T Look<T>(Func<T> func)
+        {
+            if (IsCurrentThread)
+                return func();
+            var result = new TaskCompletionSource<T>();
+            try
+            {
+                queue.Add((() =>
+                {
+                    try { result.SetResult(func()); }
+                    catch (Exception e) { result.SetException(e); }
+                }, true));
+            }
+            catch (InvalidOperationException)
+            {
+                return default;
+            }
+            return result.Task.GetAwaiter().GetResult();
+        }
 
         /// <summary>Runs the function on the main thread and waits for its result.</summary>
         public T Invoke<T>(Func<T> func)
@@ -128,7 +149,7 @@ namespace Android.Headless
         void Loop()
         {
             SetSynchronizationContext(this);
-            foreach (var action in queue.GetConsumingEnumerable())
+            foreach (var (action, look) in queue.GetConsumingEnumerable())
             {
                 running = true;
                 try { action(); }
@@ -139,7 +160,8 @@ namespace Android.Headless
                     catch (Exception e) { AndroidSystem.Crash(e); }
                 }
                 running = false;
-                Touch();
+                if (!look)
+                    Touch();
             }
         }
     }
