@@ -339,6 +339,29 @@ namespace ECommerce.Tests
         }
 
         [Fact]
+        public void AGuestWhoClosedTheLoginIsLoggedOutByTheThirdDeclineAndCanEnterAgain()
+        {
+            using var store = StoreServer.Start();
+            var phone = Start(store, guest: true);
+            phone.Menu();
+            TapShown(phone, "Iniciar sesión");
+            phone.WaitFor("(modal)");
+            phone.Back();
+            OnlinePayment(phone, "Marzo", DateTime.Now.Year + 2, "80");
+            for (int i = 1; i <= 3; i++)
+            {
+                phone.Tap("btn_sendOrder");
+                Shown(phone, "[alert] Error: DECLINE", i);
+            }
+            Assert.Contains("btn_WithoutAuth", phone.WaitFor("btn_Login"));
+            phone.Type("txt_userName", "cliente@tortador.example");
+            phone.Type("txt_pass", "Dulce2024");
+            phone.Tap("btn_Login");
+            phone.WaitFor(Home);
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
         public void OnlinePaymentTakesACardExpiringThisMonthAndPaysWhenGeoIpDoesNotAnswer()
         {
             using var store = StoreServer.Start(seed: s => s["GeoIp"] = new JsonArray());

@@ -226,6 +226,7 @@ namespace ECommerce.View.LateralMenu
 
                         // Replacing MainPage throws away this menu and the whole detail stack, so
                         // nothing from the signed-in session stays reachable by going back.
+                        AppSettings.IsPopModal = false;
                         Application.Current.MainPage = new AccountTabbed();
                     }
                     else

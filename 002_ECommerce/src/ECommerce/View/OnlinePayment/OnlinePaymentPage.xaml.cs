@@ -137,6 +137,7 @@ namespace ECommerce.View.OnlinePayment
                                 {
                                     db.destroySession();
                                     db.DestroyFailedTransactionLog();
+                                    AppSettings.IsPopModal = false;
                                     Application.Current.MainPage = new AccountTabbed();
                                 }
                                 badResponse = true;

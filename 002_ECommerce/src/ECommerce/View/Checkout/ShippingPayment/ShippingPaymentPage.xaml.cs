@@ -289,6 +289,7 @@ namespace ECommerce.View.Checkout.ShippingPayment
                                     {
                                         db.destroySession();
                                         db.DestroyFailedTransactionLog();
+                                        AppSettings.IsPopModal = false;
                                         Application.Current.MainPage = new AccountTabbed();
                                     }
                                     badResponse = true;
