@@ -1,7 +1,8 @@
 // Stands in for AndroidX.Core.App (NotificationCompat), card.io (Xamarin.PayPal.Android.CardIO) and Google
 // sign-in (Android.Gms.Auth.Api.SignIn). card.io's scan activity is a camera: it answers with the card the
 // phone holds up (a test's own call or the phone's scan command) and is cancelled when there is none.
-// Google's sign-in activity answers cancelled unless a test's own call has set an account on the phone.
+// Google's sign-in activity answers cancelled unless a test's own call has set an account on the phone; the
+// account's id token is an unsigned JWT that the store stand-in's tokeninfo route reads.
 using System;
 using Android.App;
 using Android.Content;
@@ -172,7 +173,12 @@ namespace Android.Gms.Auth.Api.SignIn
         public string Email { get; }
         public string DisplayName { get; }
         public string Id { get; } = Guid.NewGuid().ToString("N");
-        public string IdToken { get; } = Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
+        // A JWT like Google's, unsigned: its claims are the account's e-mail and name, for an hour.
+        public string IdToken => Part("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Part($"{{\"email\":\"{Escape(Email)}\",\"name\":\"{Escape(DisplayName)}\",\"exp\":{DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds()}}}") + ".";
+
+        static string Part(string json) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        static string Escape(string text) => text.Replace("\\", "\\\\").Replace("\"", "\\\"");
     }
 
     public class GoogleSignInResult : Java.Lang.Object

@@ -37,7 +37,7 @@ namespace Device
         public string DataFolder { get; }
 
         /// <summary>
-        /// Points the app at the store (STORE_WEBAPI, STORE_S3, STORE_GEOIP, AWS_ENDPOINT_URL_SNS, FACEBOOK_GRAPH, STORE_PAYPAL under its base
+        /// Points the app at the store (STORE_WEBAPI, STORE_S3, STORE_GEOIP, AWS_ENDPOINT_URL_SNS, FACEBOOK_GRAPH, GOOGLE_OAUTH2, STORE_PAYPAL under its base
         /// URL), gives it a fresh data folder unless the last one is kept, starts it as a new process, launches
         /// MainActivity and waits until the main queue is idle.
         /// </summary>
@@ -50,6 +50,7 @@ namespace Device
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", store + "sns/");
             Environment.SetEnvironmentVariable("STORE_PAYPAL", store + "paypal/v1/");
             Environment.SetEnvironmentVariable("FACEBOOK_GRAPH", store + "graph/");
+            Environment.SetEnvironmentVariable("GOOGLE_OAUTH2", store + "google/");
             var dataFolder = keepData && lastDataFolder != null ? lastDataFolder : Directory.CreateTempSubdirectory("phone-").FullName;
             lastDataFolder = dataFolder;
             // The app's storage, MyDocuments (HOME/Documents here; .NET answers "" while it is missing).

@@ -1,5 +1,5 @@
 // Stand-in of the store's web API: the outside services it hosts beside /api/ - the card gateway
-// (Business.POSUrl), geo-IP, AWS SNS (CreatePlatformEndpoint, query protocol), Facebook's Graph API, PayPal's REST API and the S3 files the seed names.
+// (Business.POSUrl), geo-IP, AWS SNS (CreatePlatformEndpoint, query protocol), Facebook's Graph API, Google's tokeninfo, PayPal's REST API and the S3 files the seed names.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -148,6 +148,19 @@ static class Outside
         }
         app.MapGet("/graph/me", (HttpContext ctx) => FacebookUser(ctx, (token, u) => new { email = u.Email, first_name = u.First, last_name = u.Last }));
         app.MapGet("/graph/oauth/access_token_info", (HttpContext ctx) => FacebookUser(ctx, (token, u) => new { access_token = token, token_type = "bearer", expires_in = 5184000 }));
+
+        // Google's tokeninfo (a sign-in stand-in, /google/ for GOOGLE_OAUTH2): answers the claims of an id token that has not
+        // expired (the Google sign-in stand-in's tokens are unsigned JWTs).
+        app.MapGet("/google/tokeninfo", (HttpContext ctx) =>
+        {
+            try
+            {
+                var claims = System.Text.Json.Nodes.JsonNode.Parse(WebEncoders.Base64UrlDecode(ctx.Request.Query["id_token"].ToString().Split('.')[1]));
+                if ((long)claims["exp"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds()) return Results.Json(claims);
+            }
+            catch (Exception) { }
+            return Results.Json(new { error = "invalid_token", error_description = "Invalid Value" }, statusCode: 400);
+        });
 
         // S3: the files the seed names, as placeholder bytes (a 1x1 PNG for images, a tiny PDF for guides).
         app.MapGet("/s3/{**key}", (string key) =>

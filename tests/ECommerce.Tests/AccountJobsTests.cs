@@ -157,6 +157,10 @@ namespace ECommerce.Tests
             phone.SetGoogleAccount("marta@example.com", "Marta Ruiz");
             phone.Tap("Google");
             Assert.Contains("marta@example.com", Menu(phone));
+            // The stored Google session: the next start reads the name from the id token and goes home.
+            phone = Phone.Boot(store.BaseUrl, keepData: true);
+            Assert.Contains("marta@example.com", Menu(phone));
+            Assert.Equal("Marta Ruiz", phone.Run(() => AppSettings.User.UserName));
         }
 
         [Fact]

@@ -233,8 +233,8 @@ namespace Renberen
 
         public static ECommerce.Model.InfoGoogleUser GetUserInfoGoogle(string accessToken)
         {
-            JObject person = JObject.Parse(getResponse("https://people.googleapis.com/v1/people/me?personFields=names&access_token=" + Uri.EscapeDataString(accessToken)));
-            return new ECommerce.Model.InfoGoogleUser { DisplayName = (string)person["names"]?.FirstOrDefault()?["displayName"] };
+            JObject claims = JObject.Parse(getResponse((Environment.GetEnvironmentVariable("GOOGLE_OAUTH2") ?? "https://oauth2.googleapis.com/") + "tokeninfo?id_token=" + Uri.EscapeDataString(accessToken)));
+            return new ECommerce.Model.InfoGoogleUser { DisplayName = (string)claims["name"] };
         }
 
         /// <summary>
