@@ -223,7 +223,9 @@ namespace ECommerce.Tests
             Turn(phone, Next);
             phone.Tap(Sort);
             phone.Tap("Precio: de menor a mayor");
-            var sorted = phone.WaitFor("Flan de caramelo");
+            // Page 2 (with "Cupcake de vainilla") shows again for a moment before the sorted first page.
+            string sorted = null;
+            SpinWait.SpinUntil(() => (sorted = phone.Screen()).Contains("Flan de caramelo") && !sorted.Contains("Cupcake de vainilla"), 30000);
             Assert.True(sorted.IndexOf("Flan de caramelo") < sorted.IndexOf("Queque de naranja"));
             Assert.Empty(phone.Crashes);
         }

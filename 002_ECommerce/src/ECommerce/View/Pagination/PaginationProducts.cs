@@ -340,7 +340,8 @@ namespace ECommerce.View.Pagination
             sl_btns.Children.Add(new StackLayout { Children = { btn_addtoCart } });
             sl_btns.Children.Add(btn_share);
 
-            if (product.CustomFields != null && product.CustomFields.Count > 0)
+            // Only a page that shows the variants (subscribes VariantsTappedEvent) gets the button.
+            if (product.CustomFields != null && product.CustomFields.Count > 0 && VariantsTappedEvent != null)
             {
                 Button btn_variants = new Button();
                 btn_variants.Text = AppResources.Extensions.Resources.GetString("variants");
