@@ -144,7 +144,7 @@ namespace Xamarin.Forms
         public override double ScalingFactor => 3;
     }
 
-    /// <summary>Signals animations every 16 ms from the main thread while any run.</summary>
+    /// <summary>Signals animations every 16 ms from the main thread while any run; a running animation keeps the app busy.</summary>
     class HeadlessTicker : Ticker
     {
         readonly MainThread main;
@@ -153,16 +153,25 @@ namespace Xamarin.Forms
 
         public HeadlessTicker(MainThread main) { this.main = main; }
 
-        protected override void EnableTimer() => timer = timer ?? new Timer(_ =>
+        protected override void EnableTimer()
         {
-            if (Interlocked.Exchange(ref pending, 1) == 0)
-                main.Post(() => { pending = 0; SendSignals(); });
-        }, null, 16, 16);
+            if (timer != null)
+                return;
+            main.BeginOutsideWork();
+            timer = new Timer(_ =>
+            {
+                if (Interlocked.Exchange(ref pending, 1) == 0)
+                    main.Post(() => { pending = 0; SendSignals(); });
+            }, null, 16, 16);
+        }
 
         protected override void DisableTimer()
         {
-            timer?.Dispose();
+            if (timer == null)
+                return;
+            timer.Dispose();
             timer = null;
+            main.EndOutsideWork();
         }
     }
 
