@@ -52,6 +52,17 @@ static class Api
         bool Approved(Order o, string response, string authcode) =>
             response == "1" && !string.IsNullOrEmpty(authcode) && s.Sales.Any(x => x.Approved && x.OrderId == o.OrderId && x.AuthCode == authcode);
         void Confirm(Order o) { if (Store.IsEmail(o.Email)) s.Mail(o.Email, $"Pedido {o.OrderId}: {o.Status}", $"Total {s.Totals(o).Total:0.00}"); }
+        // A paid order: its stock taken, in the language the app sent (if any), and confirmed by mail.
+        IResult Paid(Order o, string lng)
+        {
+            s.TakeStock(o, true);
+            o.Status = "PAID";
+            o.AwaitingPayment = false;
+            o.Lng = lng ?? o.Lng;
+            s.Touch(o);
+            Confirm(o);
+            return Req.Ok();
+        }
 
         // ---- keys, accounts, sessions (E1-E8)
         On("POST", "App/Hash/getHash", r => Req.Json(s.PublicKeyXml));
@@ -623,14 +634,8 @@ static class Api
             if (!Approved(o, r.A(4), r.A(8))) return Req.Fail(402, "The payment was not approved");
             if (!ReadData(o, r.A(1))) return Req.Fail(400, "Bad order data");
             if (!s.SpendWalletAndPoints(o, false)) return Req.Fail(409, "Bad wallet or points");
-            s.TakeStock(o, true);
-            o.Status = "PAID";
-            o.AwaitingPayment = false;
             o.AuthCode = r.A(8);
-            o.Lng = r.A(9) ?? o.Lng;
-            s.Touch(o);
-            Confirm(o);
-            return Req.Ok();
+            return Paid(o, r.A(9));
         });
 
         On("POST", "Paypal/ConvertToOrder", r =>
@@ -647,15 +652,9 @@ static class Api
             if (u != null && r.A(6) != "WALLETISNOTCHECKED") wallet = Math.Min(u.WalletBalance, rest);
             if (u != null && r.A(7) == "True") points = Math.Min(u.Points, (int)Math.Ceiling((rest - wallet) / s.Seed.Points.Convertion));
             s.Spend(o, u, wallet, points);
-            s.TakeStock(o, true);
-            o.Status = "PAID";
-            o.AwaitingPayment = false;
             o.AuthCode = r.A(2);
             s.PayPalPayments.Remove(r.A(2));
-            o.Lng = r.A(4) ?? o.Lng;
-            s.Touch(o);
-            Confirm(o);
-            return Req.Ok();
+            return Paid(o, r.A(4));
         });
 
         On("POST", "ConvertOrderWallet", r =>
@@ -667,15 +666,9 @@ static class Api
             var shipping = o.ShippingAmount;
             o.ShippingAmount = Store.Dec(r.A(4));
             if (!s.SpendWalletAndPoints(o, true)) { o.ShippingAmount = shipping; return Req.Fail(409, "Wallet and points do not cover the order"); }
-            s.TakeStock(o, true);
-            o.Status = "PAID";
-            o.AwaitingPayment = false;
             o.PaymentMethod = "WALLET";
             o.Ip = r.A(3);
-            o.Lng = r.A(6) ?? o.Lng;
-            s.Touch(o);
-            Confirm(o);
-            return Req.Ok();
+            return Paid(o, r.A(6));
         });
 
         // A declined card sends the order back to be the cart (unless another cart was opened meanwhile).
