@@ -9,27 +9,19 @@ using Renberen.Storage;
 using StoreApi;
 using Xamarin.Auth.Presenters;
 using Xunit;
+using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
     // The account jobs on the login tabs and the menu, as a user runs them on the phone against the store stand-in.
     public class AccountJobsTests
     {
-        const string Home = "tabs: *Inicio*";
-
         // The app started on a new phone, on the login tabs.
         static Phone Start(StoreServer store)
         {
             var phone = Phone.Boot(store.BaseUrl);
             phone.WaitFor("btn_Login");
             return phone;
-        }
-
-        static void LogIn(Phone phone, string password = "Dulce2024")
-        {
-            phone.Type("txt_userName", "cliente@tortador.example");
-            phone.Type("txt_pass", password);
-            phone.Tap("btn_Login");
         }
 
         // The last alert, dialog or error the phone showed.

@@ -3,6 +3,7 @@ using Android.Headless;
 using Device;
 using StoreApi;
 using Xunit;
+using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
@@ -10,28 +11,6 @@ namespace ECommerce.Tests
     // phone against the store stand-in.
     public class AccountPagesJobsTests
     {
-        const string Home = "tabs: *Inicio*";
-
-        static Phone SignedIn(StoreServer store, string password = "Dulce2024")
-        {
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Type("txt_userName", "cliente@tortador.example");
-            phone.Type("txt_pass", password);
-            phone.Tap("btn_Login");
-            phone.WaitFor(Home);
-            return phone;
-        }
-
-        static Phone Guest(StoreServer store)
-        {
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_WithoutAuth");
-            phone.Tap("btn_WithoutAuth");
-            phone.WaitFor(Home);
-            return phone;
-        }
-
         static string Open(Phone phone, string menuItem, string shows)
         {
             phone.Menu();
@@ -46,7 +25,7 @@ namespace ECommerce.Tests
         public void MyOrdersListsNewestFirstShowsAnOrderAgainAfterBackOpensALineAndRefreshes()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             var list = Open(phone, "Mis pedidos", "TD0901");
             Assert.Matches("TD0902\"\\s+Label \"21/6/2024\"\\s+Label \"Enviado\"[\\s\\S]*TD0903[\\s\\S]*\"Cancelado\"[\\s\\S]*TD0901[\\s\\S]*\"Entregado\"", list);
             phone.Tap("TD0902");
@@ -73,7 +52,7 @@ namespace ECommerce.Tests
         public void MyAccountRefusesAWrongPasswordSavesNameAndPasswordAndLeadsToTheOtherPages()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             Open(phone, "Mi cuenta", "txt_Name");
             phone.Type("txt_Name", "Anita");
             phone.Type("txt_SurName", "López Ruiz");
@@ -96,7 +75,7 @@ namespace ECommerce.Tests
             phone.WaitFor("Tarjeta de cumpleaños");
             Assert.Empty(phone.Crashes);
 
-            phone = SignedIn(store, "Nueva2025");
+            phone = Start(store, password: "Nueva2025");
             var account = Open(phone, "Mi cuenta", "txt_Name");
             Assert.Contains("Entry txt_Name: \"Anita\"", account);
             Assert.Contains("Entry txt_SurName: \"López Ruiz\"", account);
@@ -107,7 +86,7 @@ namespace ECommerce.Tests
         public void MyAccountAsksForTheNameAndTwoMatchingNewPasswords()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             Open(phone, "Mi cuenta", "txt_Name");
             var opened = phone.Log.Count;
             phone.Type("txt_Name", " ");
@@ -126,7 +105,7 @@ namespace ECommerce.Tests
         public void TheAddressBookChecksTheEmailAddsEditsAndDeletes()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             Open(phone, "Mi cuenta", "txt_Name");
             phone.Tap("Libreta de direcciones");
             phone.WaitFor("Carretera a Masaya km 5");
@@ -158,7 +137,7 @@ namespace ECommerce.Tests
         public void ReferralsShowTheStoresProgrammeAndRefresh()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             Open(phone, "Mi cuenta", "txt_Name");
             phone.Tap("Referir a un amigo");
             var screen = phone.WaitFor("Recibe un descuento");
@@ -173,7 +152,7 @@ namespace ECommerce.Tests
         public void SettingsKeepTheSwitchesAndTheLanguagePickerRestartsTheAppInEnglish()
         {
             using var store = StoreServer.Start();
-            var phone = SignedIn(store);
+            var phone = Start(store);
             var settings = Open(phone, "Configuración", "SwitchCell");
             Assert.Contains("SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on\n", settings);
             phone.Toggle("switchCell_Discounts");
@@ -191,7 +170,7 @@ namespace ECommerce.Tests
         public void AGuestCannotSwitchOrderStatusNoticesAndAPhoneThatForbidsNoticesShowsTheWarning()
         {
             using var store = StoreServer.Start();
-            var phone = Guest(store);
+            var phone = Start(store, guest: true);
             var settings = Open(phone, "Configuración", "SwitchCell");
             Assert.Contains("SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on (disabled)", settings);
             phone.Back();
@@ -205,7 +184,7 @@ namespace ECommerce.Tests
         public void ContactUsShowsTheStoreOpensItsAddressesAndCentresTheMapOnIt()
         {
             using var store = StoreServer.Start();
-            var phone = Guest(store);
+            var phone = Start(store, guest: true);
             var screen = Open(phone, "Contáctenos", "map_Business");
             Assert.Contains($"Image img_Business {store.BaseUrl}s3/TortaDor/logo.png", screen);
             Assert.Contains("Label lbl_BusinessName \"Torta d'Or Pastelería\"", screen);

@@ -14,31 +14,13 @@ using Plugin.GoogleAnalytics;
 using Renberen.Entidades;
 using StoreApi;
 using Xunit;
+using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
     // The cart, wish list, checkout, payment and gift-card jobs, as a user runs them on the phone against the store stand-in.
     public class CheckoutJobsTests
     {
-        const string Home = "tabs: *Inicio*";
-
-        // The app on a new phone, signed in as the seeded customer (or as a guest), on the home tabs.
-        static Phone Start(StoreServer store, bool guest = false)
-        {
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            if (guest)
-                phone.Tap("btn_WithoutAuth");
-            else
-            {
-                phone.Type("txt_userName", "cliente@tortador.example");
-                phone.Type("txt_pass", "Dulce2024");
-                phone.Tap("btn_Login");
-            }
-            phone.WaitFor(Home);
-            return phone;
-        }
-
         // The offer's product page from the offers tab, its "add to cart", and back on the tabs.
         static void AddOffer(Phone phone, string product)
         {
@@ -57,18 +39,22 @@ namespace ECommerce.Tests
             return phone.WaitFor("lbl_Total");
         }
 
-        // From the cart to the payment method's first step, with the saved address picked.
-        static void Checkout(Phone phone, string method, string address = "Ana López")
+        // The offer into the cart, and from the cart through the payment method's first step, with the saved address picked.
+        static void Checkout(Phone phone, string product, string method, string address = "Ana López")
         {
+            AddOffer(phone, product);
             Cart(phone);
             phone.Tap("Continuar con el pago");
             TapShown(phone, method);
             TapShown(phone, address);
             phone.Type("txt_identification", "0011203850001A");
+            phone.Tap("stNext");
         }
 
-        static void CardStep(Phone phone)
+        // The card step filled in with the scanned card; its screen as filled, then on to the summary.
+        static string CardStep(Phone phone)
         {
+            phone.WaitFor("Sw_DirectionCard");
             phone.HoldCard("4111111111111111", "Visa");
             phone.Tap("Escanear tarjeta");
             phone.Pick("picker_ExpirationMonth", "Marzo");
@@ -79,6 +65,9 @@ namespace ECommerce.Tests
             phone.Type("txt_IssuingBank", "BAC");
             phone.Type("txt_MemberSince", "2015");
             phone.Type("txt_PhoneContactMember", "88880101");
+            var card = phone.Screen();
+            phone.Tap("stNext");
+            return card;
         }
 
         static void ApproveNextSale(StoreServer store) => new HttpClient().PostAsync(store.BaseUrl + "gateway/approve-next", null).Result.EnsureSuccessStatusCode();
@@ -181,9 +170,7 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            AddOffer(phone, "Galletas con chispas (docena)");
-            Checkout(phone, "btn_SendOrder");
-            phone.Tap("stNext");
+            Checkout(phone, "Galletas con chispas (docena)", "btn_SendOrder");
             // Managua is priced by amount: up to C$ 1000, C$ 80.
             Assert.Contains("lbl_Shipping \" C$ 80,00 \"", phone.WaitFor("lbl_Total \" C$ 199,00 \""));
             phone.Tap("stBack");
@@ -208,15 +195,10 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            AddOffer(phone, "Pastel red velvet");
-            Checkout(phone, "btn_PayByCard");
-            phone.Tap("stNext");
-            phone.WaitFor("Sw_DirectionCard");
-            CardStep(phone);
-            var card = phone.Screen();
+            Checkout(phone, "Pastel red velvet", "btn_PayByCard");
+            var card = CardStep(phone);
             Assert.Contains("txt_NumberCard: \"4111111111111111\"", card);
             Assert.Contains("picker_CardType: \"Visa\"", card);
-            phone.Tap("stNext");
             phone.WaitFor("lbl_Total \" C$ 804,50 \"");
             phone.Tap("Términos y condiciones");
             phone.WaitFor("(modal)");
@@ -236,12 +218,8 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            AddOffer(phone, "Galletas con chispas (docena)");
-            Checkout(phone, "btn_PayByCard");
-            phone.Tap("stNext");
-            phone.WaitFor("Sw_DirectionCard");
+            Checkout(phone, "Galletas con chispas (docena)", "btn_PayByCard");
             CardStep(phone);
-            phone.Tap("stNext");
             phone.WaitFor("lbl_Total \" C$ 199,00 \"");
             for (int i = 1; i <= 2; i++)
             {
@@ -262,18 +240,14 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            AddOffer(phone, "Galletas con chispas (docena)");
-            Checkout(phone, "btn_PayByCard");
-            phone.Tap("stNext");
+            Checkout(phone, "Galletas con chispas (docena)", "btn_PayByCard");
             phone.WaitFor("Sw_useWallet");
             phone.Toggle("Sw_useWallet");
             phone.Tap("stNext");
             TapShown(phone, "btn_sendOrder", "lbl_Total \" C$ 199,00 \"");
             phone.WaitFor("Su carrito está vacío");
             // The wallet paid C$ 119 and the C$ 80 shipping: 51 are left.
-            AddOffer(phone, "Galletas con chispas (docena)");
-            Checkout(phone, "btn_PayByCard");
-            phone.Tap("stNext");
+            Checkout(phone, "Galletas con chispas (docena)", "btn_PayByCard");
             phone.WaitFor("Tiene C$ 51,00 en su billetera");
         }
 
@@ -289,9 +263,7 @@ namespace ECommerce.Tests
                 typeof(MainPage).GetMethod("EnablePaypalPayment", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(RuntimeHelpers.GetUninitializedObject(typeof(MainPage)), null);
             });
             var payment = JsonNode.Parse(new HttpClient().PostAsync(store.BaseUrl + "paypal/test-payments", null).Result.Content.ReadAsStringAsync().Result);
-            AddOffer(phone, "Pastel red velvet");
-            Checkout(phone, "btn_PayWithPaypal");
-            phone.Tap("stNext");
+            Checkout(phone, "Pastel red velvet", "btn_PayWithPaypal");
             phone.WaitFor("lbl_Total \" C$ 804,50 \"");
             phone.Toggle("Sw_useWallet");
             // Unpaid unless the test sets PayPal's answer.
@@ -354,9 +326,7 @@ namespace ECommerce.Tests
                 Shown(phone, "[alert] Error: DECLINE", i);
             }
             Assert.Contains("btn_WithoutAuth", phone.WaitFor("btn_Login"));
-            phone.Type("txt_userName", "cliente@tortador.example");
-            phone.Type("txt_pass", "Dulce2024");
-            phone.Tap("btn_Login");
+            LogIn(phone);
             phone.WaitFor(Home);
             Assert.Empty(phone.Crashes);
         }

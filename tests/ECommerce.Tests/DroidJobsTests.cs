@@ -18,6 +18,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.PayPal.Android.CardIO.Payment;
 using Xunit;
+using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
@@ -29,10 +30,7 @@ namespace ECommerce.Tests
         public void PushRegistrationSendsTheSnsEndpointToTheStore()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Tap("btn_WithoutAuth");
-            phone.WaitFor("Combos disponibles");
+            var phone = Start(store, guest: true, home: "Combos disponibles");
             var arn = phone.Run(() => AppSettings.SNSToken);
             Assert.StartsWith("arn:aws:sns:", arn);
             Assert.Equal(("ANONIMO", arn), store.SavedTokens().Select(t => (t.UserId, t.DeviceToken)).Single());
@@ -43,10 +41,7 @@ namespace ECommerce.Tests
         public void APushShowsItsNotificationInTheUsersLanguageWithItsPicture()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Tap("btn_WithoutAuth");
-            phone.WaitFor("Combos disponibles");
+            var phone = Start(store, guest: true, home: "Combos disponibles");
             phone.Menu();
             phone.Tap("Configuración");
             phone.WaitFor("picker_Languaje: \"Español\"");
@@ -60,10 +55,7 @@ namespace ECommerce.Tests
         public void TappingANotificationOpensItsPageWhetherTheAppIsOpenOrNot()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Tap("btn_WithoutAuth");
-            phone.WaitFor("Combos disponibles");
+            var phone = Start(store, guest: true, home: "Combos disponibles");
             SaveSettings(phone);
             phone.Push(Payload("ChangeProductPrice", "BROADCAST", Price(700, 630)));
             phone.TapNotification(1);
@@ -81,10 +73,7 @@ namespace ECommerce.Tests
         public void ANotificationShowsOnlyForItsUserAndTheTypesTheSettingsAllow()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Tap("btn_WithoutAuth");
-            phone.WaitFor("Combos disponibles");
+            var phone = Start(store, guest: true, home: "Combos disponibles");
             Assert.Null(Shown(phone, Payload("NewProducts", "BROADCAST")));
             SaveSettings(phone);
             Assert.Null(Shown(phone, Payload("NewProducts", "otro-usuario")));
@@ -104,23 +93,9 @@ namespace ECommerce.Tests
         public void TheCardScannerFillsTheCardNumberAndTypeAndACancelledScanLeavesThem()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Type("txt_userName", "cliente@tortador.example");
-            phone.Type("txt_pass", "Dulce2024");
-            phone.Tap("btn_Login");
-            phone.WaitFor("Combos disponibles");
-            phone.Menu();
-            phone.Tap("Productos más vistos");
-            phone.WaitFor("Pastel tres leches");
-            phone.Tap("Pastel tres leches");
-            phone.WaitFor("Agregar al carrito");
-            phone.Tap("Agregar al carrito");
-            phone.Tap("Carrito");
-            phone.WaitFor("Continuar con el pago");
-            phone.Tap("Continuar con el pago");
-            phone.Tap("btn_PayByCard");
-            phone.WaitFor("Ana López");
+            var phone = Start(store, home: "Combos disponibles");
+            OpenTresLeches(phone, "Agregar al carrito");
+            ToCardPayment(phone);
             phone.Tap("Ana López");
             phone.Type("txt_identification", "001-010190-0001A");
             phone.Tap("stNext");
@@ -154,28 +129,14 @@ namespace ECommerce.Tests
         public void TheCustomRenderersDrawTheirControls()
         {
             using var store = StoreServer.Start();
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            phone.Type("txt_userName", "cliente@tortador.example");
-            phone.Type("txt_pass", "Dulce2024");
-            phone.Tap("btn_Login");
-            phone.WaitFor("Combos disponibles");
+            var phone = Start(store, home: "Combos disponibles");
             // The product's description takes the height of its content.
-            phone.Menu();
-            phone.Tap("Productos más vistos");
-            phone.WaitFor("Pastel tres leches");
-            phone.Tap("Pastel tres leches");
-            phone.WaitFor("lbl_InStock \"Disponible\"");
+            OpenTresLeches(phone, "lbl_InStock \"Disponible\"");
             var web = (WebViewCustomRenderer)Rendered<CustomWebView>(phone).Single();
             Assert.Equal(20, web.Control.ContentHeight);
             Assert.Equal(20, web.Element.HeightRequest);
             // The card payment's country picker, with no choice yet: the localized "select an option", bold and centred.
-            phone.Tap("Agregar al carrito");
-            phone.Tap("Carrito");
-            phone.WaitFor("Continuar con el pago");
-            phone.Tap("Continuar con el pago");
-            phone.Tap("btn_PayByCard");
-            phone.WaitFor("Ana López");
+            ToCardPayment(phone);
             var country = ((PickerCustomRenderer)Rendered<CustomPicker>(phone)[0]).Control;
             Assert.Equal(("Seleccione una opción", TypefaceStyle.Bold, GravityFlags.Center), (country.Text, country.TypefaceStyle, country.Gravity));
             // A gift card's amounts: filled, rounded, bordered chips, the tapped one drawn in green.
@@ -189,6 +150,27 @@ namespace ECommerce.Tests
             var chips = Rendered<CustomStackLayout>(phone).Take(2).Select(r => Background(r).Color);
             Assert.Equal(new[] { ToArgb("#c4c4c4"), ToArgb("#119e5a") }, chips);
             Assert.Empty(phone.Crashes);
+        }
+
+        /// <summary>The most viewed list's first product, opened, once its page shows the text.</summary>
+        static void OpenTresLeches(Phone phone, string shows)
+        {
+            phone.Menu();
+            phone.Tap("Productos más vistos");
+            phone.WaitFor("Pastel tres leches");
+            phone.Tap("Pastel tres leches");
+            phone.WaitFor(shows);
+        }
+
+        /// <summary>The open product into the cart, and on to the card payment's first step with the saved addresses.</summary>
+        static void ToCardPayment(Phone phone)
+        {
+            phone.Tap("Agregar al carrito");
+            phone.Tap("Carrito");
+            phone.WaitFor("Continuar con el pago");
+            phone.Tap("Continuar con el pago");
+            phone.Tap("btn_PayByCard");
+            phone.WaitFor("Ana López");
         }
 
         /// <summary>The user's settings as the settings page saves them: first every notice allowed, then the switches.</summary>

@@ -18,21 +18,7 @@ namespace ECommerce.Tests
             Heart = "ECommerce.Images.heart.png", Dot = "ECommerce.Images.pointSelected.png";
 
         // The app on a new phone, on the home tab as a guest or as the seeded customer.
-        static Phone Start(StoreServer store, bool signedIn)
-        {
-            var phone = Phone.Boot(store.BaseUrl);
-            phone.WaitFor("btn_Login");
-            if (signedIn)
-            {
-                phone.Type("txt_userName", "cliente@tortador.example");
-                phone.Type("txt_pass", "Dulce2024");
-                phone.Tap("btn_Login");
-            }
-            else
-                phone.Tap("btn_WithoutAuth");
-            phone.WaitFor("Productos destacados");
-            return phone;
-        }
+        static Phone Start(StoreServer store, bool signedIn) => Entry.Start(store, guest: !signedIn, home: "Productos destacados");
 
         // The first dialog, alert, toast, share or opened address the phone shows after the touch (answers may come
         // after the phone is idle).
