@@ -5,10 +5,10 @@ using System.Linq;
 using Device;
 
 var store = args.SkipWhile(a => a != "--store").Skip(1).FirstOrDefault() ?? "http://127.0.0.1:5057/";
-var phone = Phone.Boot(store, keepData: args.Contains("--keep-data"), firstScreen: Console.WriteLine);
+var phone = Phone.Boot(store, firstScreen: Console.WriteLine);
 Console.WriteLine(phone.Screen());
 Console.WriteLine("commands: tap NAME-or-TEXT | type NAME TEXT | toggle NAME | pick NAME ITEM | back | menu | screen | wait |");
-Console.WriteLine("          push JSON | notifications | tap-notification N | scan NUMBER TYPE | quit");
+Console.WriteLine("          push JSON | notifications | tap-notification N | scan NUMBER TYPE | restart | quit");
 string line;
 while ((line = Console.ReadLine()) != null)
 {
@@ -22,6 +22,8 @@ while ((line = Console.ReadLine()) != null)
         {
             case "": continue;
             case "quit": phone.PowerOff(); return;
+            // The user closes the app and opens it again: same data, same store.
+            case "restart": phone.PowerOff(); phone = Phone.Boot(store, keepData: true, firstScreen: Console.WriteLine); break;
             case "tap": phone.Tap(rest); break;
             case "type": phone.Type(name, text); break;
             case "toggle": phone.Toggle(rest); break;

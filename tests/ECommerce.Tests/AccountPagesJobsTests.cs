@@ -167,6 +167,31 @@ namespace ECommerce.Tests
         }
 
         [Fact]
+        public void AGuestWhoFailedALoginSwitchesToEnglishAndTheRestartedAppIsWhollyEnglishWithItsGuestEntry()
+        {
+            using var store = StoreServer.Start();
+            var phone = Start(store, guest: true);
+            phone.Menu();
+            phone.Tap("Iniciar sesión");
+            phone.WaitFor("btn_Login");
+            LogIn(phone, "Dulce2023");
+            phone.Back();
+            Open(phone, "Configuración", "picker_Languaje");
+            phone.Pick("picker_Languaje", "Inglés");
+            phone.WaitFor("[Button btn_WithoutAuth \"Continue without an account\"]");
+            phone.Tap("btn_WithoutAuth");
+            var home = phone.WaitFor("tabs: *Home*");
+            Assert.Contains("Label \"Available combos\"", home);
+            Assert.Contains("Label \"Price : C$ 65\"", home);
+            phone.Menu();
+            Assert.Contains("Label \"Settings\"", phone.Screen());
+            phone.Tap("Settings");
+            phone.WaitFor("Label \"Language\"");
+            Assert.Equal("[loading] Please wait", phone.Log.Last(l => l.StartsWith("[loading] ")));
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
         public void AGuestCannotSwitchOrderStatusNoticesAndAPhoneThatForbidsNoticesShowsTheWarning()
         {
             using var store = StoreServer.Start();

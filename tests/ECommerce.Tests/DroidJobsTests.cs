@@ -66,6 +66,14 @@ namespace ECommerce.Tests
             phone.Push(Payload("NewProducts", "BROADCAST"));
             phone.TapNotification(1);
             phone.WaitFor("== Nuevos productos ==");
+            // The app it started is the launcher's: the card scanner answers it.
+            phone.Back();
+            phone.Menu();
+            phone.Tap("Pago en línea");
+            phone.WaitFor("txt_NumberCard");
+            phone.HoldCard("4012888888881881", "Visa");
+            phone.Tap("Escanear tarjeta");
+            phone.WaitFor("txt_NumberCard: \"4012888888881881\"");
             Assert.Empty(phone.Crashes);
         }
 

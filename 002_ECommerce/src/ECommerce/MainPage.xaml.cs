@@ -87,6 +87,7 @@ namespace ECommerce
 					else
 					{
 						await this.disappear();
+						AppSettings.IsPopModal = false;
 						App.Current.MainPage = new View.AccountTabbed();
 					}
 				}

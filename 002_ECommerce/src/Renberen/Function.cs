@@ -152,8 +152,6 @@ namespace Renberen
             CultureInfo culture = new CultureInfo(getCultureInfo());
             CultureInfo.DefaultThreadCurrentCulture = culture;
             CultureInfo.DefaultThreadCurrentUICulture = culture;
-            CultureInfo.CurrentCulture = culture;
-            CultureInfo.CurrentUICulture = culture;
         }
         #endregion
 

@@ -23,12 +23,20 @@ namespace ECommerce.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (OpenInRunningApp())
+                return;
             Forms.Init(this, savedInstanceState);
             // CardService carries no Dependency attribute.
             DependencyService.Register<CardService>();
             RegisterForPushNotifications();
-            LoadApplication(new App());
+            // A tapped notification (NotificationsActivity) starts the app with its CommandId and Value.
+            LoadApplication(new App(Intent.GetStringExtra("CommandId") ?? "", Intent.GetStringExtra("Value") ?? ""));
         }
+
+        /// <summary>
+        /// The launcher always starts the app; NotificationsActivity shows its page in an app still open instead.
+        /// </summary>
+        protected virtual bool OpenInRunningApp() => false;
 
         /// <summary>
         /// Asks Google's push service for a registration id; it comes back as a REGISTRATION broadcast to

@@ -1,34 +1,29 @@
 using Android.App;
-using Android.OS;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 
 namespace ECommerce.Droid
 {
     /// <summary>
     /// Opened by a tapped push notification with the extras CommandId (the notification type) and Value.
     /// An app whose activity is still open shows the page they name inside its detail; otherwise the app starts
-    /// with them.
+    /// with them, as MainActivity starts it.
     /// </summary>
     [Activity(Label = "ECommerce")]
-    public class NotificationsActivity : FormsAppCompatActivity
+    public class NotificationsActivity : MainActivity
     {
-        protected override async void OnCreate(Bundle savedInstanceState)
+        protected override bool OpenInRunningApp()
         {
-            base.OnCreate(savedInstanceState);
-            var commandId = Intent.GetStringExtra("CommandId");
-            var value = Intent.GetStringExtra("Value");
             var detail = (Xamarin.Forms.Application.Current?.MainPage as MasterDetailPage)?.Detail as NavigationPage;
-            if (detail != null && !((Activity)Forms.Context).IsFinishing)
-            {
-                Finish();
-                await Renberen.Function.LoadNavigationOfNotify(commandId, value, detail);
-            }
-            else
-            {
-                Forms.Init(this, savedInstanceState);
-                LoadApplication(new App(commandId, value));
-            }
+            if (detail == null || ((Activity)Forms.Context).IsFinishing)
+                return false;
+            Finish();
+            ShowInDetail(detail);
+            return true;
+        }
+
+        async void ShowInDetail(NavigationPage detail)
+        {
+            await Renberen.Function.LoadNavigationOfNotify(Intent.GetStringExtra("CommandId"), Intent.GetStringExtra("Value"), detail);
         }
     }
 }
