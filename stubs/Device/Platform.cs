@@ -1,4 +1,4 @@
-// The phone's own dialogs and share sheet, plugged into Acr.UserDialogs and Plugin.Share, and its count of
+// The phone's own dialogs and share sheet (Android's chooser), plugged into Acr.UserDialogs and Plugin.Share, and its count of
 // the app's HTTP requests in flight (so "idle" waits for answers).
 using System;
 using System.Collections.Generic;
@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.Content;
 using Android.Headless;
 using Plugin.Share.Abstractions;
 
@@ -46,7 +47,20 @@ namespace Device
         public Task<bool> Share(ShareMessage message, ShareOptions options = null)
         {
             AndroidSystem.Print($"[share] {options?.ChooserTitle}: {message.Title} | {message.Text} | {message.Url}");
+            // Android's chooser comes to the front: the app is paused and stopped until the user leaves it.
+            var top = AndroidSystem.TopActivity;
+            top?.StartActivity(new Intent(top, typeof(ShareChooser)));
             return Task.FromResult(true);
+        }
+    }
+
+    /// <summary>Android's share chooser: over the app until the user has picked where to share, which is at once here.</summary>
+    sealed class ShareChooser : Android.App.Activity
+    {
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Finish();
         }
     }
 

@@ -342,10 +342,10 @@ static class Api
             return Req.Json(result);
         });
 
-        IResult Search(Req r, int size, string pageText)
+        IResult Search(Req r, string keywords, int size, string pageText)
         {
             var lng = r.R("lng");
-            var words = (r.R("keywords") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var words = (keywords ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var compare = System.Globalization.CultureInfo.InvariantCulture.CompareInfo;
             var hits = s.Active(true).Where(p =>
             {
@@ -356,10 +356,10 @@ static class Api
             return Req.Json(Views(hits.Skip((page - 1) * size).Take(size), lng));
         }
 
-        On("GET", "Search/SearchProducts/{bid}/{keywords}/{lng}/{page}", r => Search(r, 20, r.R("page")));
-        // The client sends "false" before the page size; it changes nothing.
+        On("GET", "Search/SearchProducts/{bid}/{keywords}/{lng}/{page}", r => Search(r, r.R("keywords"), 20, r.R("page")));
+        // The client sends "false" before the page size; it changes nothing. Its keywords come form-encoded ('+' for a space).
         On("GET", "Search/SearchProducts/{bid}/{keywords}/{lng}/{flag}/{size}/{page}", r =>
-            Search(r, Math.Max(1, int.TryParse(r.R("size"), out var n) ? n : 8), r.R("page")));
+            Search(r, r.R("keywords")?.Replace('+', ' '), Math.Max(1, int.TryParse(r.R("size"), out var n) ? n : 8), r.R("page")));
 
         On("GET", "App/Products/Offer/{bid}/{lng}", r => Req.Json(Views(s.Active().Where(p => p.WithDiscount), r.R("lng"))));
 
@@ -396,7 +396,8 @@ static class Api
         {
             var p = s.Product(r.A(3));
             if (p == null || !p.Active) return Req.Fail(404, "Unknown product");
-            if (!int.TryParse(r.A(4), out var qty) || qty < 1 || (r.A(7) == "COMBO") != p.IsCombo) return Req.Fail(400, "Bad item");
+            // A combo is known by its product, with or without the "COMBO" marker (product lists send every card alike).
+            if (!int.TryParse(r.A(4), out var qty) || qty < 1) return Req.Fail(400, "Bad item");
             Dictionary<string, int> detail = null;
             if (p.IsCombo && p.ComboIsModifiable)
             {

@@ -87,6 +87,15 @@ namespace ECommerce.Tests
                     throw new TimeoutException($"\"{message}\" not shown:\n{string.Join("\n", phone.Log.TakeLast(8))}\n{phone.Screen()}");
         }
 
+        // A line of the order summary opens its product; back on the summary, its screen once it shows the total.
+        static string OpenLineAndBack(Phone phone, string product, string total)
+        {
+            phone.Tap(product);
+            phone.WaitFor("lbl_InStock");
+            phone.Back();
+            return phone.WaitFor(total);
+        }
+
         // The last alert the phone showed.
         static string Said(Phone phone) => phone.Log.Last(l => l.StartsWith("[alert]"));
 
@@ -108,15 +117,21 @@ namespace ECommerce.Tests
             Assert.Contains("Carrito (1)", phone.Screen());
             phone.Tap("Inicio");
             phone.WaitFor(Home);
+            // A combo's card in a product list goes in with the combo's own item quantities.
+            phone.Tap("Ver más#2");
+            TapShown(phone, "Agregar al carrito#1", "== Combos disponibles ==");
+            Shown(phone, "Agregado al carrito", 2);
+            phone.Back();
             phone.Tap("Arma tu caja");
             phone.WaitFor("lbl_ComboCode");
             phone.Type("Entry#2", "3");
             phone.Type("txt_Quantity", "1");
             phone.Tap("Agregar al carrito");
-            Shown(phone, "Agregado al carrito", 2);
+            Shown(phone, "Agregado al carrito", 3);
             phone.Back();
             var cart = Cart(phone);
-            Assert.Contains("*Carrito (2)*", cart);
+            Assert.Contains("*Carrito (3)*", cart);
+            Assert.Contains("Label \"Combo fiesta\"", cart);
             Assert.Contains("Label \"Arma tu caja\"", cart);
             Assert.Contains("C$ 494,00", cart); // 60 + 3 x 65 + 120 + 119
             phone.Tap("Continuar con el pago");
@@ -182,7 +197,7 @@ namespace ECommerce.Tests
             phone.Pick("picker_City", "Masaya");
             phone.Tap("stNext");
             // Masaya is priced by weight: 0.4 kg is up to 2 kg, C$ 100.
-            phone.WaitFor("lbl_Total \" C$ 219,00 \"");
+            Assert.Contains("picker_City: \"Masaya\"", OpenLineAndBack(phone, "Galletas con chispas (docena)", "lbl_Total \" C$ 219,00 \""));
             phone.Tap("btn_sendOrder");
             Assert.Contains("*Carrito (0)*", phone.WaitFor("Su carrito está vacío"));
             Assert.Equal("[alert] : Su pedido fue enviado correctamente. [Ok] -> Ok", Said(phone));
@@ -200,6 +215,7 @@ namespace ECommerce.Tests
             Assert.Contains("txt_NumberCard: \"4111111111111111\"", card);
             Assert.Contains("picker_CardType: \"Visa\"", card);
             phone.WaitFor("lbl_Total \" C$ 804,50 \"");
+            OpenLineAndBack(phone, "Pastel red velvet", "lbl_Total \" C$ 804,50 \"");
             phone.Tap("Términos y condiciones");
             phone.WaitFor("(modal)");
             phone.Tap("Cerrar");
@@ -265,6 +281,7 @@ namespace ECommerce.Tests
             var payment = JsonNode.Parse(new HttpClient().PostAsync(store.BaseUrl + "paypal/test-payments", null).Result.Content.ReadAsStringAsync().Result);
             Checkout(phone, "Pastel red velvet", "btn_PayWithPaypal");
             phone.WaitFor("lbl_Total \" C$ 804,50 \"");
+            OpenLineAndBack(phone, "Pastel red velvet", "lbl_Total \" C$ 804,50 \"");
             phone.Toggle("Sw_useWallet");
             // Unpaid unless the test sets PayPal's answer.
             TapShown(phone, "btn_sendOrder");
@@ -346,7 +363,7 @@ namespace ECommerce.Tests
         }
 
         [Fact]
-        public void GiftCardsShareSortReloadAfterASortShowMoreAndGoInTheCartAtTheChosenAmount()
+        public void GiftCardsSortShareReloadShowMoreAndGoInTheCartAtTheChosenAmountOnTheBadge()
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
@@ -354,8 +371,6 @@ namespace ECommerce.Tests
             TapShown(phone, "Mi cuenta");
             TapShown(phone, "Tarjetas de regalo");
             phone.WaitFor("Tarjeta de agradecimiento");
-            phone.Tap("Compartir");
-            Assert.Contains(phone.Log, l => l.StartsWith("[share]") && l.EndsWith("/GiftCard/Detail/GC-CUMPLE"));
             phone.Tap("ECommerce.Images.sort.png");
             TapShown(phone, "Nombre: de la A a la Z");
             // The first card listed, once it is the one named (the list redraws after a sort or a reload).
@@ -367,6 +382,8 @@ namespace ECommerce.Tests
                 return first();
             }
             Assert.Contains("agradecimiento", First("agradecimiento"));
+            phone.Tap("Compartir");
+            Assert.Contains(phone.Log, l => l.StartsWith("[share]") && l.EndsWith("/GiftCard/Detail/GC-GRACIAS"));
             phone.Tap("Icon_refresh");
             Assert.Contains("cumpleaños", First("cumpleaños"));
             phone.Tap("C$ 500");
@@ -377,8 +394,8 @@ namespace ECommerce.Tests
             phone.Back();
             phone.Back();
             phone.Back();
+            Assert.Contains("Carrito (1)", phone.Screen());
             var cart = Cart(phone);
-            Assert.Contains("*Carrito (1)*", cart);
             Assert.Contains("Label lbl_Total \"Total : C$ 500,00\"", cart);
             Assert.Empty(phone.Crashes);
         }

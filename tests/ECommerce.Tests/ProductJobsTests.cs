@@ -95,6 +95,8 @@ namespace ECommerce.Tests
             Assert.DoesNotContain("list_ViewAutoComplete", phone.Screen());
             phone.Type("txt_search", "pas");
             phone.WaitFor("row 4: Pastel tres leches");
+            phone.Type("txt_search", "tres l");
+            phone.WaitFor("row 1: Pastel tres leches");
             phone.Tap("Pastel tres leches");
             Assert.Contains("Entry txt_search: \"Pastel tres leches\"", phone.Screen());
             phone.Tap("btn_Buscar");
@@ -172,6 +174,10 @@ namespace ECommerce.Tests
             var filtered = Without(phone, "Queque de naranja");
             Assert.Equal(1, Count(filtered, "Precio : C$"));
             Assert.Contains("Pastel red velvet", filtered);
+            phone.Type("txt_search", "naranja");
+            phone.Tap("btn_Buscar");
+            phone.WaitFor("== Resultados de búsqueda ==");
+            phone.Back();
             phone.Tap("Quitar filtro");
             Assert.Equal(6, Count(phone.WaitFor("Queque de naranja"), "Precio : C$"));
             phone.Tap(Sort);
@@ -326,12 +332,17 @@ namespace ECommerce.Tests
             Assert.Contains("[loading] Cargando...", phone.Log);
             Assert.Equal("[success] Agregado a su lista de deseos.", Said(phone, () => phone.Tap("Agregar a la lista de deseos")));
             Assert.StartsWith("[share] Combo fiesta", Said(phone, () => phone.Tap("btn_shared")));
+            phone.Tap("Buscar");
+            phone.WaitFor("txt_search");
             phone.Tap("btn_recommendProduct");
             phone.Type("txt_email", "amigo@correo.example");
             Assert.Equal("[success] El producto fue recomendado.", Said(phone, () => phone.Tap("btn_recommend")));
             phone.Tap("Preguntar al vendedor");
             phone.Type("txt_question", "¿Incluye velas?");
             Assert.Equal("[success] Su pregunta fue enviada.", Said(phone, () => phone.Tap("btn_Ask")));
+            phone.Tap(store.BaseUrl + "s3/TortaDor/products/cup-van-1.png");
+            phone.WaitFor("== GalleryPage ==");
+            phone.Back();
             phone.Tap(store.BaseUrl + "s3/TortaDor/combos/fiesta-xl-1.png");
             Assert.Contains("lbl_price \"C$ 1390\"", phone.WaitFor("lbl_ComboCode \"COMBO-FIESTA-XL\""));
             Assert.DoesNotContain(phone.Log, l => l.Contains("plaseWait") || l.Contains("showLoading"));

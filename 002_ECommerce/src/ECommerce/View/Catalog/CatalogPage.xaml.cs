@@ -77,7 +77,7 @@ namespace ECommerce.View.Catalog
         }
 
         /// <summary>
-        /// isViewMore is set just before pushing the sort, product or combo page. On the way back,
+        /// isViewMore is set just before pushing the sort, product, combo or search results page. On the way back,
         /// the reload is skipped so the shown page, sort and filter survive. The flag is cleared
         /// afterwards, so only that one return is skipped.
         /// </summary>
@@ -428,9 +428,8 @@ namespace ECommerce.View.Catalog
             var nav = this.Parent is NavigationPage ? this.Parent as NavigationPage : this.Parent.Parent.Parent as NavigationPage;
             if (list != null && list.Count > 0)
             {
-                // While isRefreshing is true, loadCatalogs does nothing. The OnAppearing on return
-                // from the results page therefore does not reload.
-                isRefreshing = true;
+                // The OnAppearing on return from the results page does not reload.
+                isViewMore = true;
                 await nav.PushAsync(new Products.ProductsPage(list) { Nav = nav, Title = AppResources.Extensions.Resources.GetString("searchResult") });
             }
             Function.showLoading(false, "");

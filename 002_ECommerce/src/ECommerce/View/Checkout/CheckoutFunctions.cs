@@ -216,9 +216,9 @@ namespace ECommerce.View.Checkout
         
         /// <summary>
         /// Rebuilds the product summary: the container is cleared first, so a null detail list
-        /// leaves it empty.
+        /// leaves it empty. A tapped line goes to the page's openProductTapped, if it gives one.
         /// </summary>
-        public void populateproduct(List<OrderDetailVM> order_Detail, StackLayout product_Content)
+        public void populateproduct(List<OrderDetailVM> order_Detail, StackLayout product_Content, EventHandler openProductTapped = null)
         {
             product_Content.Children.Clear();
             if (order_Detail != null)
@@ -275,7 +275,7 @@ namespace ECommerce.View.Checkout
                     // The recognizer reads the row's BindingContext on tap, so the detail must be
                     // bound to content_shop below.
                     openProduct = new TapGestureRecognizer();
-                    openProduct.Tapped += openProduct_Tapped;
+                    openProduct.Tapped += openProductTapped ?? openProduct_Tapped;
 
                     content_shop.BindingContext = o;
                     content_shop.GestureRecognizers.Add(openProduct);

@@ -130,6 +130,7 @@ namespace ECommerce.View.Pagination
             if (await Renberen.Api.GiftCard.insertGiftCard(_context.GiftCard.GiftCardId, _context.Amount))
             {
                 Renberen.Function.showSuccess("addedToCart");
+                await GeneralViews.SetBadgeQuantityItemCart();
             }
             else
             {

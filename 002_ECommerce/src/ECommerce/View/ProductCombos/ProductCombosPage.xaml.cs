@@ -74,9 +74,16 @@ namespace ECommerce.View.ProductCombos
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            // Back from the photo or the share sheet, as DescriptionPage does: the search toggle starts over.
+            InOtherPage = false;
             if (!InAnotherProcess)
             {
                 await loadCombo();
+            }
+            else
+            {
+                // Back from the photo or the cart: only that one return skips the load.
+                InAnotherProcess = false;
             }
         }
 

@@ -466,7 +466,7 @@ namespace ECommerce.View.Checkout.PaypalPayment
             if (order != null && !string.IsNullOrEmpty(order.OrderId))
             {
                 order_Detail = await Renberen.Api.Cart.GetOrderDetail(order.OrderId);
-                CheckFunt.populateproduct(order_Detail, product_Content);
+                CheckFunt.populateproduct(order_Detail, product_Content, openProduct_Tapped);
             }
             wallet = await Renberen.Api.Wallet.GetBalance();
             points = await Renberen.Api.Points.GetPointsUser();

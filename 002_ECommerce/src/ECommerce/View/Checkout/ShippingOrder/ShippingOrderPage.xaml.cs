@@ -341,7 +341,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
             {
                 order_Detail = await Cart.GetOrderDetail(order.OrderId);
                 
-                CheckFunt.populateproduct(order_Detail, product_Content);
+                CheckFunt.populateproduct(order_Detail, product_Content, openProduct_Tapped);
             }
             indicatorOrders.IsRunning = false;
             sl_contentIndicator.IsVisible = false;

@@ -442,7 +442,7 @@ namespace ECommerce.View.Checkout.ShippingPayment
             if (order != null && !string.IsNullOrEmpty(order.OrderId))
             {
                 order_Detail = await Cart.GetOrderDetail(order.OrderId);
-                CheckFunt.populateproduct(order_Detail, product_Content);
+                CheckFunt.populateproduct(order_Detail, product_Content, openProduct_Tapped);
             }
             wallet = await Wallet.GetBalance();
             points = await Points.GetPointsUser();
