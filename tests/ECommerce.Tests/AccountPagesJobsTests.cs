@@ -1,5 +1,7 @@
 using System.Linq;
 using Android.Headless;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Device;
 using StoreApi;
 using Xunit;
@@ -120,8 +122,10 @@ namespace ECommerce.Tests
             phone.Tap("btn_Add");
             Assert.Equal("[alert] Advertencia: El correo electrónico no es válido. [Ok] -> Ok", Said(phone));
             phone.Type("txt_Email", "luis@correo.example");
+            var before = phone.Log.Count;
             phone.Tap("btn_Add");
             Assert.Equal("[success] Guardado correctamente.", Said(phone));
+            Assert.Equal("[loading] Por favor espere", phone.Log.Skip(before).First(l => l.StartsWith("[loading] ")));
             Assert.Matches("Label \"Luis Pérez\"\\s+Label \"Dirección de facturación\"\\s+Label \"Barrio Martha Quezada\"", phone.Screen());
             phone.Tap("Editar");
             phone.Type("txt_addressTwo", "Casa 3");
@@ -129,7 +133,6 @@ namespace ECommerce.Tests
             Assert.Matches("Label \"Reparto San Juan, casa 12\"\\s+Label \"Casa 3\"", phone.Screen());
             phone.Tap("Eliminar");
             Assert.DoesNotContain("Reparto San Juan", phone.Screen());
-            Assert.DoesNotContain("[loading] ", phone.Log);
             Assert.Empty(phone.Crashes);
         }
 
@@ -143,8 +146,12 @@ namespace ECommerce.Tests
             var screen = phone.WaitFor("Recibe un descuento");
             Assert.Contains("Label lbl_TitleReceiver \"Ingrese el correo de sus amigos para invitarlos. Recibirán un descuento PORCENTAJE de 10.\"", screen);
             Assert.Contains("Label lbl_TitleTransmitter \"Recibe un descuento PORCENTAJE de 10 cuando su amigo realice una compra.\"", screen);
+            // A refresh fetches the programme again and writes the texts anew.
+            phone.Run(() => HeadlessPlatform.VisiblePages(HeadlessPlatform.Root(HeadlessPlatform.App)).OfType<ContentPage>()
+                .Select(page => page.FindByName<Label>("lbl_TitleReceiver")).Single(label => label != null).Text = "");
+            Assert.DoesNotContain("Ingrese el correo", phone.Screen());
             phone.Tap("Icon_refresh");
-            Assert.Equal(screen, phone.Screen());
+            Assert.Equal(screen, phone.WaitFor("Ingrese el correo"));
             Assert.Empty(phone.Crashes);
         }
 

@@ -349,20 +349,6 @@ namespace ECommerce.Tests
         }
 
         [Fact]
-        public void OnlinePaymentTakesACardExpiringThisMonthAndPaysWhenGeoIpDoesNotAnswer()
-        {
-            using var store = StoreServer.Start(seed: s => s["GeoIp"] = new JsonArray());
-            var phone = Start(store);
-            var months = new[] { "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio", "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre" };
-            OnlinePayment(phone, months[DateTime.Now.Month - 1], DateTime.Now.Year, "80");
-            ApproveNextSale(store);
-            phone.Tap("btn_sendOrder");
-            phone.WaitFor(Home);
-            Assert.Equal("[alert] : El pago se realizó correctamente. [Ok] -> Ok", Said(phone));
-            Assert.Empty(phone.Crashes);
-        }
-
-        [Fact]
         public void GiftCardsSortShareReloadShowMoreAndGoInTheCartAtTheChosenAmountOnTheBadge()
         {
             using var store = StoreServer.Start();

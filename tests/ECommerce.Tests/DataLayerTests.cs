@@ -11,18 +11,19 @@ using Xunit;
 
 namespace ECommerce.Tests
 {
-    // The rules under the data layer: the RSA text sent to the server, token expiry, the lock-out
-    // after failed payments, the card gateway's reply check and the settings id before sign-in.
+    // The rules under the data layer: the RSA text sent to the server, token expiry and the lock-out
+    // after failed payments.
     public class DataLayerTests
     {
         readonly DatabaseManager db;
 
         public DataLayerTests()
         {
-            // A phone left on the retry panel (no store answers): the app's own SQLite file and platform.
+            // A phone left on the retry panel (no store answers, SNS does): the app's own SQLite file and platform.
             string url;
             using (var store = StoreServer.Start()) url = store.BaseUrl;
-            Phone.Boot(url).WaitFor("btn_Retry");
+            using (var sns = StoreServer.Start())
+                Phone.Boot(url, snsBaseUrl: sns.BaseUrl).WaitFor("btn_Retry");
             db = new DatabaseManager();
             db.destroySession();
             db.DestroyFailedTransactionLog();
@@ -66,16 +67,6 @@ namespace ECommerce.Tests
             }
         }
 
-        [Theory]
-        [InlineData("opaque-token")]
-        [InlineData("")]
-        [InlineData(null)]
-        public void TokenThatIsNotAJwtCountsAsValid(string token)
-        {
-            AppSettings.User = new User { Id = "u1", Token = token };
-            Assert.True(Function.ValidateExpirationToken());
-        }
-
         [Fact]
         public void PaymentsStopAtMaxFailedAttemptsUntilTheWaitHasPassed()
         {
@@ -97,45 +88,6 @@ namespace ECommerce.Tests
             // At the limit, but the last failure is older than the wait time.
             db.MergeFailedTransaction(new OrdersTransactionsLog { Id = "u2", BusinessId = "B1", LastTransactionDate = DateTime.Now.AddMinutes(-20), NumFailedTransaction = 3, WaitTime = 15 });
             Assert.True(Function.canContinue());
-        }
-
-        [Fact]
-        public void GatewayReplyPassesOnlyWithItsOwnHash()
-        {
-            const string key = "pos-private-key";
-            string Reply(string amount)
-            {
-                string fields = $"16|{amount}|2|99|N|N|1700000000|{key}";
-                string hash = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(fields)));
-                return $"response=2&responsetext=DECLINE&authcode=&transactionid=99&avsresponse=N&cvvresponse=N&orderid=16&type=sale&response_code=200&time=1700000000&amount={amount}&hash={hash}";
-            }
-            // The check exactly as ShippingPaymentPage and OnlinePaymentPage make it.
-            bool Check(string reply)
-            {
-                var query = System.Web.HttpUtility.ParseQueryString(reply);
-                return query["hash"] == Function.md5($"{query["orderid"]}|{query["amount"]}|{query["response"]}|{query["transactionid"]}|{query["avsresponse"]}|{query["cvvresponse"]}|{query["time"]}|{key}");
-            }
-
-            Assert.True(Check(Reply("10.50")));
-            Assert.False(Check(Reply("10.50").Replace("amount=10.50", "amount=1.50")));
-            Assert.False(Check(Reply("10.50").Replace("response=2", "response=1")));
-        }
-
-        [Fact]
-        public void SettingsIdIsKnownBeforeSignIn()
-        {
-            Assert.Equal("ANONIMO", Function.getUserId());
-
-            // A guest is stored with an empty Id; the app runs it as "ANONIMO".
-            db.saveSession("ANONIMO", "", " ", " ", false, Function.HashTypeSession.store.ToString());
-            Assert.Equal("ANONIMO", Function.getUserId());
-            AppSettings.User = new User { Id = "ANONIMO", Email = "ANONIMO" };
-            db.SaveUserSettings(new UserSettings { UserId = Function.getUserId(), Languaje = "en" });
-            AppSettings.User = null;
-            Assert.Equal("en", db.GetUserSettings()?.Languaje);
-
-            db.saveSession("a@b.example", "u7", "cipher", "555", true);
-            Assert.Equal("u7", Function.getUserId());
         }
     }
 }

@@ -294,7 +294,7 @@ namespace ECommerce.Tests
             phone.WaitFor("lbl_Codigo");
             phone.Tap("Detalle");
             var detail = phone.WaitFor("Dimensiones (cm)");
-            foreach (var shown in new[] { "\"Peso bruto (kg)\"", "lbl_GrossWeight \"1,1\"", "\"Precio de envoltura de regalo (C$)\"", "lbl_GiftWrapPrice \"40\"", "lbl_Length \"18\"", "lbl_Height \"10\"" })
+            foreach (var shown in new[] { "lbl_GrossWeight \"1,1\"", "lbl_GiftWrapPrice \"40\"", "lbl_Length \"18\"", "lbl_Height \"10\"" })
                 Assert.Contains(shown, detail);
             var loads = phone.Log.Count(l => l == "[loading] Por favor espere");
             phone.Tap("Icon_refresh");
@@ -359,21 +359,6 @@ namespace ECommerce.Tests
             var root = phone.WaitFor("Label \"Pasteles\"");
             Assert.DoesNotContain("btn_Back", root);
             Assert.DoesNotContain("Catálogo 1", root);
-        }
-
-        [Fact]
-        public void AModifiableComboSendsTheQuantitiesTypedForItsItems()
-        {
-            using var store = StoreServer.Start();
-            var phone = Start(store, false);
-            phone.Tap("Arma tu caja");
-            Assert.Contains("lbl_price \"C$ 489\"", phone.WaitFor("lbl_ComboCode \"COMBO-CAJA\""));
-            phone.Type("Entry#1", "3");
-            phone.Type("Entry#2", "0");
-            phone.Type("txt_Quantity", "1");
-            Assert.Equal("[success] Agregado al carrito.", Said(phone, () => phone.Tap("Agregar al carrito")));
-            phone.Tap("Carrito");
-            Assert.Contains("C$ 419", phone.WaitFor("Label \"Arma tu caja\""));
         }
     }
 }

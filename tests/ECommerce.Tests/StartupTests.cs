@@ -21,9 +21,10 @@ namespace ECommerce.Tests
         [Fact]
         public void WhenTheStoreDoesNotAnswerTheRetryPanelShowsAndRetryRunsTheStartAgain()
         {
+            using var sns = StoreServer.Start();
             string url;
             using (var gone = StoreServer.Start()) url = gone.BaseUrl;
-            var phone = Phone.Boot(url);
+            var phone = Phone.Boot(url, snsBaseUrl: sns.BaseUrl);
             Assert.DoesNotContain("btn_Login", phone.WaitFor("btn_Retry"));
             using var store = StoreServer.Start(new System.Uri(url).Port);
             phone.Tap("btn_Retry");

@@ -54,7 +54,8 @@ namespace Renberen.Entidades
         /// <summary>
         /// May be null when services were not loaded. Check it before reading any service flag.
         /// </summary>
-        [SQLite.Ignore] public BusinessService Services { get; set; }
+        [SQLite.Ignore]
+        public BusinessService Services { get; set; }
         public bool SkipPOSProcessorId { get; set; }
     }
     /// <summary>

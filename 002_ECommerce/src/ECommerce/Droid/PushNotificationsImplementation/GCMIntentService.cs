@@ -98,15 +98,8 @@ namespace ECommerce.Droid.PushNotificationsImplementation
                 serverRequest.Token = registrationId;
                 serverRequest.PlatformApplicationArn = "YOUR_SNS_PLATFORM_APPLICATION_ARN";
 
-                // An SNS that cannot be reached leaves SNSToken unset rather than ending the app.
-                try
-                {
-                    var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
-                    AppSettings.SNSToken = serverResponse.EndpointArn;
-                }
-                catch (Exception)
-                {
-                }
+                var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
+                AppSettings.SNSToken = serverResponse.EndpointArn;
             }
         }
 

@@ -232,7 +232,7 @@ namespace ECommerce.View.OnlinePayment
             dataOrder.Add("PhoneBankUser", txt_PhoneContactMember.Text);
             dataOrder.Add("Idt", txt_identificationCardholderName.Text);
             dataOrder.Add("TypeCard", cardType);
-            dataOrder.Add("hfTransactionOrigin", $"{dataLocation?.country_name}, {dataLocation?.city} ");
+            dataOrder.Add("hfTransactionOrigin", $"{dataLocation.country_name}, {dataLocation.city} ");
             dataOrder.Add("UserNotes", txt_Note.Text);
 
 
@@ -318,7 +318,7 @@ namespace ECommerce.View.OnlinePayment
                     int.TryParse(dic_Expirationyear[picker_ExpirationYear.SelectedItem.ToString()], out currentYear);
                     int.TryParse(dic_ExpirationMonth[picker_ExpirationMonth.SelectedItem.ToString()], out currentMonth);
 
-                    if (currentYear <= DateTime.Now.Year && currentMonth < DateTime.Now.Month)
+                    if (currentYear <= DateTime.Now.Year && currentMonth <= DateTime.Now.Month)
                     {
                         DisplayAlert(AppResources.Extensions.Resources.GetString("error"), AppResources.Extensions.Resources.GetString("CardExpired"), "Ok");
                         isOk = false;

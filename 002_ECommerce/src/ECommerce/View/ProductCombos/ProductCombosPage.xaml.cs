@@ -102,7 +102,10 @@ namespace ECommerce.View.ProductCombos
                 // seller question.
                 btn_recommendProduct.IsVisible = AppSettings.User.IsAuthenticated;
                 txt_EmailUser.IsVisible = !AppSettings.User.IsAuthenticated;
-                if (AppSettings.User.IsAuthenticated) { txt_EmailUser.Text = AppSettings.User.Email; }
+                if (AppSettings.User.IsAuthenticated)
+                {
+                    txt_EmailUser.Text = AppSettings.User.Email;
+                }
 
                 combo = await Renberen.Api.ProductCombos.GetProductCombo(ComboCode);
                 if (combo != null)

@@ -49,9 +49,9 @@ namespace ECommerce.View.ProductDetail
                         // The dimensions title carries the size unit in parentheses; with
                         // UnitMeasureSize "cm" it ends in "(cm)".
                         lbl_titleDimensiones.Text = $"{AppResources.Extensions.Resources.GetString("dimensions")} ({product.UnitMeasureSize})";
-                        lbl_titleGrossWeight.Text = $"{AppResources.Extensions.Resources.GetString("grossWeight")} ({product.UnitMeasureWeight})";
-                        lbl_titleNetWeight.Text = $"{AppResources.Extensions.Resources.GetString("netWeight")} ({product.UnitMeasureWeight})";
-                        lbl_titleGiftWrapPrice.Text = $"{AppResources.Extensions.Resources.GetString("giftWrapPrice")} ({AppSettings.Business.MainCurrencySymbol})";
+                        lbl_titleGrossWeight.Text = $"{AppResources.Extensions.Resources.GetString("grossWeight")} ()";
+                        lbl_titleNetWeight.Text = $"{AppResources.Extensions.Resources.GetString("netWeight")} ()";
+                        lbl_titleGiftWrapPrice.Text = $"{AppResources.Extensions.Resources.GetString("giftWrapPrice")} ()";
                         lbl_GrossWeight.Text = product.GrossWeight.ToString();
                         lbl_NetWeight.Text = product.NetWeight.ToString();
                         lbl_GiftWrapPrice.Text = product.GiftWrapPrice.ToString();

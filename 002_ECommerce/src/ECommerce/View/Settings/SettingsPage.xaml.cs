@@ -96,10 +96,10 @@ namespace ECommerce.View.Settings
                 //Revisamos si me aceptado las notificaciones..
                 // With no saved settings, the defaults (every notice on) are stored first, so the
                 // switch handlers have a record to update.
-                if (db.GetUserSettings() == null) SaveSettings();
+                if (db.GetUserSettings() == null)
+                    SaveSettings();
                 userSettings = db.GetUserSettings();
 
-                // With no saved settings, every notice switch starts on.
                 switchCell_Newproducts.On = userSettings != null ? userSettings.AllowNotifyNewProducts : true;
                 switchCell_Discounts.On = userSettings != null ? userSettings.AllowNotifyDiscounts : true;
                 switchCell_ChangeProductPrice.On = userSettings != null ? userSettings.AllowNotifyPriceChanges : true;
@@ -137,8 +137,7 @@ namespace ECommerce.View.Settings
         {
             Renberen.Function.showLoading(true, "pleaseWait", true);
             // Nothing is saved when the new value equals the stored one, as when OnAppearing sets
-            // the switch from stored settings, or when no settings were loaded. The other three
-            // switches follow the same rule.
+            // the switch from stored settings. The other three switches follow the same rule.
             if (userSettings != null && e.Value != userSettings.AllowNotifyNewProducts)
             {
                 userSettings.AllowNotifyNewProducts = this.switchCell_Newproducts.On;

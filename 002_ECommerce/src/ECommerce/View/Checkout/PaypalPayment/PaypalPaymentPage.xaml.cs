@@ -602,7 +602,7 @@ namespace ECommerce.View.Checkout.PaypalPayment
                 { "Department", picker_Department.SelectedItem as string },
                 { "City", picker_City.SelectedItem as string },
                 { "ReceiveByTheUser", Sw_myOrder.IsToggled.ToString() },
-                { "hfTransactionOrigin", string.Format("{0}, {1} ", location?.country_name, location?.city) },
+                { "hfTransactionOrigin", string.Format("{0}, {1} ", location.country_name, location.city) },
                 { "WalletId", Sw_useWallet.IsToggled ? wallet.WalletId : string.Empty },
                 { "Pointsischeked", Sw_usePoints.IsToggled.ToString() },
                 { "PointsAcummulate", pointsUsed.ToString() },
