@@ -1,4 +1,4 @@
-// Stands in for the Java bindings of Mono.Android (Java.Lang, Java.Net) that the Droid code calls.
+// Stands in for the Java bindings of Mono.Android (Java.Lang, Java.IO, Java.Net) that the Droid code calls.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -23,9 +23,17 @@ namespace Java.Lang
     }
 }
 
+namespace Java.IO
+{
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException(string message) : base(message) { }
+    }
+}
+
 namespace Java.Net
 {
-    public class MalformedURLException : Java.Lang.Exception
+    public class MalformedURLException : Java.IO.IOException
     {
         public MalformedURLException(string message) : base(message) { }
     }
@@ -50,7 +58,17 @@ namespace Java.Net
 
         internal URLConnection(Uri uri) { this.uri = uri; }
 
-        /// <summary>Reads the whole answer of a GET, as Android's connection does when its stream is read.</summary>
-        public Stream InputStream => new MemoryStream(http.GetByteArrayAsync(uri).GetAwaiter().GetResult());
+        /// <summary>
+        /// Reads the whole answer of a GET, as Android's connection does when its stream is read; an error answer or
+        /// no connection throws an IOException, as there.
+        /// </summary>
+        public Stream InputStream
+        {
+            get
+            {
+                try { return new MemoryStream(http.GetByteArrayAsync(uri).GetAwaiter().GetResult()); }
+                catch (HttpRequestException e) { throw new Java.IO.IOException(e.Message); }
+            }
+        }
     }
 }

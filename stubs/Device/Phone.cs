@@ -49,6 +49,9 @@ namespace Device
             Environment.SetEnvironmentVariable("STORE_S3", store + "s3/");
             Environment.SetEnvironmentVariable("STORE_GEOIP", store + "geoip/json/");
             Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", (snsBaseUrl ?? store) + "sns/");
+            // One try of each AWS call: an SNS that does not answer fails at once, not after the SDK's retries.
+            Environment.SetEnvironmentVariable("AWS_RETRY_MODE", "standard");
+            Environment.SetEnvironmentVariable("AWS_MAX_ATTEMPTS", "1");
             Environment.SetEnvironmentVariable("STORE_PAYPAL", store + "paypal/v1/");
             Environment.SetEnvironmentVariable("FACEBOOK_GRAPH", store + "graph/");
             Environment.SetEnvironmentVariable("GOOGLE_OAUTH2", store + "google/");

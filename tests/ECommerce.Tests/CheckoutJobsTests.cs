@@ -315,7 +315,9 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            OnlinePayment(phone, "Marzo", DateTime.Now.Year + 2, "150,50");
+            // A card that expires at the end of this month is still good.
+            var month = System.Globalization.CultureInfo.GetCultureInfo("es").DateTimeFormat.GetMonthName(DateTime.Now.Month);
+            OnlinePayment(phone, char.ToUpper(month[0]) + month.Substring(1), DateTime.Now.Year, "150,50");
             Assert.Contains("txt_NumberCard: \"4111111111111111\"", phone.Screen());
             phone.Tap("btn_sendOrder");
             Assert.Contains("lbl_Logs \"DECLINE\"", phone.WaitFor("DECLINE"));

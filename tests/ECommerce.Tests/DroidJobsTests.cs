@@ -48,6 +48,9 @@ namespace ECommerce.Tests
             phone.Pick("picker_Languaje", "Inglés");
             phone.Push(Payload("NewProducts", "BROADCAST", picture: true));
             Assert.Equal("New products |  | ticker: New products are available | picture | actions: Show products", phone.Notifications.Single().ToString());
+            // A picture the store no longer has: the notification comes without it.
+            phone.Push(Payload("NewProducts", "BROADCAST", picture: true).Replace("logo.png", "gone.png"));
+            Assert.Equal("New products |  | ticker: New products are available | actions: Show products", phone.Notifications.Single().ToString());
             Assert.Empty(phone.Crashes);
         }
 

@@ -260,6 +260,12 @@ namespace ECommerce.Tests
             Search(phone, "flan");
             Assert.Contains("Flan de caramelo", phone.WaitFor("== Resultados de búsqueda =="));
             Assert.DoesNotContain(phone.Log, l => l.Contains("plaseWait"));
+            // With the store gone, a refresh brings no product; the page can still be shared.
+            phone.Back();
+            phone.WaitFor("lbl_Codigo");
+            store.Dispose();
+            phone.Tap("Actualizar");
+            Assert.StartsWith("[share] ", Said(phone, () => phone.Tap("btn_shared")));
             Assert.Empty(phone.Crashes);
         }
 
@@ -314,6 +320,13 @@ namespace ECommerce.Tests
             phone.Tap("2");
             comments = phone.WaitFor("Label \"Sexta\"");
             Assert.DoesNotContain("Opinión 5", comments);
+            // With the store gone, a refresh brings no product and a review is not taken.
+            store.Dispose();
+            phone.Tap("Icon_refresh");
+            phone.Type("txt_Nombre", "Ana");
+            phone.Type("txt_Resume", "Otra");
+            phone.Type("txt_commment", "Sin red.");
+            Assert.Equal("[alert] Advertencia: Verifique su conexión a internet. [Ok] -> Ok", Said(phone, () => phone.Tap("btn_Comments")));
             Assert.Empty(phone.Crashes);
         }
 
@@ -346,6 +359,10 @@ namespace ECommerce.Tests
             phone.Tap(store.BaseUrl + "s3/TortaDor/combos/fiesta-xl-1.png");
             Assert.Contains("lbl_price \"C$ 1390\"", phone.WaitFor("lbl_ComboCode \"COMBO-FIESTA-XL\""));
             Assert.DoesNotContain(phone.Log, l => l.Contains("plaseWait") || l.Contains("showLoading"));
+            // With the store gone, a refresh brings no combo; the page can still be shared.
+            store.Dispose();
+            phone.Tap("Actualizar");
+            Assert.StartsWith("[share] ", Said(phone, () => phone.Tap("btn_shared")));
             Assert.Empty(phone.Crashes);
         }
 

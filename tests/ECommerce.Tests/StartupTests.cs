@@ -21,14 +21,15 @@ namespace ECommerce.Tests
         [Fact]
         public void WhenTheStoreDoesNotAnswerTheRetryPanelShowsAndRetryRunsTheStartAgain()
         {
-            using var sns = StoreServer.Start();
             string url;
             using (var gone = StoreServer.Start()) url = gone.BaseUrl;
-            var phone = Phone.Boot(url, snsBaseUrl: sns.BaseUrl);
+            // SNS is down too: the push registration fails and the app goes on without it.
+            var phone = Phone.Boot(url);
             Assert.DoesNotContain("btn_Login", phone.WaitFor("btn_Retry"));
             using var store = StoreServer.Start(new System.Uri(url).Port);
             phone.Tap("btn_Retry");
             Assert.DoesNotContain("btn_Retry", phone.WaitFor("btn_Login"));
+            Assert.Empty(phone.Crashes);
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Android.App;
@@ -180,11 +181,27 @@ namespace Android.Headless
                 var service = entry.Service;
                 services[intent.Component] = (service, entry.Tail.ContinueWith(_ =>
                 {
+                    // What the service's async work leaves unhandled ends the app, as on Android: a crash.
+                    SynchronizationContext.SetSynchronizationContext(ServiceWork.Instance);
                     try { service.HandleIntent(intent); }
                     catch (Exception e) { Crash(e); }
-                    finally { main.EndOutsideWork(); }
+                    finally { main.EndOutsideWork(); SynchronizationContext.SetSynchronizationContext(null); }
                 }, TaskScheduler.Default));
             }
+        }
+
+        /// <summary>A service's worker: its continuations run on the pool, and an exception they throw is a crash.</summary>
+        sealed class ServiceWork : SynchronizationContext
+        {
+            public static readonly ServiceWork Instance = new ServiceWork();
+
+            public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ =>
+            {
+                SetSynchronizationContext(this);
+                try { d(state); }
+                catch (Exception e) { Crash(e); }
+                finally { SetSynchronizationContext(null); }
+            });
         }
 
         /// <summary>Delivers the broadcast on the main thread to each of the app's receivers whose filter matches.</summary>

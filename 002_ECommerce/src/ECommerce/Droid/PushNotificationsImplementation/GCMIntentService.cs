@@ -90,16 +90,23 @@ namespace ECommerce.Droid.PushNotificationsImplementation
             string error = intent.GetStringExtra("error");
             string unregistrationId = intent.GetStringExtra("unregistered");
 
-            // An endpoint is created only when no error extra is present. The resulting endpoint
-            // ARN is stored in AppSettings.SNSToken.
-            if (string.IsNullOrEmpty(error))
+            // An endpoint is created only for a registration, with no error or unregistered extra.
+            // The resulting endpoint ARN is stored in AppSettings.SNSToken; a failed request leaves
+            // it as it was.
+            if (string.IsNullOrEmpty(error) && string.IsNullOrEmpty(unregistrationId))
             {
                 var serverRequest = new Amazon.SimpleNotificationService.Model.CreatePlatformEndpointRequest();
                 serverRequest.Token = registrationId;
                 serverRequest.PlatformApplicationArn = "YOUR_SNS_PLATFORM_APPLICATION_ARN";
 
-                var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
-                AppSettings.SNSToken = serverResponse.EndpointArn;
+                try
+                {
+                    var serverResponse = await SnsClient.CreatePlatformEndpointAsync(serverRequest);
+                    AppSettings.SNSToken = serverResponse.EndpointArn;
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -373,8 +380,8 @@ namespace ECommerce.Droid.PushNotificationsImplementation
         }
 
         /// <summary>
-        /// Only a malformed URL is caught here, in which case null is returned and the picture is
-        /// left empty.
+        /// A malformed URL or an image that can't be read (offline, host unreachable, not found)
+        /// is caught here, in which case null is returned and the picture is left empty.
         /// </summary>
         private Bitmap GetImage(string urlImage)
         {
@@ -383,9 +390,10 @@ namespace ECommerce.Droid.PushNotificationsImplementation
             try
             {
                 var imageUrl = new Java.Net.URL(urlImage);
-                bitmap = BitmapFactory.DecodeStream(imageUrl.OpenConnection().InputStream);
+                using (var stream = imageUrl.OpenConnection().InputStream)
+                    bitmap = BitmapFactory.DecodeStream(stream);
             }
-            catch (Java.Net.MalformedURLException e)
+            catch (Java.IO.IOException e)
             {
                 e.PrintStackTrace();
             }

@@ -18,6 +18,7 @@ namespace ECommerce.Droid.Services
             sendCapture.PutExtra("io.card.payment.requireExpiry", false);
             sendCapture.PutExtra("io.card.payment.requireCVV", false);
             sendCapture.PutExtra("io.card.payment.requirePostalCode", false);
+            sendCapture.PutExtra("io.card.payment.requireCardholderName", true);
             sendCapture.PutExtra("io.card.payment.hideLogo", true);
             sendCapture.PutExtra("io.card.payment.useCardIOLogo", false);
             // The result comes back to the activity's OnActivityResult under request code 101, so

@@ -36,7 +36,7 @@ namespace ECommerce.View.HomeTabbed
 			// This hides the outer bar; each tab's XNavigationPage shows its own coloured bar.
 			NavigationPage.SetHasNavigationBar(this, false);
 			SelectedIndexPosition = selectedItem;
-			CurrentPage = Children[selectedIndex];
+			CurrentPage = Children[selectedItem];
 			// This is subscribed after CurrentPage is assigned, so the initial selection does not
 			// run changePage.
 			CurrentPageChanged += changePage;

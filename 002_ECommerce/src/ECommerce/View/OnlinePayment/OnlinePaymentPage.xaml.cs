@@ -318,7 +318,7 @@ namespace ECommerce.View.OnlinePayment
                     int.TryParse(dic_Expirationyear[picker_ExpirationYear.SelectedItem.ToString()], out currentYear);
                     int.TryParse(dic_ExpirationMonth[picker_ExpirationMonth.SelectedItem.ToString()], out currentMonth);
 
-                    if (currentYear <= DateTime.Now.Year && currentMonth <= DateTime.Now.Month)
+                    if (currentYear <= DateTime.Now.Year && currentMonth < DateTime.Now.Month)
                     {
                         DisplayAlert(AppResources.Extensions.Resources.GetString("error"), AppResources.Extensions.Resources.GetString("CardExpired"), "Ok");
                         isOk = false;

@@ -422,7 +422,7 @@ namespace ECommerce.View.ProductCombos
             };
             // The description is HTML, turned into plain text for the share body. The product code
             // is appended after "=".
-            var message = new ShareMessage { Url = $"{AppSettings.ShareProductUrl}={combo.ProductCode}", Title = combo?.ProductName ?? "", Text = combo?.ProductDescription?.HtmlToString() ?? "" };
+            var message = new ShareMessage { Url = $"{AppSettings.ShareProductUrl}={combo?.ProductCode}", Title = combo?.ProductName ?? "", Text = combo?.ProductDescription?.HtmlToString() ?? "" };
             await CrossShare.Current.Share(message, options);
             btn_shared.IsEnabled = true;
         }

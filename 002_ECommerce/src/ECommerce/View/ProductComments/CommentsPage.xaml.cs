@@ -176,7 +176,7 @@ namespace ECommerce.View.ProductComments
                 busy_comments.IsRunning = true;
                 busy_comments.IsVisible = true;
                 bool resp = await Renberen.Api.Comment.createComment(txt_Nombre.Text, txt_Resume.Text, txt_commment.Text,
-                                                             product.ProductCode, rating.Rating);
+                                                             product?.ProductCode, rating.Rating);
                 busy_comments.IsRunning = false;
                 busy_comments.IsVisible = false;
                 Function.showLoading(false, "", true);

@@ -265,7 +265,7 @@ namespace ECommerce.View.ProductDescription
 
             var message = new Plugin.Share.Abstractions.ShareMessage
             {
-                Url = $"{AppSettings.ShareProductUrl}={product.ProductCode}",
+                Url = $"{AppSettings.ShareProductUrl}={product?.ProductCode}",
                 Title = product?.ProductName ?? "",
                 Text = (product?.ProductDescription).HtmlToString() ?? ""
             };
