@@ -210,6 +210,11 @@ namespace ECommerce.Tests
             settings = Open(phone, "Configuración", "picker_Languaje");
             Assert.Contains("Las notificaciones de esta aplicación están desactivadas en los ajustes del dispositivo.", settings);
             Assert.DoesNotContain("SwitchCell", settings);
+            // A language chosen meanwhile keeps the stored notices: allowed again, they are as they were.
+            phone.Pick("picker_Languaje", "Inglés");
+            phone.WaitFor("tabs: *Home*");
+            AndroidSystem.NotificationsEnabled = true;
+            Assert.Contains("SwitchCell switchCell_Newproducts \"New products\": on", Open(phone, "Settings", "SwitchCell"));
         }
 
         [Fact]

@@ -130,16 +130,16 @@ namespace ECommerce
             }
         }
 
-        public static void Animation(Xamarin.Forms.View image, uint length = 200)
+        public static async void Animation(Xamarin.Forms.View image, uint length = 200)
         {
             // Skipped while a scale or fade is still running, so repeated taps don't stack
-            // animations.
+            // animations. The bounce and fade-out run together, then the view comes back; each
+            // part takes length ms.
             if (image != null && !image.AnimationIsRunning("ScaleTo") && !image.AnimationIsRunning("FadeTo"))
             {
-                image.ScaleTo(1.2, 500, Easing.BounceOut);
-                image.FadeTo(0, 250);
-                image.ScaleTo(1, 250);
-                image.FadeTo(1, 250);
+                await Task.WhenAll(image.ScaleTo(1.2, length, Easing.BounceOut), image.FadeTo(0, length));
+                image.ScaleTo(1, length);
+                image.FadeTo(1, length);
             }
         }
 

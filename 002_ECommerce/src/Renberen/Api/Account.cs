@@ -205,6 +205,11 @@ namespace Renberen.Api
 						{
 							AppSettings.AuthenticationType = _session.AuthenticationType;
 							_result = await Account.AuthenticationSocialNetworks(_session.Email, _session.PasswordHash, "", "", _session.AuthenticationType);
+							// As for the store, a session the server no longer accepts is not recovered.
+							if (!_result.IsAuthenticated)
+							{
+								return null;
+							}
 							if (_session.AuthenticationType.Equals("facebook"))
 							{
 								ECommerce.Model.FacebookUser _facebookUser = Function.GetUserInfoFacebook(_session.PasswordHash);

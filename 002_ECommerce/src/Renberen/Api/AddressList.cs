@@ -74,9 +74,9 @@ namespace Renberen.Api
 
                 if (addressList != null && addressList.Count > 0)
                 {
-                    // Entries typed "-" appear in both billing and shipping lists. A null
-                    // AddresstypeType throws here, and the catch then returns the unfiltered list.
-                    addressList = addressList.Where(address => address.AddresstypeType.Equals("BILLINGADDRESS") || address.AddresstypeType.Equals("-"))
+                    // Entries typed "-" appear in both billing and shipping lists; one with no type
+                    // in neither.
+                    addressList = addressList.Where(address => "BILLINGADDRESS".Equals(address.AddresstypeType) || "-".Equals(address.AddresstypeType))
                         .OrderBy(address => address.FirstName).ToList();
                 }
             }
@@ -95,7 +95,7 @@ namespace Renberen.Api
 
                 if (addressList != null && addressList.Count > 0)
                 {
-                    addressList = addressList.Where(address => address.AddresstypeType.Equals("SHIPPINGADDRESS") || address.AddresstypeType.Equals("-"))
+                    addressList = addressList.Where(address => "SHIPPINGADDRESS".Equals(address.AddresstypeType) || "-".Equals(address.AddresstypeType))
                         .OrderBy(address => address.FirstName).ToList();
                 }
             }

@@ -23,7 +23,7 @@ namespace Renberen.Api
 			}
 			catch (Exception)
 			{ }
-			return order;
+			return order ?? new List<OrderVM>();
 		}
 		public async static System.Threading.Tasks.Task<List<OrderDetailVM>> getOrderDetail(string orderId)
 		{
@@ -31,7 +31,7 @@ namespace Renberen.Api
 			List<OrderDetailGiftcard> giftItems = new List<OrderDetailGiftcard>();
 			try
 			{
-				orderDetail = await GetJsonApi.GetResult<List<OrderDetailVM>>("getorderdetail", orderId);
+				orderDetail = await GetJsonApi.GetResult<List<OrderDetailVM>>("getorderdetail", orderId) ?? new List<OrderDetailVM>();
                  
 				// Gift-card lines are fetched separately and appended after the regular lines. If
 				// this call throws, the regular lines already fetched are still returned.

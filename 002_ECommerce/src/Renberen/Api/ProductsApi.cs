@@ -81,11 +81,12 @@ namespace Renberen.Api
             var result = new List<ProductVM>();
             try
             {
-                // Keywords go into the path as passed in. The result is never null.
+                // Keywords go into the path escaped, so '/', '?' or '#' stay in the segment. The
+                // result is never null.
                 using (var task = GetJsonApi.GetResult<List<ProductVM>>("Search/SearchProducts",
                                     string.Format("{0}/{1}/{2}/{3}",
                                                   AppSettings.BusinessId,
-                                                  keywords,
+                                                  Uri.EscapeDataString(keywords),
                                                   AppSettings.Language,
                                                   pageIndex)))
                     result = await task;

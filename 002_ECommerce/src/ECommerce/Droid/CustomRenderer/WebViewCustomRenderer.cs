@@ -13,10 +13,9 @@ namespace ECommerce.Droid.CustomRenderer
     {
 
         /// <summary>
-        /// This field is static, so all renderers share it. The page-finished handler resizes
-        /// whichever CustomWebView was attached most recently.
+        /// The CustomWebView this renderer draws; its client's page-finished handler resizes it.
         /// </summary>
-        private static CustomWebView _xwebView;
+        private CustomWebView _xwebView;
 
         private Android.Webkit.WebView _webView;
 
@@ -40,15 +39,22 @@ namespace ECommerce.Droid.CustomRenderer
             // element.
             if (e.OldElement == null)
             {
-                _webView.SetWebViewClient(new ExtendedWebViewClient());
+                _webView.SetWebViewClient(new ExtendedWebViewClient(this));
             }
         }
 
         private class ExtendedWebViewClient : Android.Webkit.WebViewClient
         {
+            readonly WebViewCustomRenderer renderer;
+
+            public ExtendedWebViewClient(WebViewCustomRenderer renderer)
+            {
+                this.renderer = renderer;
+            }
 
             public override async void OnPageFinished(Android.Webkit.WebView view, string url)
             {
+                var _xwebView = renderer._xwebView;
                 if (_xwebView != null)
                 {
 

@@ -214,6 +214,7 @@ namespace ECommerce.View.Catalog
         {
             IsFiltered = false;
             brands = string.Empty;
+            SelectedBrands.Clear();
             await loadCatalogs(currentCatalog, currentCategory, 0, 0, 0, brands);
         }
 
@@ -247,6 +248,8 @@ namespace ECommerce.View.Catalog
                 }
                 catch (Exception)
                 {
+                    processing = false;
+                    Function.showError("errorProcess");
                 }
             }
         }
@@ -324,6 +327,8 @@ namespace ECommerce.View.Catalog
                 }
                 catch (Exception)
                 {
+                    processing = false;
+                    Function.showError("errorProcess");
                 }
             }
         }
@@ -377,13 +382,16 @@ namespace ECommerce.View.Catalog
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await Api.ProductsApi.AutoComplete(txt_search.Text, 1);
+                var text = txt_search.Text;
+                var AutoComplete = await Api.ProductsApi.AutoComplete(text, 1);
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     // This is checked again here because typing may have continued while the
                     // request was out. A result that arrives after a newer keystroke must not
                     // replace the list.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         itemsSearch.Clear();
                         AutoComplete.ForEach(x =>
@@ -399,7 +407,7 @@ namespace ECommerce.View.Catalog
             }
             else
             {
-                list_ViewAutoComplete.IsVisible = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => list_ViewAutoComplete.IsVisible = false);
             }
         }
 
@@ -527,6 +535,8 @@ namespace ECommerce.View.Catalog
                     listBrands.Add(lbl.Text);
                 }
             }
+            // The popup opens again with these switched on.
+            SelectedBrands = listBrands;
             if (listBrands.Count > 0)
             {
                 brands = Newtonsoft.Json.JsonConvert.SerializeObject(listBrands);
@@ -607,6 +617,9 @@ namespace ECommerce.View.Catalog
                 }
                 catch (Exception)
                 {
+                    processing = false;
+                    isRefreshing = false;
+                    Function.showError("errorProcess");
                 }
             }
         }
@@ -956,6 +969,8 @@ namespace ECommerce.View.Catalog
             main_Content.Children.Clear();
             main_NumberPage.Children.Clear();
             bottomContentNumberPage.Children.Clear();
+            // The states of the bars being replaced go with them.
+            pageStates.Clear();
 
             // Pagination bars are built only when the page has products. Null entries are skipped.
             if (products.Count > 0)
@@ -1149,7 +1164,7 @@ namespace ECommerce.View.Catalog
                     txt.Text = (i + 1).ToString();
                     content_buttons.Children.Add(content);
                     // Each call appends one state per page. ShowProducs builds two bars (top and
-                    // bottom), so every render adds 2 × TotalPages entries, and Next, Previous and
+                    // bottom), so every render holds 2 × TotalPages entries, and Next, Previous and
                     // page taps update all of them.
                     pageStates.Add(page);
                 }

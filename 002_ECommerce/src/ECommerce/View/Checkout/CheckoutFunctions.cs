@@ -270,7 +270,7 @@ namespace ECommerce.View.Checkout
                     content_detail = populateDetail(o, itemCart);
 
                     //solo mostrara la imagen principal del producto
-                    img_Product = getImage(AppSettings.UrlS3 + o.ImageUrl, 90);
+                    img_Product = getImage(string.IsNullOrEmpty(o.ImageUrl) ? null : AppSettings.UrlS3 + o.ImageUrl, 90);
 
                     // The recognizer reads the row's BindingContext on tap, so the detail must be
                     // bound to content_shop below.

@@ -97,34 +97,40 @@ namespace ECommerce.View.GiftCard
             if (!inModal)
             {
                 inModal = true;
-                listGiftCard = await Renberen.Api.GiftCard.getGiftCards();
-                // A null or empty result shows the empty notice instead of the pager.
-                if (listGiftCard != null && listGiftCard.Count > 0)
+                try
                 {
-                    // This assumes the page sits three parents below a NavigationPage; otherwise
-                    // the pager gets null.
-                    var parent = Parent.Parent.Parent as NavigationPage;
-                    // A new pager is built on every load, starting at page 1, with handlers
-                    // attached to that instance.
-                    paginationGiftCard = new PaginationGiftCard(parent, 1);
-                    paginationGiftCard.SortedEvent += SortTapped;
-                    paginationGiftCard.ChangePageEvent += changepage;
-                    paginationGiftCard.SharedTappedEvent += sharedTapped;
-                    paginationGiftCard.ViewMoreEvent += viewMoreTapped;
-                    // This clears any empty notice left from an earlier empty load.
-                    sl_Empty.Children.Clear();
-                    sl_ContentProducts.IsVisible = true;
-                    sl_Empty.IsVisible = false;
-                    await paginationGiftCard.Bind(listGiftCard, main_Content, main_NumberPage);
+                    listGiftCard = await Renberen.Api.GiftCard.getGiftCards();
+                    // A null or empty result shows the empty notice instead of the pager.
+                    if (listGiftCard != null && listGiftCard.Count > 0)
+                    {
+                        // This assumes the page sits three parents below a NavigationPage; otherwise
+                        // the pager gets null.
+                        var parent = Parent.Parent.Parent as NavigationPage;
+                        // A new pager is built on every load, starting at page 1, with handlers
+                        // attached to that instance.
+                        paginationGiftCard = new PaginationGiftCard(parent, 1);
+                        paginationGiftCard.SortedEvent += SortTapped;
+                        paginationGiftCard.ChangePageEvent += changepage;
+                        paginationGiftCard.SharedTappedEvent += sharedTapped;
+                        paginationGiftCard.ViewMoreEvent += viewMoreTapped;
+                        // This clears any empty notice left from an earlier empty load.
+                        sl_Empty.Children.Clear();
+                        sl_ContentProducts.IsVisible = true;
+                        sl_Empty.IsVisible = false;
+                        await paginationGiftCard.Bind(listGiftCard, main_Content, main_NumberPage);
+                    }
+                    else
+                    {
+                        sl_ContentProducts.IsVisible = false;
+                        sl_Empty.IsVisible = true;
+                        GeneralViews.Empty(sl_Empty);
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    sl_ContentProducts.IsVisible = false;
-                    sl_Empty.IsVisible = true;
-                    GeneralViews.Empty(sl_Empty);
+                    Function.showError("errorProcess");
                 }
-                // This is only reached if getGiftCards and Bind finish; if either throws, inModal
-                // stays true and later loads are skipped.
+                // Reached whether the load finished or failed, so later loads run again.
                 inModal = false;
             }
         }

@@ -140,6 +140,9 @@ namespace ECommerce.View.Home
         {
             var contentPrice = sender as StackLayout;
             var productVM = contentPrice.BindingContext as ProductVM;
+            // A cell that is created or recycled is unbound (null context) for a moment; nothing to show.
+            if (productVM == null)
+                return;
             Button btn_showMore = new Button
             {
                 Text = AppResources.Extensions.Resources.GetString("showMore"),
@@ -222,7 +225,7 @@ namespace ECommerce.View.Home
             var productVM = lbl_Title.BindingContext as ProductVM;
             // Names longer than 50 characters are cut and marked. A 60-character name shows its
             // first 50 characters plus " ...", while a 50-character name is shown whole.
-            if (!String.IsNullOrEmpty(productVM.ProductName))
+            if (!String.IsNullOrEmpty(productVM?.ProductName))
                 lbl_Title.Text = productVM.ProductName.Substring(0, Math.Min(50, productVM.ProductName.Length)) + (productVM.ProductName.Length <= 50 ? string.Empty : " ...");
         }
 
@@ -367,13 +370,16 @@ namespace ECommerce.View.Home
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await ProductsApi.AutoComplete(txt_search.Text);
+                var text = txt_search.Text;
+                var AutoComplete = await ProductsApi.AutoComplete(text);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Checked again on the UI thread, because a later keystroke may have set
                     // isCancelSearch while the request was running. Stale results are then
                     // dropped.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         itemsSearch.Clear();
                         AutoComplete.ForEach(x => itemsSearch.Add(x));
@@ -386,7 +392,7 @@ namespace ECommerce.View.Home
             }
             else
             {
-                list_ViewAutoComplete.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() => list_ViewAutoComplete.IsVisible = false);
             }
         }
 

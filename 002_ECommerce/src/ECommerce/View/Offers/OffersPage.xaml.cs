@@ -49,11 +49,12 @@ namespace ECommerce.View.Offers
 
         protected async override void OnAppearing()
         {
-            Function.showLoading(true,"pleaseWait",true);
             // IsRefreshing stops a second load from starting while one is awaiting. The refresh
-            // button re-enters this method, so it can overlap a running load.
+            // button re-enters this method, so it can overlap a running load; only the load shows
+            // and hides the loading dialog.
             if (!InOtherPage && !IsRefreshing)
             {
+                Function.showLoading(true,"pleaseWait",true);
                 IsRefreshing = true;
                 base.OnAppearing();
                 // The pagination is rebuilt and its handlers attached again on every reload. It
@@ -64,10 +65,10 @@ namespace ECommerce.View.Offers
                 pagination.SharedTappedEvent += sharedTapped;
                 await loadOffers();
                 IsRefreshing = false;
+                Function.showLoading(false,"",true);
             }
             // Reset on every appearance, so only one appearance is skipped per pagination action.
             InOtherPage = false;
-            Function.showLoading(false,"",true);
         }
 
         private void sharedTapped(ProductVM product)
@@ -180,12 +181,15 @@ namespace ECommerce.View.Offers
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await ProductsApi.AutoComplete(txt_search.Text, 1);
+                var text = txt_search.Text;
+                var AutoComplete = await ProductsApi.AutoComplete(text, 1);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Checked again because the text may have changed while the request was
                     // awaited. In that case the result is stale.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         this.itemsSearch.Clear();
                         AutoComplete.ForEach(x => this.itemsSearch.Add(x));
@@ -198,7 +202,7 @@ namespace ECommerce.View.Offers
             }
             else
             {
-                this.list_ViewAutoComplete.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() => this.list_ViewAutoComplete.IsVisible = false);
             }
         }
 

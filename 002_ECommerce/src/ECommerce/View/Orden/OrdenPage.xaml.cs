@@ -203,7 +203,7 @@ namespace ECommerce.View.Orden
           NumberContent.Orientation = StackOrientation.Horizontal;
           NumberContent.HorizontalOptions = LayoutOptions.End;
           var description = populateDetail(Product, context);
-          CachedImage image = getImage(AppSettings.UrlS3 + Product.ImageUrl, 90);
+          CachedImage image = getImage(string.IsNullOrEmpty(Product.ImageUrl) ? null : AppSettings.UrlS3 + Product.ImageUrl, 90);
 
           tapView = new TapGestureRecognizer();
           tapView.Tapped += openProduct_Tapped;

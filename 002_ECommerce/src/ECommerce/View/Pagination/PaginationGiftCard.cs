@@ -141,9 +141,9 @@ namespace ECommerce.View.Pagination
 
         public PaginationGiftCard(NavigationPage nav, int currentPage = 1)
         {
-            // paginacion is still empty at this point, so any positive page becomes 1 and zero or
-            // less becomes 0. The requested page only survives once Bind has grouped the cards.
-            this.currentPage = currentPage;
+            // paginacion is still empty at this point, so the page is kept as asked (the setter
+            // would wrap it); Bind bounds it once it has grouped the cards.
+            this._currentPage = currentPage;
             sortedPage = new SortPage(nav);
             sortedPage.sortedEvent += Sorted_Event;
             navigation = nav;
@@ -280,11 +280,12 @@ namespace ECommerce.View.Pagination
             // Grouping must run before populatePagination, which builds one indicator per page
             // from paginacion.
             groupingGiftCard();
+            // This bounds the page by the number of cards, not pages. The setter then wraps any
+            // value above the page count back to 1, or 0 to the last page. The indicators below
+            // then mark that page.
+            currentPage = Math.Min(this.currentPage, listGiftCard.Count);
             topContentNumberPage.Children.Add(populatePagination(true));
             bottomContentNumberPage?.Children.Add(populatePagination());
-            // This bounds the page by the number of cards, not pages. The setter then wraps any
-            // value above the page count back to 1, or 0 to the last page.
-            currentPage = Math.Min(this.currentPage, listGiftCard.Count);
             await showPage(currentPage);
             
             return masterContent;

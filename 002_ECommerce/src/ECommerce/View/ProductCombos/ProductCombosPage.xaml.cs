@@ -144,9 +144,9 @@ namespace ECommerce.View.ProductCombos
                         lbl_titleProductDetail.IsVisible = false;
                     }
                 }
+                InAnotherProcess = false;
+                Function.showLoading(false, "", true);
             }
-            InAnotherProcess = false;
-            Function.showLoading(false, "", true);
         }
 
         private void ShowVariants(ProductVM combo)
@@ -309,8 +309,8 @@ namespace ECommerce.View.ProductCombos
         private async void btn_addToWishlist_Clicked(object sender, EventArgs e)
         {
             GeneralViews.Animation(sender as Button, 100);
-            var result = await Renberen.Api.WishList.InsertWish(ComboCode);
             Function.showLoading(true, "pleaseWait", true);
+            var result = await Renberen.Api.WishList.InsertWish(ComboCode);
             if (result.Item1)
             {
                 Function.showSuccess(result.Item2, false);
@@ -489,12 +489,15 @@ namespace ECommerce.View.ProductCombos
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await ProductsApi.AutoComplete(txt_search.Text, 1);
+                var text = txt_search.Text;
+                var AutoComplete = await ProductsApi.AutoComplete(text, 1);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Checked again after the await because a keystroke during the request sets
                     // isCancelSearch, and that result must not replace the list.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         itemsSearch.Clear();
                         AutoComplete.ForEach(x => { itemsSearch.Add(x); });
@@ -507,7 +510,7 @@ namespace ECommerce.View.ProductCombos
             }
             else
             {
-                list_ViewAutoComplete.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() => list_ViewAutoComplete.IsVisible = false);
             }
         }
 

@@ -137,7 +137,7 @@ namespace ECommerce.View.ProductComments
                     lbl_resume.Text = item.Resume;
                     // Puts the localized "By" text in front of the nickname.
                     lbl_name.Text = AppResources.Extensions.Resources.GetString("By") + " " + item.NickName;
-                    lbl_ResumeComment.Text = item.Date.ToString("dd/MM/yyyy hh:mm:ss");
+                    lbl_ResumeComment.Text = item.Date.ToString("dd/MM/yyyy HH:mm:ss");
                     ratingControl.Rating = (float)item.Points;
                     lbl_commentBody.Text = item.Comment;
 
@@ -217,7 +217,8 @@ namespace ECommerce.View.ProductComments
         {
             StackLayout sl;
             sl = new StackLayout();
-            // With a null or empty list, pagination is not assigned.
+            // With a null or empty list there are no pages.
+            pagination = null;
             if (list_comments != null && list_comments.Count > 0)
             {
                 try

@@ -138,12 +138,12 @@ namespace ECommerce.View.ProductDescription
         /// <param name="e"></param>
         async void wishListImage_Tapped(object sender, EventArgs e)
         {
-            Function.showLoading(true);
             FFImageLoading.Forms.CachedImage imageLoading = sender as FFImageLoading.Forms.CachedImage;
             // A tap during the bounce is ignored. The wish list call finishes before the animation
             // starts.
             if (!imageLoading.AnimationIsRunning("ScaleTo"))
             {
+                Function.showLoading(true);
                 await AddToWishList();
                 await imageLoading.ScaleTo(1, 150, Easing.CubicInOut);
                 await imageLoading.ScaleTo(0.8, 100, Easing.SinInOut);
@@ -635,12 +635,15 @@ namespace ECommerce.View.ProductDescription
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await ProductsApi.AutoComplete(txt_search.Text, 1);
+                var text = txt_search.Text;
+                var AutoComplete = await ProductsApi.AutoComplete(text, 1);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Checked again on the main thread, because the text may have changed while
                     // the request was running.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         itemsSearch.Clear();
                         AutoComplete.ForEach(x => {
@@ -655,7 +658,7 @@ namespace ECommerce.View.ProductDescription
             }
             else
             {
-                list_ViewAutoComplete.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() => list_ViewAutoComplete.IsVisible = false);
             }
         }
 

@@ -365,14 +365,17 @@ namespace ECommerce.View.Products
         {
             if (!isCancelSearch)
             {
-                var AutoComplete = await Renberen.Api.ProductsApi.AutoComplete(txt_search.Text);
+                var text = txt_search.Text;
+                var AutoComplete = await Renberen.Api.ProductsApi.AutoComplete(text);
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
 
                     // The flag is checked again after the await because typing may have happened
                     // meanwhile.
-                    if (!isCancelSearch)
+                    // The text is compared too: a newer lookup lowers the flag again, and an older
+                    // answer that comes after it is stale.
+                    if (!isCancelSearch && text == txt_search.Text)
                     {
                         itemsSearch.Clear();
                         AutoComplete.ForEach(x =>
@@ -389,7 +392,7 @@ namespace ECommerce.View.Products
             }
             else
             {
-                list_ViewAutoComplete.IsVisible = false;
+                Device.BeginInvokeOnMainThread(() => list_ViewAutoComplete.IsVisible = false);
             }
         }
     }

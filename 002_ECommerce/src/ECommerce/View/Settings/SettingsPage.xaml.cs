@@ -87,7 +87,8 @@ namespace ECommerce.View.Settings
                 IsChanged = false;
             }            
 
-            // Uses the permission read in the constructor, while the check below reads it again.
+            // The permission is read again: it may have changed in the device settings since.
+            IsAllowNotificationes = DependencyService.Get<IDevice>().AllowNotifications();
             this.st_SettingsNotification.IsVisible = IsAllowNotificationes;
             this.frame_WarningNotifications.IsVisible = !IsAllowNotificationes;
 
@@ -195,15 +196,17 @@ namespace ECommerce.View.Settings
 
         void SaveSettings()
         {
-            // A new record is built from the switches, not from the cached userSettings.
+            // A new record is built from the switches, not from the cached userSettings. Switches
+            // never loaded (notices not allowed) leave the stored choices as they are.
+            var stored = userSettings == null ? db.GetUserSettings() : null;
             db.SaveUserSettings(new UserSettings()
             {
                 UserId = Renberen.Function.getUserId(),
                 Languaje = AppSettings.Language,
-                AllowNotifyDiscounts = this.switchCell_Discounts.On,
-                AllowNotifyNewProducts = this.switchCell_Newproducts.On,
-                AllowNotifyOrderStatusChanges = this.switchCell_ChangeOrderStatus.On,
-                AllowNotifyPriceChanges = this.switchCell_ChangeProductPrice.On,
+                AllowNotifyDiscounts = stored?.AllowNotifyDiscounts ?? this.switchCell_Discounts.On,
+                AllowNotifyNewProducts = stored?.AllowNotifyNewProducts ?? this.switchCell_Newproducts.On,
+                AllowNotifyOrderStatusChanges = stored?.AllowNotifyOrderStatusChanges ?? this.switchCell_ChangeOrderStatus.On,
+                AllowNotifyPriceChanges = stored?.AllowNotifyPriceChanges ?? this.switchCell_ChangeProductPrice.On,
             });
         }
     }

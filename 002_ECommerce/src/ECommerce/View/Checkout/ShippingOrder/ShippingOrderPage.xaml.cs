@@ -28,7 +28,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
         RouteVM destination;
         List<FareVM> fare;
         decimal _shipping;
-        decimal Shipping
+        public decimal Shipping
         {
             get
             {
@@ -41,7 +41,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
             }
         }
         decimal _total;
-        decimal Total
+        public decimal Total
         {
             get
             {
@@ -54,7 +54,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
             }
         }
         bool _isEnableBtnSendOrder;
-        bool IsEnableBtnSendOrder
+        public bool IsEnableBtnSendOrder
         {
             get
             {

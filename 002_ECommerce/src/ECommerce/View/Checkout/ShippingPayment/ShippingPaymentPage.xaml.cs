@@ -38,7 +38,7 @@ namespace ECommerce.View.Checkout.ShippingPayment
         private WalletVM wallet;
         private PointsUserVM points;
         private bool _isEnableBtnSendOrder;
-        private bool IsEnableBtnSendOrder { get { return _isEnableBtnSendOrder; } set { _isEnableBtnSendOrder = value; OnPropertyChanged("IsEnableBtnSendOrder"); } }
+        public bool IsEnableBtnSendOrder { get { return _isEnableBtnSendOrder; } set { _isEnableBtnSendOrder = value; OnPropertyChanged("IsEnableBtnSendOrder"); } }
         public bool OnAnotherPage;
         private int pointsUsed = 0;
         private decimal equivalentToPointsUsed = 0;
