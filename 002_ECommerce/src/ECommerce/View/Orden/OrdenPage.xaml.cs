@@ -63,7 +63,7 @@ namespace ECommerce.View.Orden
         // Runs before the await, so the current panel shows at once while the orders load.
         loadPage();
         orders = await Order.getOrderUser();
-        // Newest first by LastModified. A null result leaves ItemsSource null.
+        // Newest first by LastModified. A failed request gives an empty list.
         lvOrders.ItemsSource = orders?.OrderByDescending(order => order.LastModified).ToList();
       }
       isRefreshing = false;
