@@ -39,16 +39,15 @@ namespace Device
         /// <summary>
         /// Points the app at the store (STORE_WEBAPI, STORE_S3, STORE_GEOIP, AWS_ENDPOINT_URL_SNS, FACEBOOK_GRAPH, GOOGLE_OAUTH2, STORE_PAYPAL under its base
         /// URL), gives it a fresh data folder unless the last one is kept, starts it as a new process, launches
-        /// MainActivity and waits until the main queue is idle. SNS is another host than the store: snsBaseUrl, where a
-        /// test gives it, keeps it answering while the store is down.
+        /// MainActivity and waits until the main queue is idle.
         /// </summary>
-        public static Phone Boot(string storeBaseUrl, bool keepData = false, Action<string> firstScreen = null, string snsBaseUrl = null)
+        public static Phone Boot(string storeBaseUrl, bool keepData = false, Action<string> firstScreen = null)
         {
             var store = storeBaseUrl.TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("STORE_WEBAPI", store + "api/");
             Environment.SetEnvironmentVariable("STORE_S3", store + "s3/");
             Environment.SetEnvironmentVariable("STORE_GEOIP", store + "geoip/json/");
-            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", (snsBaseUrl ?? store) + "sns/");
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", store + "sns/");
             // One try of each AWS call: an SNS that does not answer fails at once, not after the SDK's retries.
             Environment.SetEnvironmentVariable("AWS_RETRY_MODE", "standard");
             Environment.SetEnvironmentVariable("AWS_MAX_ATTEMPTS", "1");

@@ -19,11 +19,10 @@ namespace ECommerce.Tests
 
         public DataLayerTests()
         {
-            // A phone left on the retry panel (no store answers, SNS does): the app's own SQLite file and platform.
+            // A phone left on the retry panel (no store answers): the app's own SQLite file and platform.
             string url;
             using (var store = StoreServer.Start()) url = store.BaseUrl;
-            using (var sns = StoreServer.Start())
-                Phone.Boot(url, snsBaseUrl: sns.BaseUrl).WaitFor("btn_Retry");
+            Phone.Boot(url).WaitFor("btn_Retry");
             db = new DatabaseManager();
             db.destroySession();
             db.DestroyFailedTransactionLog();
