@@ -160,13 +160,12 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store);
-            var settings = Open(phone, "Configuración", "SwitchCell");
-            Assert.Contains("SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on\n", settings);
+            // The switches show off until the page has read the stored settings after the languages' request.
+            Open(phone, "Configuración", "SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on\n");
             phone.Toggle("switchCell_Discounts");
             phone.Back();
-            settings = Open(phone, "Configuración", "SwitchCell");
+            var settings = Open(phone, "Configuración", "SwitchCell switchCell_Newproducts \"Productos nuevos\": on");
             Assert.Contains("SwitchCell switchCell_Discounts \"Descuentos\": off", settings);
-            Assert.Contains("SwitchCell switchCell_Newproducts \"Productos nuevos\": on", settings);
             phone.Pick("picker_Languaje", "Inglés");
             Assert.Equal("[alert] : La aplicación debe reiniciarse para aplicar el cambio. [Reiniciar ahora / Cancelar] -> Reiniciar ahora", Said(phone));
             phone.WaitFor("tabs: *Log in* | Sign up");
