@@ -192,7 +192,7 @@ namespace ECommerce.Tests
             phone.Menu();
             Assert.Contains("Label \"Settings\"", phone.Screen());
             phone.Tap("Settings");
-            phone.WaitFor("Label \"Language\"");
+            phone.WaitFor("SwitchCell switchCell_Newproducts \"New products\": on");
             Assert.Equal("[loading] Please wait", phone.Log.Last(l => l.StartsWith("[loading] ")));
             Assert.Empty(phone.Crashes);
         }
@@ -202,18 +202,16 @@ namespace ECommerce.Tests
         {
             using var store = StoreServer.Start();
             var phone = Start(store, guest: true);
-            var settings = Open(phone, "Configuración", "SwitchCell");
-            Assert.Contains("SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on (disabled)", settings);
+            Open(phone, "Configuración", "SwitchCell switchCell_ChangeOrderStatus \"Cambios de estado del pedido\": on (disabled)");
             phone.Back();
             AndroidSystem.NotificationsEnabled = false;
-            settings = Open(phone, "Configuración", "picker_Languaje");
-            Assert.Contains("Las notificaciones de esta aplicación están desactivadas en los ajustes del dispositivo.", settings);
+            var settings = Open(phone, "Configuración", "Las notificaciones de esta aplicación están desactivadas en los ajustes del dispositivo.");
             Assert.DoesNotContain("SwitchCell", settings);
             // A language chosen meanwhile keeps the stored notices: allowed again, they are as they were.
             phone.Pick("picker_Languaje", "Inglés");
             phone.WaitFor("tabs: *Home*");
             AndroidSystem.NotificationsEnabled = true;
-            Assert.Contains("SwitchCell switchCell_Newproducts \"New products\": on", Open(phone, "Settings", "SwitchCell"));
+            Open(phone, "Settings", "SwitchCell switchCell_Newproducts \"New products\": on");
         }
 
         [Fact]
