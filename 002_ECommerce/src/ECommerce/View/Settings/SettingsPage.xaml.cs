@@ -87,12 +87,13 @@ namespace ECommerce.View.Settings
                 IsChanged = false;
             }            
 
-            // The permission is read again: it may have changed in the device settings since.
+            // The permission is read again, once for this appearance: it may have changed in the
+            // device settings since.
             IsAllowNotificationes = DependencyService.Get<IDevice>().AllowNotifications();
             this.st_SettingsNotification.IsVisible = IsAllowNotificationes;
             this.frame_WarningNotifications.IsVisible = !IsAllowNotificationes;
 
-            if (DependencyService.Get<IDevice>().AllowNotifications())
+            if (IsAllowNotificationes)
             {
                 //Revisamos si me aceptado las notificaciones..
                 // With no saved settings, the defaults (every notice on) are stored first, so the
