@@ -233,7 +233,7 @@ namespace Renberen.Api
                         ImageUrl = gift.ImageUrl,
                         Quantity = 1,
                         Created = gift.Created,
-                        LastModified = gift.LastModified = gift.LastModified,
+                        LastModified = gift.LastModified,
                         QtyGeneralProduct = 1,
                         UnitTaxAmount = 0,
                         GroupItemID = gift.OrderDetailGiftCardId,

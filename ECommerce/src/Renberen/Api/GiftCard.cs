@@ -40,8 +40,7 @@ namespace Renberen.Api
             try
             {
                 var data = giftCardId + "/" + AppSettings.BusinessId;
-                var itemGiftCard = await GetJsonApi.GetResult<GiftCardVM>("GetGiftCardById", data);
-                return itemGiftCard;
+                return await GetJsonApi.GetResult<GiftCardVM>("GetGiftCardById", data);
             }
             catch (Exception ex)
             {
@@ -58,8 +57,7 @@ namespace Renberen.Api
             try
             {
                 var data = orderId + "/" + AppSettings.BusinessId + "/" + AppSettings.Language;
-                var list_OrderDetailGiftcCard = await GetJsonApi.GetResult<List<OrderDetailGiftcard>>("GetOrderDetailGiftCard", data);
-                return list_OrderDetailGiftcCard;
+                return await GetJsonApi.GetResult<List<OrderDetailGiftcard>>("GetOrderDetailGiftCard", data);
             }
             catch (Exception ex)
             {

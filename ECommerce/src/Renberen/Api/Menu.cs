@@ -20,8 +20,7 @@ namespace Renberen.Api
         {
             try
             {
-                var list_Menu = await GetJsonApi.GetResult<List<MenuDTO>>("Menu/GetMenu", AppSettings.BusinessId + "/" + AppSettings.Language);
-                return list_Menu;
+                return await GetJsonApi.GetResult<List<MenuDTO>>("Menu/GetMenu", AppSettings.BusinessId + "/" + AppSettings.Language);
             }
             catch (Exception ex) { return new List<MenuDTO>(); }
         }

@@ -41,7 +41,6 @@ namespace Renberen.Api
 					orderDetail.AddRange(
 						giftItems.Select(
 							gift => {
-								var qty = 1;
 								// Each gift card becomes one line of quantity 1 with no tax,
 								// grouped by its gift-card id.
 								return new OrderDetailVM
@@ -55,8 +54,8 @@ namespace Renberen.Api
 									Created = gift.Created,
 									GroupItemID = gift.OrderDetailGiftCardId,
 									UnitPriceAmount = gift.UnitPriceAmount,
-									LastModified = gift.LastModified = gift.LastModified,
-									Quantity = qty,
+									LastModified = gift.LastModified,
+									Quantity = 1,
 									QtyGeneralProduct = 1,
 									UnitTaxAmount = 0
 								};

@@ -13,17 +13,17 @@ namespace Renberen.Api
         {
             bool result = false;
             string objectToSend = string.Empty;
-            ArrayList InsertSession = new ArrayList();
+            ArrayList sessionData = new ArrayList();
             HttpResponseMessage response = null;
             try
             {
                 // The server reads this array by position: session id, business, current local
                 // time formatted with the device culture, then user.
-                InsertSession.Add(AppSettings.SessionId);
-                InsertSession.Add(AppSettings.BusinessId);
-                InsertSession.Add(DateTime.Now.ToString());
-                InsertSession.Add(user);
-                objectToSend = JsonConvert.SerializeObject(InsertSession);
+                sessionData.Add(AppSettings.SessionId);
+                sessionData.Add(AppSettings.BusinessId);
+                sessionData.Add(DateTime.Now.ToString());
+                sessionData.Add(user);
+                objectToSend = JsonConvert.SerializeObject(sessionData);
                 using (response = await GetJsonApi.PostAsJsonAsync("User/InsertSession", objectToSend))
                 {
                     // Only a 200 returns true. Any exception returns false.
@@ -39,14 +39,14 @@ namespace Renberen.Api
         {
             bool result = false;
             string objectToSend = string.Empty;
-            ArrayList InsertSession = new ArrayList();
+            ArrayList sessionData = new ArrayList();
             HttpResponseMessage response = null;
             try
             {
                 // The order differs from InsertSession: user first, then session id.
-                InsertSession.Add(user);
-                InsertSession.Add(AppSettings.SessionId);
-                objectToSend = JsonConvert.SerializeObject(InsertSession);
+                sessionData.Add(user);
+                sessionData.Add(AppSettings.SessionId);
+                objectToSend = JsonConvert.SerializeObject(sessionData);
                 using (response = await GetJsonApi.PostAsJsonAsync("User/UpdateSession", objectToSend))
                 {
                     // A non-200 reply throws and is swallowed below, skipping the later

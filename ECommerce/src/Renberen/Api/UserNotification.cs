@@ -19,7 +19,6 @@ namespace Renberen.Api
         #region Métodos Públicos
         internal async static void SaveNotificationToken()
         {
-            var result = string.Empty;
             try
             {
                 // With no signed-in user the token is registered under "ANONIMO". The property
@@ -36,8 +35,6 @@ namespace Renberen.Api
                 }))))
                 {
                     var response = await message.Content.ReadAsStringAsync();
-                    var success = (message.StatusCode == System.Net.HttpStatusCode.OK);
-                    var list_Currency = JsonConvert.DeserializeObject<string>(response);
                 }
             }
             catch (Exception ex)
@@ -50,7 +47,6 @@ namespace Renberen.Api
         /// </summary>
         internal async static void RemoveToken()
         {
-            var result = string.Empty;
             try
             {
                 using (var message = (await GetJsonApi.PostAsJsonAsync("Notification/RemoveToken", JsonConvert.SerializeObject(
@@ -62,8 +58,6 @@ namespace Renberen.Api
                 }))))
                 {
                     var response = await message.Content.ReadAsStringAsync();
-                    var success = (message.StatusCode == System.Net.HttpStatusCode.OK);
-                    var list_Currency = JsonConvert.DeserializeObject<string>(response);
                 }
             }
             catch (Exception ex)
