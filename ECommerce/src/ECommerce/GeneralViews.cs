@@ -416,12 +416,12 @@ namespace ECommerce
 
         private void Imageoptions_BindingContextChanged(object sender, EventArgs e)
         {
-            var product = sender as CachedImage;
-            var data = product.BindingContext as ProductVM;
+            var image = sender as CachedImage;
+            var data = image.BindingContext as ProductVM;
   
             // An empty or null ResourceLink falls back to the embedded placeholder. Otherwise the
             // link is appended to AppSettings.UrlS3 as a relative path.
-            product.Source = string.IsNullOrEmpty(data.ResourceLink) ? EmbeddedImage.getImageSource("picture.png") as ImageSource : AppSettings.UrlS3 + data.ResourceLink;
+            image.Source = string.IsNullOrEmpty(data.ResourceLink) ? EmbeddedImage.getImageSource("picture.png") : AppSettings.UrlS3 + data.ResourceLink;
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace ECommerce
                         Margin = 5,
                         Aspect = Aspect.AspectFit,
                         DownsampleToViewSize = true,
-                        Source = string.IsNullOrEmpty(item.ComboResourceLink) ? EmbeddedImage.getImageSource("picture.png") as ImageSource : AppSettings.UrlS3 + item.ComboResourceLink,
+                        Source = string.IsNullOrEmpty(item.ComboResourceLink) ? EmbeddedImage.getImageSource("picture.png") : AppSettings.UrlS3 + item.ComboResourceLink,
                         LoadingPlaceholder = "picture.png"
                     };
                    
@@ -556,13 +556,13 @@ namespace ECommerce
         {
             // Math.Round uses round-half-to-even by default, so 2.5 gives two stars and 3.5 gives
             // four. Values above 5 fill all five stars and values at or below 0 fill none.
-            var intValue = (int)Math.Round(value, (int)0);
+            var intValue = (int)Math.Round(value, 0);
             StackLayout stRating = new StackLayout();
             stRating.Padding = new Thickness(2);
             stRating.Orientation = StackOrientation.Horizontal;
             stRating.HorizontalOptions = LayoutOptions.CenterAndExpand;
 
-            for (int caller = 0; caller < 5; caller++)
+            for (int i = 0; i < 5; i++)
             {
                 Image iStat = new Image()
                 {
@@ -574,13 +574,13 @@ namespace ECommerce
 
                 // Stars whose index is below the rounded value are filled. For example, 3.2 rounds
                 // to 3, giving three filled stars and two empty ones.
-                if (caller < intValue)
+                if (i < intValue)
                 {
-                    iStat.Source = Extensions.EmbeddedImage.getImageSource("rate-star.png") as ImageSource;
+                    iStat.Source = Extensions.EmbeddedImage.getImageSource("rate-star.png");
                 }
                 else
                 {
-                    iStat.Source = Extensions.EmbeddedImage.getImageSource("rate-star-empty.png") as ImageSource;
+                    iStat.Source = Extensions.EmbeddedImage.getImageSource("rate-star-empty.png");
                 }
                 stRating.Children.Add(iStat);
             }
@@ -602,7 +602,7 @@ namespace ECommerce
 
                 Image imageEmptyPurcharse = new Image();
                 Label labelEmpty = new Label();
-                imageEmptyPurcharse.Source = EmbeddedImage.getImageSource("emptyCart.png") as ImageSource;
+                imageEmptyPurcharse.Source = EmbeddedImage.getImageSource("emptyCart.png");
                 imageEmptyPurcharse.VerticalOptions = LayoutOptions.CenterAndExpand;
                 imageEmptyPurcharse.HorizontalOptions = LayoutOptions.CenterAndExpand;
                 imageEmptyPurcharse.Aspect = Aspect.AspectFit;
@@ -635,7 +635,7 @@ namespace ECommerce
                 Label labelEmpty = new Label();
                 content.VerticalOptions = LayoutOptions.FillAndExpand;
                 content.BackgroundColor = Color.White;
-                imageEmptyPurcharse.Source = EmbeddedImage.getImageSource("emptyCart.png") as ImageSource;
+                imageEmptyPurcharse.Source = EmbeddedImage.getImageSource("emptyCart.png");
                 imageEmptyPurcharse.VerticalOptions = LayoutOptions.CenterAndExpand;
                 imageEmptyPurcharse.HorizontalOptions = LayoutOptions.CenterAndExpand;
                 imageEmptyPurcharse.Aspect = Aspect.AspectFit;

@@ -104,7 +104,7 @@ namespace ECommerce.Variants
                 img.Source = AppSettings.UrlS3 + bind.ResourceLink;
             }
             else
-                img.Source = EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+                img.Source = EmbeddedImage.getImageSource("noimage.png");
         }
         void lv_Variants_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {

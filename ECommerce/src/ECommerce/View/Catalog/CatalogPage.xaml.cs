@@ -741,7 +741,7 @@ namespace ECommerce.View.Catalog
                         img.Aspect = Aspect.AspectFit;
                         img.VerticalOptions = LayoutOptions.Center;
                         img.HorizontalOptions = LayoutOptions.EndAndExpand;
-                        img.Source = EmbeddedImage.getImageSource("showMore.png") as Xamarin.Forms.ImageSource;
+                        img.Source = EmbeddedImage.getImageSource("showMore.png");
                         img.WidthRequest = 30;
                         img.WidthRequest = 30;
                         content.Children.Add(txt);
@@ -801,7 +801,7 @@ namespace ECommerce.View.Catalog
                 img.Aspect = Aspect.AspectFit;
                 img.VerticalOptions = LayoutOptions.Center;
                 img.HorizontalOptions = LayoutOptions.EndAndExpand;
-                img.Source = EmbeddedImage.getImageSource("showMore.png") as Xamarin.Forms.ImageSource;
+                img.Source = EmbeddedImage.getImageSource("showMore.png");
                 img.WidthRequest = 30;
                 img.WidthRequest = 30;
                 i++;
@@ -1242,12 +1242,12 @@ namespace ECommerce.View.Catalog
                 }
                 else
                 {
-                    img.Source = EmbeddedImage.getImageSource("noimage.png") as Xamarin.Forms.ImageSource;
+                    img.Source = EmbeddedImage.getImageSource("noimage.png");
                 }
             }
             else
             {
-                img.Source = EmbeddedImage.getImageSource("noimage.png") as Xamarin.Forms.ImageSource;
+                img.Source = EmbeddedImage.getImageSource("noimage.png");
             }
             return img;
         }
@@ -1262,7 +1262,7 @@ namespace ECommerce.View.Catalog
             img.WidthRequest = 15;
             img.HeightRequest = 15;
             img.Aspect = Aspect.AspectFit;
-            img.Source = EmbeddedImage.getImageSource(nameImage) as Xamarin.Forms.ImageSource;
+            img.Source = EmbeddedImage.getImageSource(nameImage);
             img.HorizontalOptions = LayoutOptions.Center;
             img.VerticalOptions = LayoutOptions.Center;
             img.BackgroundColor = string.IsNullOrEmpty(backColor) ? Color.Transparent : Color.FromHex(backColor);

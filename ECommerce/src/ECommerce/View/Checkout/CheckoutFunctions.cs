@@ -405,7 +405,7 @@ namespace ECommerce.View.Checkout
             img.WidthRequest = hw;
             img.HeightRequest = hw;
             // A null or empty url falls back to the embedded placeholder image.
-            img.Source = (String.IsNullOrEmpty(urlImage)) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : urlImage;
+            img.Source = (String.IsNullOrEmpty(urlImage)) ? EmbeddedImage.getImageSource("noimage.png") : urlImage;
             img.VerticalOptions = LayoutOptions.CenterAndExpand;
             img.Aspect = Aspect.AspectFit;
             img.Margin = new Thickness(3);

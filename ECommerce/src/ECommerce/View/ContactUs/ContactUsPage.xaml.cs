@@ -82,7 +82,7 @@ namespace ECommerce.View.ContactUs
             }
             else
             {
-                img_Business.Source = EmbeddedImage.getImageSource("logo.png") as ImageSource;
+                img_Business.Source = EmbeddedImage.getImageSource("logo.png");
             }
 
             lbl_BusinessName.Text = Renberen.Entidades.AppSettings.Business.BusinessName;

@@ -56,7 +56,7 @@ namespace ECommerce.View.GiftCardDescription
             List<decimal> amounts = new List<decimal>();
             Title = giftCard.GiftCardName ?? "";
             lbl_Name.Text = giftCard.GiftCardName ?? "";
-            img_GiftCard.Source = !string.IsNullOrEmpty(giftCard.GiftCardFilename) ? (ImageSource)(AppSettings.UrlS3 + giftCard.GiftCardFilename) : EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+            img_GiftCard.Source = !string.IsNullOrEmpty(giftCard.GiftCardFilename) ? (ImageSource)(AppSettings.UrlS3 + giftCard.GiftCardFilename) : EmbeddedImage.getImageSource("noimage.png");
 
             // As on the gift-card list: the amounts above zero, in the order one to five.
             foreach (var value in new[] { giftCard.GiftCardMountOne, giftCard.GiftCardMountTwo, giftCard.GiftCardMountThree, giftCard.GiftCardMountFour, giftCard.GiftCardMountFive })

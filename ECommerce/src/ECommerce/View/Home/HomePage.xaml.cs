@@ -216,7 +216,7 @@ namespace ECommerce.View.Home
             }
             else
             {
-                img_Product.Source = EmbeddedImage.getImageSource("picture.png") as ImageSource;
+                img_Product.Source = EmbeddedImage.getImageSource("picture.png");
             }
         }
         void lbl_ProductName_BindingContextChanged(System.Object sender, System.EventArgs e)
@@ -478,7 +478,7 @@ namespace ECommerce.View.Home
                     var image = new Image
                     {
                         BindingContext = index,
-                        Source = EmbeddedImage.getImageSource("pointSelected.png") as ImageSource,
+                        Source = EmbeddedImage.getImageSource("pointSelected.png"),
                         HorizontalOptions = LayoutOptions.Center,
                         HeightRequest = 10,
                         WidthRequest = 10,

@@ -42,7 +42,7 @@ namespace ECommerce.View.LateralMenu
             Image image = new Image
             {
                 BackgroundColor = Color.FromHex("#fafafa"),
-                Source = EmbeddedImage.getImageSource("poweredByTorlafen.png") as ImageSource,
+                Source = EmbeddedImage.getImageSource("poweredByTorlafen.png"),
                 Aspect = Aspect.AspectFit,
                 Margin = new Thickness(10),
                 HeightRequest = 30,
@@ -121,7 +121,7 @@ namespace ECommerce.View.LateralMenu
         {
             // Each row is a Tuple of icon file, label and ItemTypes, built in addSLListOptions.
             // Only Item3 decides where to go.
-            var ItemTemplate = e.SelectedItem as Tuple<string, string, ItemTypes>;
+            var selectedItem = e.SelectedItem as Tuple<string, string, ItemTypes>;
 
             DatabaseManager databaseManager = new DatabaseManager();
 
@@ -130,7 +130,7 @@ namespace ECommerce.View.LateralMenu
             // Setting SelectedItem to null just below raises ItemSelected again with a null item,
             // and that call ends here. Clearing the selection also lets the same row be tapped
             // twice in a row.
-            if (ItemTemplate == null)
+            if (selectedItem == null)
             {
                 return;
             }
@@ -141,7 +141,7 @@ namespace ECommerce.View.LateralMenu
 
             // Every branch assumes Parent is a MasterDetailPage whose Detail is a NavigationPage.
             // Any other host makes these casts yield null and the push throw.
-            switch (ItemTemplate.Item3)
+            switch (selectedItem.Item3)
             {
                 case ItemTypes.HOME:
                     DependencyService.Get<IMakeBadge>().removeBagde(2);
@@ -311,7 +311,7 @@ namespace ECommerce.View.LateralMenu
 
             items.Add(new Tuple<string, string, ItemTypes>("Bar_Catalogs.png", StringExtension.GetResource("catalog"), ItemTypes.CATALOG));
             items.Add(new Tuple<string, string, ItemTypes>("Bar_MostViewed.png", StringExtension.GetResource("mostViewedProducts"), ItemTypes.MOSTVIEWEDPRODUCTS));
-            if (AppSettings.User.IsAuthenticated && AppSettings.User.IsAuthenticated)
+            if (AppSettings.User.IsAuthenticated)
             {
                 items.Add(new Tuple<string, string, ItemTypes>("Bar_Order.png", StringExtension.GetResource("myOrders"), ItemTypes.MYORDERS));
             }

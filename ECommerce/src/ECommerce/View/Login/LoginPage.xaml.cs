@@ -27,7 +27,7 @@ namespace ECommerce.View.Login
             createEvent();
 
             Title = cityName;
-            Icon = (FileImageSource)icon;
+            Icon = icon;
 
             loadBusinessImage();
         }
@@ -256,10 +256,9 @@ namespace ECommerce.View.Login
 
         private void createEvent()
         {
-            TapGestureRecognizer tapReports = new TapGestureRecognizer();
-            tapReports = new TapGestureRecognizer();
-            tapReports.Tapped += forgotPassword_Tapped;
-            lbl_forgotPassword.GestureRecognizers.Add(tapReports);
+            TapGestureRecognizer tapForgotPassword = new TapGestureRecognizer();
+            tapForgotPassword.Tapped += forgotPassword_Tapped;
+            lbl_forgotPassword.GestureRecognizers.Add(tapForgotPassword);
         }
 
         public void InitApplication()
@@ -290,11 +289,11 @@ namespace ECommerce.View.Login
             // logo.png is used.
             if (!string.IsNullOrEmpty(AppSettings.Business.Logo))
             {
-                img_Business.Source = (ImageSource)(AppSettings.UrlS3 + AppSettings.Business.Logo);
+                img_Business.Source = AppSettings.UrlS3 + AppSettings.Business.Logo;
             }
             else
             {
-                img_Business.Source = EmbeddedImage.getImageSource("logo.png") as ImageSource;
+                img_Business.Source = EmbeddedImage.getImageSource("logo.png");
             }
         }
     }

@@ -37,7 +37,7 @@ namespace ECommerce.View.Offers
         {
             InitializeComponent();
             this.Title = cityName;
-            this.Icon = (FileImageSource)icon;
+            this.Icon = icon;
             ImageCity.Source = image;
             itemsSearch = new ObservableCollection<string>();
             list_ViewAutoComplete.ItemsSource = this.itemsSearch;

@@ -302,7 +302,7 @@ namespace ECommerce.View.Orden
       };
 
       // A null or empty URL falls back to the embedded placeholder image.
-      image.Source = string.IsNullOrEmpty(urlImage) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : urlImage;
+      image.Source = string.IsNullOrEmpty(urlImage) ? EmbeddedImage.getImageSource("noimage.png") : urlImage;
       image.Aspect = Aspect.AspectFit;
       return image;
     }

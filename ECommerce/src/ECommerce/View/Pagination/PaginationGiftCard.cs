@@ -547,7 +547,7 @@ namespace ECommerce.View.Pagination
             image.BindingContext = giftCard?.GiftCardId;
             // The URL is the storage base plus the file name. With no file name an embedded
             // placeholder is used instead of a remote load.
-            image.Source = !string.IsNullOrEmpty(giftCard.GiftCardFilename) ? (ImageSource)(AppSettings.UrlS3 + giftCard.GiftCardFilename) : EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+            image.Source = !string.IsNullOrEmpty(giftCard.GiftCardFilename) ? (ImageSource)(AppSettings.UrlS3 + giftCard.GiftCardFilename) : EmbeddedImage.getImageSource("noimage.png");
             image.GestureRecognizers.Add(tap);
             image.LoadingPlaceholder = "picture.png";
             
@@ -643,7 +643,7 @@ namespace ECommerce.View.Pagination
             image.WidthRequest = 15;
             image.HeightRequest = 15;
             image.Aspect = Aspect.Fill;
-            image.Source = EmbeddedImage.getImageSource(nameImage) as ImageSource;
+            image.Source = EmbeddedImage.getImageSource(nameImage);
             image.HorizontalOptions = LayoutOptions.Center;
             image.VerticalOptions = LayoutOptions.Center;
             // An empty colour string gives a transparent background.

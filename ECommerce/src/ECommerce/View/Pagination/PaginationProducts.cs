@@ -244,7 +244,7 @@ namespace ECommerce.View.Pagination
             var product = image.BindingContext as ProductVM;
             if (product != null)
             {
-                image.Source = string.IsNullOrEmpty(product.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + product.ResourceLink;
+                image.Source = string.IsNullOrEmpty(product.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + product.ResourceLink;
             }
         }
 
@@ -601,7 +601,7 @@ namespace ECommerce.View.Pagination
             image.WidthRequest = 15;
             image.HeightRequest = 15;
             image.Aspect = Aspect.Fill;
-            image.Source = EmbeddedImage.getImageSource(nameImage) as ImageSource;
+            image.Source = EmbeddedImage.getImageSource(nameImage);
             image.HorizontalOptions = LayoutOptions.Center;
             image.VerticalOptions = LayoutOptions.Center;
             image.BackgroundColor = string.IsNullOrEmpty(backColor) ? Color.Transparent : Color.FromHex(backColor);

@@ -39,8 +39,8 @@ namespace ECommerce.View.ProductCombos
 
             InitializeComponent();
             Title = cityName;
-            Icon = (FileImageSource)icon;
-            ImageCity.Source = (ImageSource)image;
+            Icon = icon;
+            ImageCity.Source = image;
             ComboCode = comboId;
             selectedPage = new SelectedPage(selectedPageEvent);
             itemsSearch = new System.Collections.ObjectModel.ObservableCollection<string>();
@@ -117,7 +117,7 @@ namespace ECommerce.View.ProductCombos
                     BindingContext = itemCart;
                     lbl_productName.Text = combo.ProductName;
                     lbl_ComboCode.Text = combo.ProductCode;
-                    img_ComboProduct.Source = string.IsNullOrEmpty(combo.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + combo.ResourceLink;
+                    img_ComboProduct.Source = string.IsNullOrEmpty(combo.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + combo.ResourceLink;
                     lbl_price.Text = $"{AppSettings.Business.MainCurrencySymbol} {combo.Price}";
                     lbl_InStock.Text = combo.Quantity > 0 ? AppResources.Extensions.Resources.GetString("inStock") : AppResources.Extensions.Resources.GetString("unavailable");
                     sl_ContentDesciption.Children.Add(new CustomWebView
@@ -167,7 +167,7 @@ namespace ECommerce.View.ProductCombos
                             DownsampleToViewSize = true,
                             HeightRequest = 100,
                             Aspect = Aspect.AspectFit,
-                            Source = string.IsNullOrEmpty(variant.ComboResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + variant.ComboResourceLink,
+                            Source = string.IsNullOrEmpty(variant.ComboResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + variant.ComboResourceLink,
                             LoadingPlaceholder = "picture.png"
                         };
                         var image = resourceImage;
@@ -584,7 +584,7 @@ namespace ECommerce.View.ProductCombos
                     productFCImage.DownsampleToViewSize = true;
                     productFCImage.HeightRequest = 50;
                     productFCImage.WidthRequest = 50;
-                    productFCImage.Source = string.IsNullOrEmpty(x.ProductFCResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + (x.ProductFCResourceLink);
+                    productFCImage.Source = string.IsNullOrEmpty(x.ProductFCResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + (x.ProductFCResourceLink);
                     productFCImage.GestureRecognizers.Add(gestureImage);
 
                     titleQuantity.Text = $"{ AppResources.Extensions.Resources.GetString("quantity")} : ";

@@ -111,7 +111,7 @@ namespace ECommerce.View.ProductDescription
             // throws, is ignored, and leaves the placeholder.
             var imageView = sender as FFImageLoading.Forms.CachedImage;
             List<ProductImagesVM> images = imageView.BindingContext as List<ProductImagesVM>;
-            imageView.Source = EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+            imageView.Source = EmbeddedImage.getImageSource("noimage.png");
             if (images != null)
             {
                 try
@@ -123,7 +123,7 @@ namespace ECommerce.View.ProductDescription
                     }
                     else
                     {
-                        imageView.Source = EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+                        imageView.Source = EmbeddedImage.getImageSource("noimage.png");
                     }
                 }
                 catch (Exception) { }
@@ -326,7 +326,7 @@ namespace ECommerce.View.ProductDescription
                         }
                         else
                         {
-                            image.Add(EmbeddedImage.getImageSource("noimage.png") as ImageSource);
+                            image.Add(EmbeddedImage.getImageSource("noimage.png"));
                         }
 
                         if (item == img)
@@ -806,12 +806,12 @@ namespace ECommerce.View.ProductDescription
                     }
                     else
                     {
-                        imag.Source = EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+                        imag.Source = EmbeddedImage.getImageSource("noimage.png");
                     }
                 }
                 else
                 {
-                    imag.Source = EmbeddedImage.getImageSource("noimage.png") as ImageSource;
+                    imag.Source = EmbeddedImage.getImageSource("noimage.png");
                 }
             };
 
@@ -888,7 +888,7 @@ namespace ECommerce.View.ProductDescription
                 {
                     Image dotImage = new Image();
                     dotImage.BindingContext = i;
-                    dotImage.Source = EmbeddedImage.getImageSource("pointSelected.png") as ImageSource;
+                    dotImage.Source = EmbeddedImage.getImageSource("pointSelected.png");
                     dotImage.HorizontalOptions = LayoutOptions.Center;
                     dotImage.HeightRequest = 10;
                     dotImage.WidthRequest = 10;
@@ -1063,7 +1063,7 @@ namespace ECommerce.View.ProductDescription
             sl_varContent.ColorThickness = Color.FromHex("#5f5f5f");
 
             var _arrow = new Image();
-            _arrow.Source = EmbeddedImage.getImageSource("downArrow.png") as ImageSource;
+            _arrow.Source = EmbeddedImage.getImageSource("downArrow.png");
             _arrow.WidthRequest = 15;
             _arrow.HeightRequest = _arrow.WidthRequest;
             _arrow.Margin = new Thickness(15, 5, 5, 5);

@@ -22,8 +22,8 @@ namespace ECommerce.View.ProductDetail
         {
             InitializeComponent();
             Title = cityName;
-            Icon = (FileImageSource)icon;
-            ImageCity.Source = (ImageSource)image;
+            Icon = icon;
+            ImageCity.Source = image;
             productCode = _productCode;
 
             selectedPage = new SelectedPage(selectedPageEvent);

@@ -94,7 +94,7 @@ namespace ECommerce.View.WishList
             image.Aspect = Aspect.AspectFit;
             image.DownsampleToViewSize = true;
             image.LoadingPlaceholder = "picture.png";
-            image.Source = string.IsNullOrEmpty(product.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") as ImageSource : AppSettings.UrlS3 + product.ResourceLink;
+            image.Source = string.IsNullOrEmpty(product.ResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + product.ResourceLink;
             image.GestureRecognizers.Add(tap);
 
             sl_detail.HorizontalOptions = LayoutOptions.FillAndExpand;

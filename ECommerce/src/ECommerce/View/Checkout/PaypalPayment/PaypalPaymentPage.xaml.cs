@@ -825,7 +825,7 @@ namespace ECommerce.View.Checkout.PaypalPayment
                 var dot = new Image
                 {
                     BindingContext = index,
-                    Source = EmbeddedImage.getImageSource("pointSelected.png") as ImageSource,
+                    Source = EmbeddedImage.getImageSource("pointSelected.png"),
                     HorizontalOptions = LayoutOptions.Center,
                     HeightRequest = 10,
                     WidthRequest = 10

@@ -530,7 +530,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
             {
                 Image dot = new Image();
                 dot.BindingContext = i;
-                dot.Source = EmbeddedImage.getImageSource("pointSelected.png") as ImageSource;
+                dot.Source = EmbeddedImage.getImageSource("pointSelected.png");
                 dot.HorizontalOptions = LayoutOptions.Center;
                 dot.HeightRequest = 10;
                 dot.WidthRequest = 10;

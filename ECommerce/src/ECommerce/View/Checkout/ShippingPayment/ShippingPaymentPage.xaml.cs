@@ -946,7 +946,7 @@ namespace ECommerce.View.Checkout.ShippingPayment
             {
                 Image dotIndicator = new Image();
                 dotIndicator.BindingContext = i;
-                dotIndicator.Source = EmbeddedImage.getImageSource("pointSelected.png") as ImageSource;
+                dotIndicator.Source = EmbeddedImage.getImageSource("pointSelected.png");
                 dotIndicator.HorizontalOptions = LayoutOptions.Center;
                 dotIndicator.HeightRequest = 10;
                 dotIndicator.WidthRequest = 10;
