@@ -400,7 +400,7 @@ namespace ECommerce.View.Catalog
                         });
                         // The list is sized to exactly fit its rows. For example, 5 suggestions
                         // with a RowHeight of 40 give a HeightRequest of 200.
-                        list_ViewAutoComplete.HeightRequest = (itemsSearch as System.Collections.ObjectModel.ObservableCollection<string>).Count * list_ViewAutoComplete.RowHeight;
+                        list_ViewAutoComplete.HeightRequest = itemsSearch.Count * list_ViewAutoComplete.RowHeight;
                         list_ViewAutoComplete.IsVisible = true;
                     }
                 });
@@ -895,9 +895,9 @@ namespace ECommerce.View.Catalog
 
         void viewMore_Tapped(object sender, EventArgs e)
         {
-            var cached2 = sender as Xamarin.Forms.View;
-            cached2.IsEnabled = false;
-            var pro = cached2.BindingContext as ProductInCatalog;
+            var view = sender as Xamarin.Forms.View;
+            view.IsEnabled = false;
+            var pro = view.BindingContext as ProductInCatalog;
             isViewMore = true;
             // "COMBO" opens the combo page. Every other type, including unknown ones, opens the
             // product detail page.
@@ -913,7 +913,7 @@ namespace ECommerce.View.Catalog
                     Nav.PushAsync(new ProductDetail.ProductDetailPage(pro.ProductCode));
                     break;
             }
-            cached2.IsEnabled = true;
+            view.IsEnabled = true;
         }
 
         async void wishList_Tapped(object sender, EventArgs e)

@@ -409,8 +409,7 @@ namespace ECommerce.View.Home
                 // would show them twice.
                 main_layout.Children.Clear();
 
-                ActivityIndicator ai_Indicator = new ActivityIndicator();
-                ai_Indicator = GeneralViews.CreateIndicator(content_Spinners);
+                ActivityIndicator ai_Indicator = GeneralViews.CreateIndicator(content_Spinners);
                 content_Spinners.Children.Add(ai_Indicator);
 
                 // The carousel is emptied while new random products load.

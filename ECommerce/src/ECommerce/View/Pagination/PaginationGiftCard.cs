@@ -421,8 +421,8 @@ namespace ECommerce.View.Pagination
             // parent.
             sl_Content.BindingContext = context;
             
-            TapGestureRecognizer _view = new TapGestureRecognizer();
-            _view.Tapped += viewMore_Tapped;
+            TapGestureRecognizer viewMoreTap = new TapGestureRecognizer();
+            viewMoreTap.Tapped += viewMore_Tapped;
 
             sl_principal.VerticalOptions = LayoutOptions.FillAndExpand;
 
@@ -463,7 +463,7 @@ namespace ECommerce.View.Pagination
             lbl_name.TextColor = Color.FromHex("#333333");
             lbl_name.FontAttributes = FontAttributes.Bold;
             lbl_name.BindingContext = giftCard.GiftCardId;
-            lbl_name.GestureRecognizers.Add(_view);
+            lbl_name.GestureRecognizers.Add(viewMoreTap);
             lbl_name.Margin = new Thickness(5);
             sl_principal.Children.Add(lbl_name);
             sl_principal.Children.Add(scroll);
@@ -589,8 +589,8 @@ namespace ECommerce.View.Pagination
                     sl_backListPages = new StackLayout();
                     var label = new Label();
                     var pageState = new PageState();
-                    TapGestureRecognizer _stackLayout = new TapGestureRecognizer();
-                    _stackLayout.Tapped += changePageTapped;
+                    TapGestureRecognizer pageTap = new TapGestureRecognizer();
+                    pageTap.Tapped += changePageTapped;
                     // Indicators are 0-based, so the label shows i + 1.
                     pageState.NumberPage = i;
                     pageState.Currentpage = currentPage - 1;
@@ -598,7 +598,7 @@ namespace ECommerce.View.Pagination
                     sl_backListPages.Padding = new Thickness(10, 5, 10, 5);
                     sl_backListPages.BindingContext = pageState;
                     sl_backListPages.SetBinding(StackLayout.BackgroundColorProperty, "BackgroundColor", BindingMode.OneWay);
-                    sl_backListPages.GestureRecognizers.Add(_stackLayout);
+                    sl_backListPages.GestureRecognizers.Add(pageTap);
                     label.Text = (i + 1).ToString();
                     sl_backListPages.Children.Add(label);
                     sl_listPages.Children.Add(sl_backListPages);
@@ -607,9 +607,9 @@ namespace ECommerce.View.Pagination
                 // Only the top row gets the sort icon, placed after the next arrow.
                 if (isTop)
                 {
-                    TapGestureRecognizer _image = new TapGestureRecognizer();
-                    _image.Tapped += sortTapped;
-                    image = getImage("sort.png", string.Empty, _image);
+                    TapGestureRecognizer sortTap = new TapGestureRecognizer();
+                    sortTap.Tapped += sortTapped;
+                    image = getImage("sort.png", string.Empty, sortTap);
                     image.WidthRequest = 25;
                     image.HeightRequest = 25;
                     image.Margin = new Thickness(0, 0, 10, 0);

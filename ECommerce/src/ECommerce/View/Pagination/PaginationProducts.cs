@@ -550,15 +550,15 @@ namespace ECommerce.View.Pagination
                 var sl_backListPages = new StackLayout();
                 var label = new Label();
                 var pageState = new PageState();
-                TapGestureRecognizer _stackLayout = new TapGestureRecognizer();
-                _stackLayout.Tapped += changePageTapped;
+                TapGestureRecognizer pageTap = new TapGestureRecognizer();
+                pageTap.Tapped += changePageTapped;
                 // Indicators are 0-based, so the label shows i + 1.
                 pageState.NumberPage = i;
                 pageState.Currentpage = currentPage - 1;
                 sl_backListPages.Padding = new Thickness(10, 5, 10, 5);
                 sl_backListPages.BindingContext = pageState;
                 sl_backListPages.SetBinding(StackLayout.BackgroundColorProperty, "BackgroundColor", BindingMode.OneWay);
-                sl_backListPages.GestureRecognizers.Add(_stackLayout);
+                sl_backListPages.GestureRecognizers.Add(pageTap);
                 label.Text = (i + 1).ToString();
                 label.SetBinding(Label.TextColorProperty, "TextColor", BindingMode.OneWay);
                 sl_backListPages.Children.Add(label);
@@ -583,9 +583,9 @@ namespace ECommerce.View.Pagination
             // Only the top row gets the sort icon, after the next arrow.
             if (isTop)
             {
-                TapGestureRecognizer _image = new TapGestureRecognizer();
-                _image.Tapped += sortTapped;
-                CachedImage image = getImage("sort.png", string.Empty, _image);
+                TapGestureRecognizer sortTap = new TapGestureRecognizer();
+                sortTap.Tapped += sortTapped;
+                CachedImage image = getImage("sort.png", string.Empty, sortTap);
                 image.WidthRequest = 25;
                 image.HeightRequest = 25;
                 image.Margin = new Thickness(0, 0, 10, 0);

@@ -57,7 +57,7 @@ namespace ECommerce.View.ProductCombos
         private void ComboVariant_Tapped(object sender, EventArgs e)
         {
             var frame = sender as Frame;
-            var item = frame.BindingContext as ComboVariantsVM ?? null;
+            var item = frame.BindingContext as ComboVariantsVM;
             if (item != null && !ComboCode.Equals(item.ComboCode))
             {
                 ComboCode = item.ComboCode;
@@ -162,7 +162,7 @@ namespace ECommerce.View.ProductCombos
                     foreach (var variant in combo.ComboVariants)
                     {
                         var gestureImage = new TapGestureRecognizer { };
-                        var resourceImage = new CachedImage
+                        var image = new CachedImage
                         {
                             DownsampleToViewSize = true,
                             HeightRequest = 100,
@@ -170,9 +170,8 @@ namespace ECommerce.View.ProductCombos
                             Source = string.IsNullOrEmpty(variant.ComboResourceLink) ? EmbeddedImage.getImageSource("noimage.png") : AppSettings.UrlS3 + variant.ComboResourceLink,
                             LoadingPlaceholder = "picture.png"
                         };
-                        var image = resourceImage;
 
-                        var comboVariant = new Frame
+                        var frame = new Frame
                         {
                             Content = image,
                             Margin = 3,
@@ -181,7 +180,6 @@ namespace ECommerce.View.ProductCombos
                             BackgroundColor = Color.Green,
                             BindingContext = variant
                         };
-                        var frame = comboVariant;
                         gestureImage.Tapped += ComboVariant_Tapped;
                         frame.GestureRecognizers.Add(gestureImage);
                         content_Variants.Children.Add(frame);
@@ -275,10 +273,10 @@ namespace ECommerce.View.ProductCombos
             InAnotherProcess = true;
             // Assumes this page sits three parents below a NavigationPage. Otherwise the cast
             // gives null and the push throws a NullReferenceException.
-            ShoppingCartPage myAccount = new ShoppingCartPage(AppResources.Extensions.Resources.GetString("cart"), "", "shoppingcart.png", Parent.Parent.Parent as NavigationPage);
-            XNavigationPage myAccountNavPage = new XNavigationPage(myAccount) { BarTextColor = Color.FromHex("#f4f4f4"), BarBackgroundColor = Color.FromHex("#007fc4") };
-            myAccountNavPage.SetTabColor(Color.FromHex("#007fc4"));
-            (Parent.Parent.Parent as NavigationPage).PushAsync(myAccount);
+            ShoppingCartPage cart = new ShoppingCartPage(AppResources.Extensions.Resources.GetString("cart"), "", "shoppingcart.png", Parent.Parent.Parent as NavigationPage);
+            XNavigationPage cartNavPage = new XNavigationPage(cart) { BarTextColor = Color.FromHex("#f4f4f4"), BarBackgroundColor = Color.FromHex("#007fc4") };
+            cartNavPage.SetTabColor(Color.FromHex("#007fc4"));
+            (Parent.Parent.Parent as NavigationPage).PushAsync(cart);
         }
 
         private async void btn_Buscar_Clicked(object sender, EventArgs e)

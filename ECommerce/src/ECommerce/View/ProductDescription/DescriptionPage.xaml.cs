@@ -425,12 +425,12 @@ namespace ECommerce.View.ProductDescription
         /// <param name="e"></param>
         private void btn_DownloadGuide_Clicked(object sender, EventArgs e)
         {
-            var button = btn_DownloadGuide.BindingContext as string;
+            var guide = btn_DownloadGuide.BindingContext as string;
             GeneralViews.Animation(btn_DownloadGuide, 100);
-            if (!string.IsNullOrEmpty(button))
+            if (!string.IsNullOrEmpty(guide))
             {
                 var dwManager = CrossDownloadManager.Current;
-                var file = dwManager.CreateDownloadFile(AppSettings.UrlS3 + button);
+                var file = dwManager.CreateDownloadFile(AppSettings.UrlS3 + guide);
                 dwManager.Start(file, true);
             }
         }

@@ -8,7 +8,6 @@ using ECommerce.View.ShoppingCart;
 using System.Threading.Tasks;
 using Renberen;
 using Renberen.Api;
-using System.Collections.ObjectModel;
 using ECommerce.CustomControl.XTabbedPage;
 using ECommerce.View.ProductCombos;
 using ECommerce.View.ProductComments;
