@@ -29,11 +29,10 @@ namespace ECommerce.Droid.CustomRenderer
         protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
         {
             base.OnElementChanged(e);
-            var nativeEditText = (EditText)Control;
+            var nativeEditText = Control;
             var element = Element as CustomPicker;
 
-            // Styling is skipped when Control is not an EditText or the element is not a
-            // CustomPicker.
+            // Styling is skipped when there is no Control or the element is not a CustomPicker.
             if (nativeEditText != null && element != null)
             {
                 GradientDrawable gd = new GradientDrawable();

@@ -33,7 +33,7 @@ namespace ECommerce.Droid.CustomRenderer
             base.OnElementChanged(e);
 
             _xwebView = e.NewElement as CustomWebView;
-            _webView = Control as Android.Webkit.WebView;
+            _webView = Control;
 
             // The client is set only on the first attach, not when an existing control gets a new
             // element.

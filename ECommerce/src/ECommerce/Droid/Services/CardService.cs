@@ -21,9 +21,8 @@ namespace ECommerce.Droid.Services
             sendCapture.PutExtra("io.card.payment.requireCardholderName", true);
             sendCapture.PutExtra("io.card.payment.hideLogo", true);
             sendCapture.PutExtra("io.card.payment.useCardIOLogo", false);
-            // The result comes back to the activity's OnActivityResult under request code 101, so
-            // that handler must check the same number.
-            activity.StartActivityForResult(sendCapture, 101);
+            // The result comes back to the activity's OnActivityResult under this request code.
+            activity.StartActivityForResult(sendCapture, MainActivity.CardScanRequest);
         }
 
         /// <summary>

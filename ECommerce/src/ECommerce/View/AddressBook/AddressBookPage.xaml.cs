@@ -212,7 +212,7 @@ namespace ECommerce.View.AddressBook
                 // Sorts by "first last" with the outer spaces trimmed; for example, first name
                 // "Ana" with last name "Diaz" sorts as "Ana Diaz".
                 addresList = addresList.OrderBy((address) => string.Format("{0} {1}", address.FirstName, address.LastName).Trim()).ToList();
-                foreach (var metaSection in addresList)
+                foreach (var address in addresList)
                 {
                     var content = new CustomStackLayout();
                     var labelName = new Label();
@@ -249,27 +249,27 @@ namespace ECommerce.View.AddressBook
                     content.Margin = new Thickness(10,0);
                     // Each card and its edit and delete buttons get this address as their
                     // BindingContext; the click handlers read the address from it.
-                    content.BindingContext = metaSection;
+                    content.BindingContext = address;
 
-                    labelName.Text = string.Format("{0} {1}",metaSection.FirstName??string.Empty,metaSection.LastName??string.Empty);
+                    labelName.Text = string.Format("{0} {1}",address.FirstName??string.Empty,address.LastName??string.Empty);
                     // Type codes outside the two known values are shown as they are. A null type
                     // code would throw here.
-                    if (metaSection.AddresstypeType.Equals("BILLINGADDRESS"))
+                    if (address.AddresstypeType.Equals("BILLINGADDRESS"))
                     {
                         addressType.Text = AppResources.Extensions.Resources.GetString("paymentAddress");
                     }
-                    else if (metaSection.AddresstypeType.Equals("SHIPPINGADDRESS"))
+                    else if (address.AddresstypeType.Equals("SHIPPINGADDRESS"))
                     {
                         addressType.Text = AppResources.Extensions.Resources.GetString("shippingAddress");
                     }
                     else
                     {
-                        addressType.Text = metaSection.AddresstypeType;
+                        addressType.Text = address.AddresstypeType;
                     }
-                    addressLine1.Text = metaSection.AddressLine1;
-                    addressLine2.Text = metaSection.AddressLine2;
-                    phone.Text = metaSection.Phone;
-                    email.Text = metaSection.EmailAddress;
+                    addressLine1.Text = address.AddressLine1;
+                    addressLine2.Text = address.AddressLine2;
+                    phone.Text = address.Phone;
+                    email.Text = address.EmailAddress;
 
 
                     form.Children.Add(btnEdit);

@@ -251,8 +251,8 @@ namespace ECommerce.View.OnlinePayment
         private void populateData()
         {
             dic_Expirationyear = new Dictionary<string, string>();
-            int currentYear = Convert.ToInt32(DateTime.Now.Year);
-            var _expYear = Convert.ToInt32(currentYear.ToString()) + 10;
+            int currentYear = DateTime.Now.Year;
+            var _expYear = currentYear + 10;
             for (int i = currentYear; i <= _expYear; i++)
             {
                 dic_Expirationyear.Add(i.ToString(), i.ToString());
@@ -291,8 +291,8 @@ namespace ECommerce.View.OnlinePayment
         private bool validate()
         {
             var isOk = false;
-            int currentYear = 0;
-            int currentMonth = 0;
+            int expYear = 0;
+            int expMonth = 0;
             Decimal amountPay = 0.0m;
 
             try
@@ -315,10 +315,10 @@ namespace ECommerce.View.OnlinePayment
                 }
                 else
                 {
-                    int.TryParse(dic_Expirationyear[picker_ExpirationYear.SelectedItem.ToString()], out currentYear);
-                    int.TryParse(dic_ExpirationMonth[picker_ExpirationMonth.SelectedItem.ToString()], out currentMonth);
+                    int.TryParse(dic_Expirationyear[picker_ExpirationYear.SelectedItem.ToString()], out expYear);
+                    int.TryParse(dic_ExpirationMonth[picker_ExpirationMonth.SelectedItem.ToString()], out expMonth);
 
-                    if (currentYear <= DateTime.Now.Year && currentMonth < DateTime.Now.Month)
+                    if (expYear <= DateTime.Now.Year && expMonth < DateTime.Now.Month)
                     {
                         DisplayAlert(AppResources.Extensions.Resources.GetString("error"), AppResources.Extensions.Resources.GetString("CardExpired"), "Ok");
                         isOk = false;

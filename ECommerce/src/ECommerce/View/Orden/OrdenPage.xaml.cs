@@ -345,9 +345,9 @@ namespace ECommerce.View.Orden
     /// </summary>
     private void unloadPage()
     {
-      StackLayout Current = contentGroup.Children[PreviousPage] as StackLayout;
-      Current.FadeTo(0, 150, Easing.BounceOut);
-      Current.TranslateTo(-1 * Application.Current.MainPage.Width, 0, 250, Easing.BounceOut);
+      StackLayout previous = contentGroup.Children[PreviousPage] as StackLayout;
+      previous.FadeTo(0, 150, Easing.BounceOut);
+      previous.TranslateTo(-1 * Application.Current.MainPage.Width, 0, 250, Easing.BounceOut);
     }
 
     private void actionButtons()

@@ -710,7 +710,7 @@ namespace ECommerce.View.Checkout.PaypalPayment
         private async Task getFare()
         {
             CheckoutFare result = await CheckFunt.getFare(destination.DestinationId, order, order_Detail, Total);
-            if (result != null && (object)result.Exception == null)
+            if (result != null && result.Exception == null)
             {
                 Total = result.Total;
                 Shipping = result.Shipping;

@@ -79,13 +79,13 @@ namespace ECommerce.View.Checkout.ShippingOrder
             InitializeComponent();
 
             /* Tap de actionButton*/
-            var BackTapped = new TapGestureRecognizer();
-            BackTapped.Tapped += stBack_Tapped;
-            stBack.GestureRecognizers.Add(BackTapped);
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += stBack_Tapped;
+            stBack.GestureRecognizers.Add(tap);
 
-            BackTapped = new TapGestureRecognizer();
-            BackTapped.Tapped += stNext_Tapped;
-            stNext.GestureRecognizers.Add(BackTapped);
+            tap = new TapGestureRecognizer();
+            tap.Tapped += stNext_Tapped;
+            stNext.GestureRecognizers.Add(tap);
             
             CheckFunt = new CheckoutFunctions(this);
             CheckFunt.SelectedAddressList_Event += selectAddressList;
@@ -280,7 +280,7 @@ namespace ECommerce.View.Checkout.ShippingOrder
                     dataOrder.Add("hfTransactionOrigin", string.Format("{0}, {1} ", loc.country_name, loc.city));
                     // Shipping and Total are the values last set by getFare for the chosen
                     // destination, and are sent alongside the address as JSON.
-                    result = await Renberen.Api.Checkout.insertShippingOrder(JsonConvert.SerializeObject(dataOrder).ToString(), order.OrderId,
+                    result = await Renberen.Api.Checkout.insertShippingOrder(JsonConvert.SerializeObject(dataOrder), order.OrderId,
                                 Shipping.ToString(),
                                 AppSettings.User.Email,
                                 Function.getIp(),

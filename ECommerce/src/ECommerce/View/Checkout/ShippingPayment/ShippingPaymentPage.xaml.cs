@@ -249,8 +249,8 @@ namespace ECommerce.View.Checkout.ShippingPayment
 
                         if (TotalPay > 0)
                         {
-                            bool hw = await Renberen.Api.Checkout.InsertOrder(JsonConvert.SerializeObject(dataOrder), order.OrderId, Shipping.ToString(), AppSettings.User.Email, Function.getIp(), Total.ToString(), order.ShippingDiscount.ToString());
-                            if (hw)
+                            bool inserted = await Renberen.Api.Checkout.InsertOrder(JsonConvert.SerializeObject(dataOrder), order.OrderId, Shipping.ToString(), AppSettings.User.Email, Function.getIp(), Total.ToString(), order.ShippingDiscount.ToString());
+                            if (inserted)
                             {
                                 addLogs(StringExtension.GetResource("processingPayment"), 40, Color.DarkGray);
                                 query = ProcessPayment(TotalPay);
@@ -258,9 +258,9 @@ namespace ECommerce.View.Checkout.ShippingPayment
                                 if (query["response"] == "1" && query["hash"] == Function.md5(msgHsah))
                                 {
                                     addLogs(StringExtension.GetResource("sendingMailChangingOrderStatus"), 70, Color.DarkGray);
-                                    var hw2 = await Renberen.Api.Checkout.convertToOrder(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
+                                    var converted = await Renberen.Api.Checkout.convertToOrder(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
                                     CheckFunt.sendTransactionToGoogleAnalytics(Total, Shipping, order, order_Detail, wallet, Sw_useWallet.IsToggled, points, Sw_usePoints.IsToggled, equivalentToPointsUsed);
-                                    if (hw2)
+                                    if (converted)
                                     {
                                         addLogs(StringExtension.GetResource("orderShipped"), 100, Color.DarkGray);
                                         await DisplayAlert("", StringExtension.GetResource("orderShipped"), "Ok");
@@ -282,7 +282,7 @@ namespace ECommerce.View.Checkout.ShippingPayment
                                         LastTransactionDate = DateTime.Now,
                                         NumFailedTransaction = 1
                                     });
-                                    var hw2 = await Renberen.Api.Checkout.SendEmailFailTransaction(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
+                                    await Renberen.Api.Checkout.SendEmailFailTransaction(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, query);
                                     addLogs(query["responsetext"].ToString(), 0, Color.Red);
                                     await DisplayAlert(StringExtension.GetResource("error"), query["responsetext"].ToString(), "Ok");
                                     if (!Function.canContinue())
@@ -311,8 +311,8 @@ namespace ECommerce.View.Checkout.ShippingPayment
                             dataOrder.Remove("Expyear");
                             dataOrder.Remove("AddressBankUser");
                             addLogs(StringExtension.GetResource("sendingMailChangingOrderStatus"), 70, Color.DarkGray);
-                            bool hw2 = await Renberen.Api.Checkout.convertOrderWallet(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, Shipping);
-                            if (hw2)
+                            bool converted = await Renberen.Api.Checkout.convertOrderWallet(order.OrderId, dataOrder, Total.ToString(), Function.getIp(), AppSettings.Business.MainCurrencySymbol, Shipping);
+                            if (converted)
                             {
                                 addLogs(StringExtension.GetResource("orderShipped"), 100, Color.DarkGray);
                                 await DisplayAlert("", StringExtension.GetResource("orderShipped"), "Ok");
@@ -626,8 +626,8 @@ namespace ECommerce.View.Checkout.ShippingPayment
         private void populateData()
         {
             dic_Expirationyear = new Dictionary<string, string>();
-            int start = Convert.ToInt32(DateTime.Now.Year);
-            int end = Convert.ToInt32(start.ToString()) + 10;
+            int start = DateTime.Now.Year;
+            int end = start + 10;
             for (int i = start; i <= end; i++)
             {
                 dic_Expirationyear.Add(i.ToString(), i.ToString());
@@ -728,12 +728,12 @@ namespace ECommerce.View.Checkout.ShippingPayment
 
         private async Task getFare()
         {
-            var hw = await CheckFunt.getFare(destination.DestinationId, order, order_Detail, Total);
-            if (hw != null && hw.Exception == null)
+            var result = await CheckFunt.getFare(destination.DestinationId, order, order_Detail, Total);
+            if (result != null && result.Exception == null)
             {
-                Total = hw.Total;
-                Shipping = hw.Shipping;
-                fare = hw.fare;
+                Total = result.Total;
+                Shipping = result.Shipping;
+                fare = result.fare;
                 await populateHeaderOrder(order);
                 IsEnableBtnSendOrder = true;
             }
