@@ -64,7 +64,7 @@ static class Api
             return Req.Ok();
         }
 
-        // ---- keys, accounts, sessions (E1-E8)
+        // ---- keys, accounts, sessions
         On("POST", "App/Hash/getHash", r => Req.Json(s.PublicKeyXml));
 
         On("POST", "App/Authentication", r =>
@@ -145,7 +145,7 @@ static class Api
             return Req.Ok();
         });
 
-        // ---- addresses (E9-E11)
+        // ---- addresses
         On("POST", "InsertAddressList", r =>
         {
             var u = s.UserById(r.A(1));
@@ -181,7 +181,7 @@ static class Api
 
         On("GET", "GetAddressList/{userId}/{bid}", r => Req.Json(s.UserById(r.R("userId"))?.Addresses ?? new List<Address>()));
 
-        // ---- the user's orders (E12, E38b)
+        // ---- the user's orders
         On("GET", "getorderuser/{userId}/{bid}", r => Req.Json(s.Orders.Where(o => o.UserId == r.R("userId") && o.Status != "Cart")
             .OrderByDescending(o => o.LastModified).Select(s.OrderView).ToList()));
 
@@ -191,7 +191,7 @@ static class Api
             return o == null ? Req.Fail(404, "Unknown order") : Req.Json(s.LinesView(o, o.Lng));
         });
 
-        // ---- wish list (E13-E15)
+        // ---- wish list
         On("GET", "Whishlist/{userId}/{bid}/{lng}", r =>
         {
             var u = s.UserById(r.R("userId"));
@@ -220,7 +220,7 @@ static class Api
             return Results.Text(en ? "Removed from your wish list." : "Eliminado de tu lista de deseos.", "text/plain");
         });
 
-        // ---- gift cards (E16-E19, E46)
+        // ---- gift cards
         On("GET", "GetGiftCard/{bid}", r => Req.Json(s.Seed.GiftCards.Where(c => !c.GiftCardDeleted).Select(s.GiftCardView).ToList()));
 
         On("GET", "GetGiftCardById/{id}/{bid}", r =>
@@ -257,7 +257,7 @@ static class Api
             return o == null ? Req.Fail(404, "Unknown order") : Req.Json(s.GiftLinesView(o));
         });
 
-        // ---- business (E20, E21)
+        // ---- business
         On("GET", "GetBusiness/{bid}", r =>
         {
             var b = s.Seed.Business.DeepClone().AsObject();
@@ -267,7 +267,7 @@ static class Api
 
         On("GET", "GetBusinessLanguages/{bid}", r => Req.Json(s.Seed.Languages.Select(l => new { s.BusinessId, LanguageId = l }).ToList()));
 
-        // ---- catalogs (E22-E24)
+        // ---- catalogs
         On("POST", "App/Catalogs", r => r.Q("businessId") != s.BusinessId ? Req.Fail(404, "Unknown business")
             : Req.Json(s.Seed.Catalogs.Select(c => c.CatalogCode).ToList()));
 
@@ -305,7 +305,7 @@ static class Api
             });
         });
 
-        // ---- products (E25-E35)
+        // ---- products
         On("GET", "Product/{code}/{bid}/{lng}", r =>
         {
             var p = s.Product(r.R("code"));
@@ -391,7 +391,7 @@ static class Api
 
         On("GET", "ProductCombos/{bid}/{lng}", r => Req.Json(s.Active(true).Where(p => p.IsCombo).Select(c => s.ComboView(c, r.R("lng"))).ToList()));
 
-        // ---- cart (E36-E45)
+        // ---- cart
         On("POST", "InsertCartItem", r =>
         {
             var p = s.Product(r.A(3));
@@ -527,7 +527,7 @@ static class Api
             return Req.Ok();
         });
 
-        // ---- mail list, comments, menu, notification tokens (E47-E51b)
+        // ---- mail list, comments, menu, notification tokens
         On("GET", "GetMailListSubscriber/{bid}", r => Req.Json(s.Seed.MailList));
 
         On("POST", "InsertSubscriber", r =>
@@ -572,7 +572,7 @@ static class Api
             return device != null && s.DeviceTokens.Remove(device) ? Req.Json("Removed") : Req.Fail(404, "NotFound");
         });
 
-        // ---- checkout (E52-E61)
+        // ---- checkout
         // Cash orders are placed as PENDING; card ones are PENDING too, awaiting their payment; PayPal ones await theirs
         // as the cart still (the app has no call for a PayPal payment the user cancelled, and tries again).
         IResult Place(Req r, bool awaitingPayment, string method)
@@ -697,7 +697,7 @@ static class Api
             return Req.Ok();
         });
 
-        // ---- points, wallet, referral (E62-E68)
+        // ---- points, wallet, referral
         On("GET", "GetPoint/{bid}", r => Req.Json(new { s.BusinessId, s.Seed.Points.Convertion, s.Seed.Points.PointsPerAmount }));
 
         On("GET", "GetpointLog/{userId}/{bid}", r => Req.Json(s.UserById(r.R("userId")) is { } u
@@ -727,7 +727,7 @@ static class Api
 
         On("GET", "referral/{bid}", r => Req.Json(s.Seed.Referral));
 
-        // ---- routes and fares (E69-E72)
+        // ---- routes and fares
         Route RouteOf(Req r) => s.Seed.Routes.FirstOrDefault(x => x.DestinationId == r.R("destination"));
 
         On("GET", "GetRoute/{bid}", r => Req.Json(s.Seed.Routes.Select(x => new { x.DestinationId, x.Country, x.Department, x.City }).ToList()));

@@ -3,7 +3,7 @@ using StoreApi;
 
 namespace ECommerce.Tests
 {
-    // The ways into the app that the job tests take on a new phone: the seeded customer's log-in, or the guest's.
+    // The ways into the app that the tests take on a new phone: the seeded customer's log-in, or the guest's.
     static class Entry
     {
         public const string Home = "tabs: *Inicio*";

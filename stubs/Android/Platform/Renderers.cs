@@ -53,7 +53,7 @@ namespace Xamarin.Forms.Platform.Android
                 type = typeof(ScrollViewRenderer);
             if (type == null || !typeof(IVisualElementRenderer).IsAssignableFrom(type))
                 return;
-            var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, (Context)Forms.Context);
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(type, Forms.Context);
             renderers.Add(element, renderer);
             try
             {

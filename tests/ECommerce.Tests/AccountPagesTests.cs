@@ -11,7 +11,7 @@ namespace ECommerce.Tests
 {
     // My orders, my account, the address book, referrals, settings and contact us, as a user runs them on the
     // phone against the store stand-in.
-    public class AccountPagesJobsTests
+    public class AccountPagesTests
     {
         static string Open(Phone phone, string menuItem, string shows)
         {

@@ -10,9 +10,9 @@ using Xunit;
 
 namespace ECommerce.Tests
 {
-    // The shopping jobs (home, search, newsletter, offers, catalog, product lists, product and combo pages) as a
+    // Shopping (home, search, newsletter, offers, catalog, product lists, product and combo pages) as a
     // user runs them on the phone against the store stand-in.
-    public class ProductJobsTests
+    public class ProductTests
     {
         const string Next = "ECommerce.Images.next.png", Previous = "ECommerce.Images.previous.png", Sort = "ECommerce.Images.sort.png",
             Heart = "ECommerce.Images.heart.png", Dot = "ECommerce.Images.pointSelected.png";

@@ -24,7 +24,7 @@ namespace ECommerce.Tests
 {
     // The Android side of the app as Android calls it: push registration and display, a tapped notification,
     // the card scanner, closing the app and the custom renderers.
-    public class DroidJobsTests
+    public class DroidTests
     {
         [Fact]
         public void PushRegistrationSendsTheSnsEndpointToTheStore()

@@ -18,8 +18,8 @@ using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
-    // The cart, wish list, checkout, payment and gift-card jobs, as a user runs them on the phone against the store stand-in.
-    public class CheckoutJobsTests
+    // The cart, wish list, checkout, payment and gift cards, as a user runs them on the phone against the store stand-in.
+    public class CheckoutTests
     {
         // The offer's product page from the offers tab, its "add to cart", and back on the tabs.
         static void AddOffer(Phone phone, string product)

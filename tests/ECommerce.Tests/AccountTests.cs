@@ -13,8 +13,8 @@ using static ECommerce.Tests.Entry;
 
 namespace ECommerce.Tests
 {
-    // The account jobs on the login tabs and the menu, as a user runs them on the phone against the store stand-in.
-    public class AccountJobsTests
+    // What a user does on the login tabs and in the account menu, run on the phone against the store stand-in.
+    public class AccountTests
     {
         // The app started on a new phone, on the login tabs.
         static Phone Start(StoreServer store)
