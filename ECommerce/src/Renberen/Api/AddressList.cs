@@ -30,7 +30,7 @@ namespace Renberen.Api
                 {
                     // Only an exact 200 counts as success; any other status or any exception
                     // leaves false.
-                    response = (int)res.StatusCode == 200;
+                    response = res.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception) { }
@@ -45,7 +45,7 @@ namespace Renberen.Api
             try {
                 using (var res = await GetJsonApi.GetPostResult("DeleteAddressList", String.Format("AddressId={0}",addressId)))
                 {
-                    response = (int)res.StatusCode == 200;
+                    response = res.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception ) { }

@@ -130,7 +130,7 @@ namespace Renberen.Api
                 // response.
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("InsertCoupon", Newtonsoft.Json.JsonConvert.SerializeObject(ids)))
                 {
-                    if ((int)res.StatusCode == 200)
+                    if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         process = true;
                     }
@@ -156,7 +156,7 @@ namespace Renberen.Api
 
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("DeleteCoupon", Newtonsoft.Json.JsonConvert.SerializeObject(ids)))
                 {
-                    if ((int)res.StatusCode == 200)
+                    if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         process = true;
                     }
@@ -263,7 +263,7 @@ namespace Renberen.Api
                 // Payload order: item id, language, business.
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("DeleteItem", Newtonsoft.Json.JsonConvert.SerializeObject(lst)))
                 {
-                    if ((int)res.StatusCode == 200)
+                    if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         result = true;
                     }
@@ -290,7 +290,7 @@ namespace Renberen.Api
 
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("UpdateCartItem", Newtonsoft.Json.JsonConvert.SerializeObject(lst)))
                 {
-                    return (int)res.StatusCode == 200;
+                    return res.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception ) { return false; }
@@ -312,7 +312,7 @@ namespace Renberen.Api
                 lst.Add(AppSettings.Language);
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("MergeCartItem", Newtonsoft.Json.JsonConvert.SerializeObject(lst)))
                 {
-                    if ((int)res.StatusCode == 200)
+                    if (res.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         // The local cart cookie is updated only after the server confirms the
                         // merge, so a failed merge keeps the old cookie.
@@ -343,7 +343,7 @@ namespace Renberen.Api
 
                 using (HttpResponseMessage res = await GetJsonApi.PostAsJsonAsync("UpdateComboItem", Newtonsoft.Json.JsonConvert.SerializeObject(cartinput)))
                 {
-                    return (int)res.StatusCode == 200;
+                    return res.StatusCode == System.Net.HttpStatusCode.OK;
 
                 };
 

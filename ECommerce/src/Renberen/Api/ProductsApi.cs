@@ -169,7 +169,7 @@ namespace Renberen.Api
                     // Only a 200 counts as success. Other 2xx codes return false, as does any
                     // exception.
                     using (var httpResponse = (await response))
-                        return (int)httpResponse.StatusCode == 200;
+                        return httpResponse.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception)
@@ -187,7 +187,7 @@ namespace Renberen.Api
                 using (var response = GetJsonApi.PostAsJsonAsync("Product/AskSellerQuestion", objectToSend))
                 {
                     using (var httpResponse = (await response))
-                        return (int)httpResponse.StatusCode == 200;
+                        return httpResponse.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception)
@@ -206,7 +206,7 @@ namespace Renberen.Api
                 using (var response = GetJsonApi.PostAsJsonAsync("Product/Quote", objectToSend))
                 {
                     using (var httpResponse = (await response))
-                        return (int)httpResponse.StatusCode == 200;
+                        return httpResponse.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             }
             catch (Exception)

@@ -27,7 +27,7 @@ namespace Renberen.Api
                 using (response = await GetJsonApi.PostAsJsonAsync("User/InsertSession", objectToSend))
                 {
                     // Only a 200 returns true. Any exception returns false.
-                    if (response != null && (int)response.StatusCode == 200)
+                    if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                         result = true;
                 }
             }
@@ -51,7 +51,7 @@ namespace Renberen.Api
                 {
                     // A non-200 reply throws and is swallowed below, skipping the later
                     // assignment, so the method returns false.
-                    if (response != null && (int)response.StatusCode == 200)
+                    if (response != null && response.StatusCode == System.Net.HttpStatusCode.OK)
                         result = true;
                     else
                         throw new InvalidOperationException("No se pudo completar la operación.");

@@ -21,7 +21,7 @@ namespace Renberen.Api
 				using (response = await GetJsonApi.PostAsJsonAsync("App/SetCodeRedeemUser", objectToSend))
 				{
 					// Only a 200 returns true.
-					return (int)response.StatusCode == 200;
+					return response.StatusCode == System.Net.HttpStatusCode.OK;
 				}
 			}
 			catch (Exception)

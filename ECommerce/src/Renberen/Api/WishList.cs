@@ -55,7 +55,7 @@ namespace Renberen.Api
                     if (response != null)
                     {
                         // A 409 reply is treated the same as 200 and reports the item as added.
-                        if ((int)response.StatusCode == 200 || (int)response.StatusCode == 409)
+                        if (response.StatusCode == System.Net.HttpStatusCode.OK || response.StatusCode == System.Net.HttpStatusCode.Conflict)
                         {
                             success = true;
                             result = Resources.GetString("addedToWishList");
@@ -94,7 +94,7 @@ namespace Renberen.Api
                     if (response != null)
                     {
                         // Only a 200 counts as removed.
-                        success = (int)response.StatusCode == 200;
+                        success = response.StatusCode == System.Net.HttpStatusCode.OK;
                         // Unlike InsertWish, the message here is the raw response body for any
                         // status, not a resource string.
                         result = await response.Content.ReadAsStringAsync();
