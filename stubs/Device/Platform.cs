@@ -1,9 +1,8 @@
 // The phone's own dialogs and share sheet (Android's chooser), plugged into Acr.UserDialogs and Plugin.Share, and its count of
 // the app's HTTP requests in flight (so "idle" waits for answers).
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
+using System.Diagnostics.Tracing;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.Content;
@@ -64,39 +63,33 @@ namespace Device
         }
     }
 
-    /// <summary>Counts each HTTP request as outside work of the main thread that was current when it started.</summary>
-    sealed class HttpWatcher : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    /// <summary>
+    /// Counts each HTTP request as outside work of the main thread that was current when it started, until HttpClient
+    /// hands its answer (read to the end) back to the awaiting code: System.Net.Http's RequestStart and RequestStop come
+    /// on the request's own async flow, which keeps that main thread.
+    /// </summary>
+    sealed class HttpWatcher : EventListener
     {
-        static readonly ConditionalWeakTable<object, MainThread> requests = new ConditionalWeakTable<object, MainThread>();
-        static IDisposable subscription;
+        static readonly AsyncLocal<MainThread> startedOn = new AsyncLocal<MainThread>();
+        static HttpWatcher watcher;
 
-        public static void Start() => subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatcher());
+        public static void Start() => watcher ??= new HttpWatcher();
 
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this);
+            if (source.Name == "System.Net.Http")
+                EnableEvents(source, EventLevel.Informational);
         }
 
-        public void OnNext(KeyValuePair<string, object> e)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            var request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value);
-            if (request == null)
-                return;
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start" && MainThread.Current != null)
+            if (e.EventName == "RequestStart" && MainThread.Current != null)
             {
-                requests.AddOrUpdate(request, MainThread.Current);
+                startedOn.Value = MainThread.Current;
                 MainThread.Current.BeginOutsideWork();
             }
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop" && requests.TryGetValue(request, out var main))
-            {
-                requests.Remove(request);
-                main.EndOutsideWork();
-            }
+            else if (e.EventName == "RequestStop")
+                startedOn.Value?.EndOutsideWork();
         }
-
-        public void OnCompleted() { }
-
-        public void OnError(Exception error) { }
     }
 }
