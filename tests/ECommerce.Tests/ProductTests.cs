@@ -183,7 +183,7 @@ namespace ECommerce.Tests
             phone.Tap(Sort);
             phone.Tap("Precio: de mayor a menor");
             var sorted = phone.WaitFor("== Pasteles ==");
-            Assert.True(sorted.IndexOf("Pastel de chocolate grande") < sorted.IndexOf("Queque de naranja"));
+            Assert.True(sorted.IndexOf("Pastel de chocolate grande") < sorted.IndexOf("Pastel de chocolate pequeño"));
             Assert.Equal("[success] Agregado a su lista de deseos.", Said(phone, () => phone.Tap(Heart)));
             phone.Tap("btn_Back");
             Assert.Contains("Label \"Cupcakes\"", phone.WaitFor("== Catálogo =="));
